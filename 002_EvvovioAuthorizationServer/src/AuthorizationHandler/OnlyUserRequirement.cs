@@ -1,0 +1,8 @@
+using Microsoft.AspNetCore.Authorization;
+
+namespace Evvovio.Authorization.Server.AuthorizationHandler
+{
+    internal sealed class OnlyUserRequirement : IAuthorizationRequirement
+    {
+    }
+}

@@ -1,0 +1,53 @@
+namespace Evvovio.BusinessModel.Comparer
+{
+	/// <summary>
+	/// Vergleicht Aktbeteiligte anhand der Reihung, der Funktion und des Zählers.
+	/// </summary>
+	/// <seealso cref="Evvovio.BusinessModel.Comparer.AktBeteiligterComparerBase" />
+	public class AktBeteiligterReihungComparer
+			: AktBeteiligterComparerBase
+	{
+		/// <summary>
+		/// Eine Instanz dieser Klasse.
+		/// </summary>
+		public static readonly AktBeteiligterReihungComparer Instance = new();
+
+		/// <summary>
+		/// Vergleicht zwei Objekte von diesem Typ.
+		/// </summary>
+		/// <param name="x">Das erste zu vergleichende Objekt.</param>
+		/// <param name="y">Das zweite zu vergleichende Objekt.</param>
+		/// <returns>
+		/// Ein Wert, der angibt, ob die <paramref name="x" />-Parameter kleiner sind <paramref name="y" />gleich, oder größer.
+		/// </returns>
+		public override int Compare(
+				IAktBeteiligter? x,
+				IAktBeteiligter? y)
+		{
+			// Any null operand returns -1 in either argument order, so a null never compares equal
+			// to anything, not even to another null.
+			if (x == null || y == null)
+			{
+				return -1;
+			}
+			// Reihung first, so position outranks role; function priority and then Id only break
+			// ties.
+			var result = CompareReihung(x, y);
+			if (result != 0)
+			{
+				return result;
+			}
+			result = CompareFunktion(x, y);
+			if (result != 0)
+			{
+				return result;
+			}
+			result = CompareZähler(x, y);
+			if (result != 0)
+			{
+				return result;
+			}
+			return 0;
+		}
+	}
+}

@@ -1,0 +1,11 @@
+using Microsoft.AspNetCore.Authorization;
+
+namespace SeldaRen.Authorization.Handler
+{
+    /// <summary>
+    /// Represents a <see cref="IAuthorizationRequirement"/> for users linked to a Windows account.
+    /// </summary>
+    public class OnlyWindowsUserRequirement : IAuthorizationRequirement
+    {
+    }
+}
