@@ -1,0 +1,4 @@
+namespace Evvovio.Legacy.Ipc
+{
+    public delegate void NotifyHandler(string message);
+}
