@@ -27,7 +27,7 @@ namespace Evvovio.Core
         /// <param name="argumentName">The name of the argument.</param>
         /// <returns>The the specified <paramref name="value" />.</returns>
         [return: NotNull]
-        public static T ThrowIfNull<T>(T value, [CallerArgumentExpression("value")] string? argumentName = null)
+        public static T ThrowIfNull<T>(this T value, [CallerArgumentExpression("value")] string? argumentName = null)
         {
             // For a non-nullable value type T this comparison is always false, so structs pass
             // straight through.
@@ -46,7 +46,7 @@ namespace Evvovio.Core
         /// <param name="argumentName">The name of the argument.</param>
         /// <returns>The the specified <paramref name="value" />.</returns>
         [return: NotNull]
-        public static string ThrowIfNullOrEmpty(string? value, [CallerArgumentExpression("value")] string? argumentName = null)
+        public static string ThrowIfNullOrEmpty(this string? value, [CallerArgumentExpression("value")] string? argumentName = null)
         {
             // The null check comes first so a null string raises ArgumentNullException, not the
             // empty-argument error.
@@ -64,7 +64,7 @@ namespace Evvovio.Core
         /// <param name="argumentName">The name of the argument.</param>
         /// <returns>The the specified <paramref name="items" />.</returns>
         [return: NotNull]
-        public static T ThrowIfNullOrEmpty<T>(T items, [CallerArgumentExpression("items")] string? argumentName = null)
+        public static T ThrowIfNullOrEmpty<T>(this T items, [CallerArgumentExpression("items")] string? argumentName = null)
             where T : IEnumerable
         {
             _ = ThrowIfNull(items, argumentName);

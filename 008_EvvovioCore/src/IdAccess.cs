@@ -35,7 +35,7 @@ namespace Evvovio.Core
         /// </summary>
         /// <param name="entity">The entity.</param>
         /// <returns>The entity's id.</returns>
-        public static object GetId(object entity)
+        public static object GetId(this object entity)
         {
             // TryGetId also returns false when the id property exists but holds null, so that case
             // throws the same exception.
@@ -53,7 +53,7 @@ namespace Evvovio.Core
         /// <param name="entity">The entity.</param>
         /// <param name="id">The id as out parameter.</param>
         /// <returns><see langword="true"/> if the entity has an id property and the id property is not null, otherwise <see langword="false"/>.</returns>
-        public static bool TryGetId(object entity, [MaybeNullWhen(false)] out object id)
+        public static bool TryGetId(this object entity, [MaybeNullWhen(false)] out object id)
         {
             // A null entity throws here instead of failing at GetType().
             _ = ArgumentGuard.ThrowIfNull(entity);
@@ -97,7 +97,7 @@ namespace Evvovio.Core
         /// </summary>
         /// <param name="type">The instance type.</param>
         /// <returns>The id property or <see langword="null"/> if there is no id property on the type or interface.</returns>
-        public static PropertyInfo? GetIdProperty(Type type)
+        public static PropertyInfo? GetIdProperty(this Type type)
         {
             _ = ArgumentGuard.ThrowIfNull(type);
             // A property declared directly on the type wins; interfaces are searched only when it
@@ -114,7 +114,7 @@ namespace Evvovio.Core
         /// </summary>
         /// <param name="id">The id.</param>
         /// <returns><see langword="true" /> if the id's value is filled, <see langword="false" /> otherwise.</returns>
-        public static bool IsIdFilled(object? id)
+        public static bool IsIdFilled(this object? id)
         {
             if (id == null)
             {
@@ -133,7 +133,7 @@ namespace Evvovio.Core
         /// </summary>
         /// <param name="member">The member.</param>
         /// <returns>The name of the corresponding id member.</returns>
-        public static string GetCorrespondingIdMemberName(string member)
+        public static string GetCorrespondingIdMemberName(this string member)
         {
             _ = ArgumentGuard.ThrowIfNullOrEmpty(member);
             // Example: "Customer" becomes "CustomerId".

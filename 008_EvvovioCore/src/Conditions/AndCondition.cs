@@ -15,6 +15,13 @@ public class AndCondition : CombinedConditionBase
     private readonly bool initialState;
 
     /// <summary>
+    /// Creates a new instance of a 'AndCondition' that is met while no underlying conditions are provided.
+    /// </summary>
+    public AndCondition() : this(true)
+    {
+    }
+
+    /// <summary>
     /// Creates a new instance of a 'AndCondition'.
     /// </summary>
     /// <param name="initialState">The initial state to use, if no underlying conditions are provided.</param>
