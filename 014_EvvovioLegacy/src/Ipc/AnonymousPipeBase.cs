@@ -53,7 +53,10 @@ namespace Evvovio.Legacy.Ipc
                     streamWriter.WriteLine(message);
                     streamWriter.WriteLine(PipeCommandEnd);
 
-                    PipeStreamOut.WaitForPipeDrain();
+                    if (OperatingSystem.IsWindows())
+                    {
+                        PipeStreamOut.WaitForPipeDrain();
+                    }
                 }
             }
             catch (Exception e)
@@ -121,8 +124,8 @@ namespace Evvovio.Legacy.Ipc
 
                         if (input == PipeCommandEnd && msg != null)
                         {
-                            // Remove \r\n at the end
-                            msg.Remove(msg.Length - 2, 2);
+                            // Remove the line break at the end
+                            msg.Remove(msg.Length - Environment.NewLine.Length, Environment.NewLine.Length);
                             Log.Debug($"RaiseNotification: {msg}");
                             RaiseNotification(msg.ToString());
                             msg = null;
@@ -152,7 +155,10 @@ namespace Evvovio.Legacy.Ipc
         private void RaiseNotification(string message)
         {
             var notifyThread = new Thread((msg) => Notify?.Invoke((string)msg));
-            notifyThread.SetApartmentState(ApartmentState.STA);
+            if (OperatingSystem.IsWindows())
+            {
+                notifyThread.SetApartmentState(ApartmentState.STA);
+            }
             notifyThread.Start(message);
         }
     }

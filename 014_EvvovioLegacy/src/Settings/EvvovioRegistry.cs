@@ -15,6 +15,11 @@ namespace Evvovio.Legacy.Settings
             this.driveMapper = driveMapper;
             var evvovioRegistryStandardPath = @"SOFTWARE\Evvovio Gmbh\Evvovio";
             var updatePath = evvovioRegistryStandardPath + @"\Update";
+            if (!OperatingSystem.IsWindows())
+            {
+                // No registry here: the paths come from SetIni and SetFeaturesPath.
+                return;
+            }
 
 #pragma warning disable CA1416
             using (var regUSER = Registry.CurrentUser.OpenSubKey(evvovioRegistryStandardPath, false))
