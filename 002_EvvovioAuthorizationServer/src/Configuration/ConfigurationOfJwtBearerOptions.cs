@@ -22,6 +22,8 @@ namespace Evvovio.Authorization.Server.Configuration
         public void Configure(JwtBearerOptions options)
         {
             options.TokenValidationParameters = tokenService.KeyService.ValidationParameters;
+            // Keeps "sub" as it is; the token handler would otherwise rename it to nameidentifier.
+            options.MapInboundClaims = false;
         }
     }
 }

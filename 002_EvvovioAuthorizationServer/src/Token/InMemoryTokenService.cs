@@ -7,6 +7,8 @@ using Serilog;
 
 namespace Evvovio.Authorization.Server.Token;
 
+using Claim = System.Security.Claims.Claim;
+
 internal sealed class InMemoryTokenService : TokenServiceBase
 {
     /// <summary>

@@ -9,6 +9,8 @@ using static Evvovio.Authorization.Constants;
 
 namespace Evvovio.Authorization.Server.Token;
 
+using Claim = System.Security.Claims.Claim;
+
 public abstract class TokenServiceBase : ITokenService
 {
     private static readonly ILogger Log = Serilog.Log.Logger.ForCurrentClass();
