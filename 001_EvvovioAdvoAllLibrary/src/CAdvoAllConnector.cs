@@ -126,6 +126,8 @@ namespace Evvovio.AdvoAll.Library
 
         public CAdvoAllConnector()
         {
+            // Code page 1252 of AdvoAll.cfg and its backups comes from the code-pages provider.
+            Encoding.RegisterProvider(CodePagesEncodingProvider.Instance);
             _Timer = new System.Timers.Timer();
             // The delegate is kept in a field so the garbage collector does not collect it while
             // native code still holds it.

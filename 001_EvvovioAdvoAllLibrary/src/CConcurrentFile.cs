@@ -15,9 +15,9 @@ namespace Evvovio.AdvoAll.Library
     {
         /// <summary>
         /// Code page 1252 is used for all text, so status, action and log files are read and
-        /// written with one encoding.
+        /// written with one encoding. .NET has it from the code-pages provider.
         /// </summary>
-        private static readonly Encoding _kEncoding = Encoding.GetEncoding(1252);
+        private static readonly Encoding _kEncoding = CodePagesEncodingProvider.Instance.GetEncoding(1252);
 
         public static string ReadAllText(string FQPN)
         {
