@@ -1,0 +1,11 @@
+namespace Evvovio.Metadata.Attributes
+{
+    /// <summary>
+    /// The direction of a sort.
+    /// </summary>
+    public enum SortDirection
+    {
+        Ascending,
+        Descending,
+    }
+}

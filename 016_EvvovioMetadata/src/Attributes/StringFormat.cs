@@ -1,0 +1,16 @@
+namespace Evvovio.Metadata.Attributes
+{
+    /// <summary>
+    /// The format of a text.
+    /// </summary>
+    public enum StringFormat
+    {
+        PlainText,
+        MultipleLines,
+        Mutilline,
+        LongText,
+        RichTextPlain,
+        Uppercase,
+        Lowercase,
+    }
+}
