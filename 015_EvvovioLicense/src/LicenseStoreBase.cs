@@ -9,7 +9,6 @@ namespace Evvovio.License
     using System.Text;
     using Evvovio.Core.Extensions;
     using Evvovio.Core;
-    using Evvovio.Core.Resources;
     using Evvovio.Core.Localization;
 
     /// <summary>
@@ -111,7 +110,7 @@ namespace Evvovio.License
             t ^= BitConverter.ToUInt64(salt, 0);
             t = BitOperations.RotateLeft(t, 6);
 
-            return this.Create(LicensePrefix.Timestamp, salt, BitConverter.GetBytes(t));
+            return this.Create(LicensePrefix.ExpirationDate, salt, BitConverter.GetBytes(t));
         }
 
         /// <summary>
