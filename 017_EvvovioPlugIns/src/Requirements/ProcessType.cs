@@ -1,0 +1,10 @@
+namespace Evvovio.PlugIns.Requirements;
+
+/// <summary>
+/// The kind of process that loads plug-ins.
+/// </summary>
+public enum ProcessType
+{
+    Server,
+    Client,
+}
