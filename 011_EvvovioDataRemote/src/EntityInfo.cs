@@ -65,7 +65,7 @@ namespace Evvovio.Data.Remote
             {
                 if (this.state != value)
                 {
-                    this.remoteContext.ChangeTracker.SetState(this, value);
+                    this.remoteContext.ChangeTracker.SetState(this, value, false);
                 }
             }
         }

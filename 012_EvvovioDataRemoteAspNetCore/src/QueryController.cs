@@ -180,7 +180,7 @@ public class QueryController : ControllerBase
             return null;
         }
 
-        var referenceCheck = expression.HasSecurityAwareReferences();
+        var referenceCheck = SecurityAwareReferenceCheck.HasSecurityAwareReferences(expression);
         if (referenceCheck != SecurityAwareReferenceCheckResult.None)
         {
             return this.BadRequest(Localizer.Localize($"Expression must not select or include security aware references"));
