@@ -21,7 +21,7 @@ public static class CompiledDataRightExtensions {
                     break;
                 }
                 case RightState.Deny: {
-                    if(right.AssignedTo == OrganizationalUnits.Orga) {
+                    if(right.AssignedTo == Assignee.User) {
                         return RightsCollectionState.Denied;
                     }
                     deniedRights.Add(right);

@@ -296,7 +296,7 @@ public abstract class SecurityServiceBase
 
                 foreach (var s in x.Values)
                 {
-                    if (PrimitiveTypeParser.TryParse(right.Field.PropertyType, s, ref value))
+                    if (PrimitiveTypeParser.TryParse(right.Field.PropertyType, s, out value))
                     {
                         right.Values.Add(value);
                     }

@@ -19,5 +19,20 @@ public enum Assignee
     /// <summary>
     /// The right is assigned to all users. Overruled by any other assignment level.
     /// </summary>
-    Global
+    Global,
+
+    /// <summary>
+    /// The right is assigned to the current user (legacy rights); same level as <see cref="User"/>.
+    /// </summary>
+    CurrentUser = User,
+
+    /// <summary>
+    /// The right is assigned to everyone (legacy rights without a user); same level as <see cref="Group"/>.
+    /// </summary>
+    Everyone = Group,
+
+    /// <summary>
+    /// The right is a default for anybody; same level as <see cref="Global"/>.
+    /// </summary>
+    Anybody = Global
 }
