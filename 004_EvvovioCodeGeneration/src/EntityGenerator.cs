@@ -6,6 +6,9 @@ using System.Globalization;
 using System.IO;
 using System.Linq;
 using System.Reflection;
+using System.Runtime.Loader;
+using System.Security.Cryptography;
+using System.Text;
 using Evvovio.CodeGeneration.CSharpSyntax;
 using Evvovio.Core;
 using Evvovio.Core.Extensions;
@@ -13,7 +16,6 @@ using Evvovio.Core.Localization;
 using Evvovio.Core.Logging;
 using Evvovio.Data.TypeMapping;
 using Evvovio.Metadata.Attributes;
-using Evvovio.Metadata.Builders;
 using Evvovio.Validation;
 using Microsoft.CodeAnalysis;
 using Microsoft.CodeAnalysis.CSharp;
@@ -41,6 +43,9 @@ public class EntityGenerator
     }
 
     public string AssemblyName { get; }
+
+    /// <summary>The folder that keeps the compiled assembly for the next start.</summary>
+    public string CacheDirectory { get; set; } = Path.Combine(Path.GetTempPath(), "Evvovio.CodeGeneration");
 
     public ISet<string> ReferencePaths { get; } = new HashSet<string>();
 
@@ -104,7 +109,7 @@ public class EntityGenerator
             CSharpCompilation.Create(AssemblyName, syntaxTrees, metadataReferences,
                 new CSharpCompilationOptions(OutputKind.DynamicallyLinkedLibrary,
                     optimizationLevel: OptimizationLevel.Release,
-                    nullableContextOptions: NullableContextOptions.Enable));
+                    nullableContextOptions: NullableContextOptions.Disable));
         EmitResult result = compilation.Emit(stream);
         // Only errors are joined into the message; warnings never fail the build.
         if (!result.Success)
@@ -115,6 +120,70 @@ public class EntityGenerator
             throw new InvalidOperationException(Localizer.Localize($"Compilation of generated code failed:\r\n") +
                                                 message);
         }
+    }
+
+    /// <summary>
+    ///     Loads the assembly compiled for the same model and generator assemblies at an earlier start.
+    /// </summary>
+    /// <returns>The initialized assembly.</returns>
+    /// <exception cref="FileNotFoundException">There is no cached assembly for this model.</exception>
+    public Assembly LoadCachedAssembly()
+    {
+        string path = GetCachePath();
+        if (!File.Exists(path))
+        {
+            throw new FileNotFoundException(Localizer.Localize("No cached assembly found."), path);
+        }
+
+        return LoadAndInitialize(path);
+    }
+
+    /// <summary>
+    ///     Generates and compiles the assembly, keeps it in the cache and loads it.
+    /// </summary>
+    /// <returns>The initialized assembly.</returns>
+    public Assembly GenerateAndLoadAssembly()
+    {
+        using var stream = new MemoryStream();
+        GenerateAssembly(stream);
+        string path = GetCachePath();
+        try
+        {
+            Directory.CreateDirectory(CacheDirectory);
+            File.WriteAllBytes(path, stream.ToArray());
+        }
+        catch (Exception e) when (e.IsFileSystemException())
+        {
+            Log.Warning(e, "Could not cache the generated assembly in {Path}", path);
+            stream.Position = 0;
+            Assembly assembly = AssemblyLoadContext.Default.LoadFromStream(stream);
+            InitializeRuntime(assembly);
+            return assembly;
+        }
+
+        return LoadAndInitialize(path);
+    }
+
+    private Assembly LoadAndInitialize(string path)
+    {
+        Assembly assembly = AssemblyLoadContext.Default.LoadFromAssemblyPath(path);
+        InitializeRuntime(assembly);
+        return assembly;
+    }
+
+    /// <summary>
+    ///     The cached file is named after the assemblies the generated code is made from: the model, the aspects,
+    ///     the code providers and this generator. Another build of any of them gives another file.
+    /// </summary>
+    private string GetCachePath()
+    {
+        IEnumerable<Assembly> sources = modelDescription.AllInterfaces.Select(x => x.Assembly)
+            .Concat(Aspects.Select(x => x.GetType().Assembly)).Concat(Aspects.SelectMany(x => x.References))
+            .Concat(CodeProviders.Select(x => x.GetType().Assembly)).Concat(CodeProviders.SelectMany(x => x.References).OfType<Assembly>())
+            .Append(typeof(EntityGenerator).Assembly);
+        string key = string.Join(";", sources.Distinct().Select(x => x.FullName + "/" + x.ManifestModule.ModuleVersionId).Order());
+        string hash = Convert.ToHexString(SHA256.HashData(Encoding.UTF8.GetBytes(AssemblyName + ";" + key)))[..16];
+        return Path.Combine(CacheDirectory, $"{AssemblyName}.{hash}.dll");
     }
 
     private static string GetCollectionInterfaceName(Type collectionType)
@@ -620,8 +689,8 @@ public class EntityGenerator
             else
             {
                 string propertyTypeClassName = property.PropertyType.GetParseableName();
-                // The '?' keeps nullable annotations, because the compilation enables nullable
-                // reference types.
+                // The '?' keeps nullable annotations; the compilation leaves nullable reference
+                // types disabled, so a plain reference type does not become a required column.
                 if (property.IsNullableReferenceType())
                 {
                     propertyTypeClassName += "?";
@@ -843,6 +912,9 @@ public class EntityGenerator
         // A set removes duplicate paths when aspects, providers and model interfaces share an
         // assembly.
         HashSet<string> files = new HashSet<string>(ReferencePaths);
+
+        // The runtime's own assemblies (System.Runtime and the rest), which the generated code needs as well.
+        files.AddRange(((string)AppContext.GetData("TRUSTED_PLATFORM_ASSEMBLIES")!).Split(Path.PathSeparator));
 
         foreach (IAspect aspect in Aspects)
         {

@@ -15,7 +15,6 @@ using System.Linq;
 using System.Linq.Expressions;
 using System.Reflection;
 using DbContext = Evvovio.Data.EntityFrameworkCore.DbContext;
-using Evvovio.Core.Localization.Configuration;
 using Evvovio.Core.Localization;
 
 namespace Evvovio.CodeGeneration.EntityFrameworkCore
@@ -212,7 +211,7 @@ namespace Evvovio.CodeGeneration.EntityFrameworkCore
                                                 SyntaxFactory.GenericName(SyntaxFactory.Identifier("Entity"))
                                                     .WithTypeArgumentList(
                                                         SyntaxFactory.TypeArgumentList(SyntaxFactory.SingletonSeparatedList<TypeSyntax>(SyntaxFactory.IdentifierName(typeDescriptor.Name)))))),
-                                    SyntaxFactory.IdentifierName("HasMany"))
+                                    SyntaxFactory.IdentifierName("HasMany")))
                                 .WithArgumentList(
                                     SyntaxFactory.ArgumentList(
                                         SyntaxFactory.SingletonSeparatedList(
@@ -222,8 +221,8 @@ namespace Evvovio.CodeGeneration.EntityFrameworkCore
                                                         , SyntaxFactory.MemberAccessExpression(
                                                             SyntaxKind.SimpleMemberAccessExpression,
                                                             SyntaxFactory.IdentifierName("p"),
-                                                            SyntaxFactory.IdentifierName(propertyDescriptor.Property.Name)))))))),
-                            SyntaxFactory.IdentifierName("WithOne"))
+                                                            SyntaxFactory.IdentifierName(propertyDescriptor.Property.Name))))))),
+                            SyntaxFactory.IdentifierName("WithOne")))
                         .WithArgumentList(
                             SyntaxFactory.ArgumentList(
                                 SyntaxFactory.SingletonSeparatedList(
@@ -233,23 +232,31 @@ namespace Evvovio.CodeGeneration.EntityFrameworkCore
                                                 , SyntaxFactory.MemberAccessExpression(
                                                     SyntaxKind.SimpleMemberAccessExpression,
                                                     SyntaxFactory.IdentifierName("b"),
-                                                    SyntaxFactory.IdentifierName(propertyDescriptor.BackReference.Name))))))));
+                                                    SyntaxFactory.IdentifierName(propertyDescriptor.BackReference.Name)))))));
 
                 // ClientNoAction is treated as "no delete rule set", so OnDelete is emitted only
-                // for other values. The value's enum name is written as DeleteBehavior.X and
-                // resolves through the using added in CreateSyntaxTree.
+                // for other values. The name of the EF Core behavior it stands for is written as
+                // DeleteBehavior.X and resolves through the using added in CreateSyntaxTree.
                 if (propertyDescriptor.OnDelete != DeleteBehavior.ClientNoAction)
                 {
                     expresionInvocation = SyntaxFactory.InvocationExpression(
                     SyntaxFactory.MemberAccessExpression(SyntaxKind.SimpleMemberAccessExpression, expresionInvocation, SyntaxFactory.IdentifierName("OnDelete")))
                     .WithArgumentList(SyntaxFactory.ArgumentList(SyntaxFactory.SingletonSeparatedList(
-                        SyntaxFactory.Argument(SyntaxFactory.MemberAccessExpression(SyntaxKind.SimpleMemberAccessExpression, SyntaxFactory.IdentifierName(nameof(DeleteBehavior)), SyntaxFactory.IdentifierName(propertyDescriptor.OnDelete.ToString()))))));
+                        SyntaxFactory.Argument(SyntaxFactory.MemberAccessExpression(SyntaxKind.SimpleMemberAccessExpression, SyntaxFactory.IdentifierName(nameof(DeleteBehavior)), SyntaxFactory.IdentifierName(GetEntityFrameworkCoreName(propertyDescriptor.OnDelete)))))));
 
                 }
                 methodBody = methodBody.AddStatements(SyntaxFactory.ExpressionStatement(expresionInvocation));
             }
 
             return methodBody;
+        }
+
+        /// <summary>
+        /// The name of the EF Core delete behavior that stands for the model's delete behavior.
+        /// </summary>
+        private static string GetEntityFrameworkCoreName(DeleteBehavior deleteBehavior)
+        {
+            return deleteBehavior == DeleteBehavior.DeleteRelatedObject ? nameof(Microsoft.EntityFrameworkCore.DeleteBehavior.Cascade) : deleteBehavior.ToString();
         }
 
         /// <summary>
@@ -269,7 +276,7 @@ namespace Evvovio.CodeGeneration.EntityFrameworkCore
                         SyntaxFactory.Argument(SyntaxFactory.SimpleLambdaExpression(SyntaxFactory.Parameter(SyntaxFactory.Identifier("x"))).WithExpressionBody(
                             SyntaxFactory.MemberAccessExpression(SyntaxKind.SimpleMemberAccessExpression, SyntaxFactory.IdentifierName("x"), SyntaxFactory.IdentifierName(propertyDescriptor.Property.Name))))))), SyntaxFactory.IdentifierName("WithMany"))), SyntaxFactory.IdentifierName("OnDelete")))
                     .WithArgumentList(SyntaxFactory.ArgumentList(SyntaxFactory.SingletonSeparatedList(
-                        SyntaxFactory.Argument(SyntaxFactory.MemberAccessExpression(SyntaxKind.SimpleMemberAccessExpression, SyntaxFactory.IdentifierName(nameof(DeleteBehavior)), SyntaxFactory.IdentifierName(propertyDescriptor.OnDelete.ToString()))))));
+                        SyntaxFactory.Argument(SyntaxFactory.MemberAccessExpression(SyntaxKind.SimpleMemberAccessExpression, SyntaxFactory.IdentifierName(nameof(DeleteBehavior)), SyntaxFactory.IdentifierName(GetEntityFrameworkCoreName(propertyDescriptor.OnDelete)))))));
 
                 blockSyntax = blockSyntax.AddStatements(SyntaxFactory.ExpressionStatement(expresionInvocation));
             }
@@ -304,9 +311,9 @@ namespace Evvovio.CodeGeneration.EntityFrameworkCore
                                 SyntaxFactory.MemberAccessExpression(SyntaxKind.SimpleMemberAccessExpression, SyntaxFactory.IdentifierName("x"), SyntaxFactory.IdentifierName(backReferenceProperty.Property.Name))))));
                 }
 
-                // The tuple holds the principal key first and the foreign key second. Swapping
+                // The tuple holds the foreign key first and the principal key second. Swapping
                 // them would point HasForeignKey at the principal column.
-                var (pk, fk) = propertyDescriptor.AlternateForeignKey.Value;
+                var (fk, pk) = propertyDescriptor.AlternateForeignKey.Value;
 
                 var expresionStatement = SyntaxFactory.ExpressionStatement(SyntaxFactory.InvocationExpression(SyntaxFactory.MemberAccessExpression(SyntaxKind.SimpleMemberAccessExpression, 
                     SyntaxFactory.InvocationExpression(SyntaxFactory.MemberAccessExpression(SyntaxKind.SimpleMemberAccessExpression, 
@@ -891,7 +898,7 @@ namespace Evvovio.CodeGeneration.EntityFrameworkCore
             foreach (var entityType in modelDescription.EntityDescriptors.OfContext(this.contextInterface))
             {
                 //Entities initialization
-                var expression = CreateGenericInvocation(entityType.Name, nameof(DbContext.Entity));
+                var expression = CreateGenericInvocation(entityType.Name, "Entity");
 
                 blockSyntax = blockSyntax.AddStatements(SyntaxFactory.ExpressionStatement(expression));
 
@@ -1097,7 +1104,7 @@ namespace Evvovio.CodeGeneration.EntityFrameworkCore
         {
             foreach (var viewDescriptor in modelDescription.ViewDescriptors.OfContext(contextInterface))
             {
-                var expression = CreateGenericInvocation(viewDescriptor.Name, nameof(DbContext.Entity));
+                var expression = CreateGenericInvocation(viewDescriptor.Name, "Entity");
 
                 expression = SyntaxFactory.InvocationExpression(
                     SyntaxFactory.MemberAccessExpression(SyntaxKind.SimpleMemberAccessExpression, expression, SyntaxFactory.IdentifierName("HasNoKey")));

@@ -3,7 +3,6 @@ using System.Collections.Generic;
 using System.Linq;
 using System.Reflection;
 using Evvovio.Core;
-using Evvovio.Metadata.Model;
 using Microsoft.CodeAnalysis;
 using Microsoft.CodeAnalysis.CSharp;
 using Microsoft.CodeAnalysis.CSharp.Syntax;
@@ -78,8 +77,8 @@ public class IdBasedEqualsAndHashCodeAspect : IAspect
         {
             SyntaxNode? node = base.VisitPropertyDeclaration(propertyDeclaration);
 
-            // Only the exact name "Id" counts. The property's type is not checked, but the
-            // generated code compares it with null, so it must be a nullable or reference type.
+            // Only the exact name "Id" counts. The generated code compares it with default, so an
+            // unsaved int Id of 0 counts as not set, like a null one.
             if (propertyDeclaration.Identifier.Text == "Id")
             {
                 hasIdProperty = true;
@@ -89,7 +88,7 @@ public class IdBasedEqualsAndHashCodeAspect : IAspect
         }
 
         /// <summary>
-        /// Emits "obj is T t &amp;&amp; (this.Id == null ? base.Equals(obj) : this.Id == t.Id)". An
+        /// Emits "obj is T t &amp;&amp; (this.Id == default ? base.Equals(obj) : this.Id == t.Id)". An
         /// entity without an Id falls back to reference equality, so two unsaved instances are
         /// never equal.
         /// </summary>
@@ -138,8 +137,8 @@ public class IdBasedEqualsAndHashCodeAspect : IAspect
                                                         SyntaxFactory.ThisExpression(),
                                                         SyntaxFactory.IdentifierName("Id")),
                                                     SyntaxFactory.LiteralExpression(
-                                                        SyntaxKind.NullLiteralExpression,
-                                                        SyntaxFactory.Token(SyntaxKind.NullKeyword))),
+                                                        SyntaxKind.DefaultLiteralExpression,
+                                                        SyntaxFactory.Token(SyntaxKind.DefaultKeyword))),
                                                 SyntaxFactory.InvocationExpression(
                                                     SyntaxFactory.MemberAccessExpression(
                                                         SyntaxKind.SimpleMemberAccessExpression,
@@ -163,7 +162,7 @@ public class IdBasedEqualsAndHashCodeAspect : IAspect
         }
 
         /// <summary>
-        /// Emits a hash that agrees with Equals: base.GetHashCode() while Id is null, otherwise
+        /// Emits a hash that agrees with Equals: base.GetHashCode() while Id is default, otherwise
         /// GetType().GetHashCode() ^ Id.GetHashCode(). The hash therefore changes once an Id is
         /// assigned, so an entity stored in a hashed collection before that point can no longer be
         /// found there.
@@ -189,8 +188,8 @@ public class IdBasedEqualsAndHashCodeAspect : IAspect
                                         SyntaxFactory.ThisExpression(),
                                         SyntaxFactory.IdentifierName("Id")),
                                     SyntaxFactory.LiteralExpression(
-                                        SyntaxKind.NullLiteralExpression,
-                                        SyntaxFactory.Token(SyntaxKind.NullKeyword))),
+                                        SyntaxKind.DefaultLiteralExpression,
+                                        SyntaxFactory.Token(SyntaxKind.DefaultKeyword))),
                                 SyntaxFactory.Block(
                                     SyntaxFactory.SingletonList<StatementSyntax>(
                                         SyntaxFactory.ReturnStatement(
