@@ -1,7 +1,6 @@
 using System.Linq.Expressions;
 using Evvovio.Core.Extensions;
 using Evvovio.Core.Localization;
-using Evvovio.Data.Localization;
 using System.Collections;
 using Evvovio.Core;
 

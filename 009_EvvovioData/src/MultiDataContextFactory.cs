@@ -1,5 +1,4 @@
 using Evvovio.Core;
-using Evvovio.Data.Localization;
 using Evvovio.Core.Localization;
 using System;
 

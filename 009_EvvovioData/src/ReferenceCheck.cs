@@ -5,7 +5,6 @@ using Evvovio.Core;
 using Evvovio.Core.Localization;
 using Evvovio.Core.Extensions;
 using Evvovio.Data.Extensions;
-using Evvovio.Data.Localization;
 using Evvovio.Metadata;
 using Evvovio.Metadata.Attributes;
 

@@ -89,7 +89,7 @@ internal sealed class AsyncMappedQueryProvider : MappedQueryProvider, IAsyncQuer
 	/// The generic ExecuteAsync of the Entity Framework provider, closed over a Task type per call
 	/// because the result type is only known after redirection.
 	/// </summary>
-	private static readonly MethodInfo ExecuteAsyncFromEntityFramework = typeof(IAsyncQueryProvider).GetMethod(nameof(ExecuteAsync), BindingFlags.Instance | BindingFlags.Public)!;
+	private static readonly MethodInfo ExecuteAsyncFromEntityFramework = typeof(Microsoft.EntityFrameworkCore.Query.IAsyncQueryProvider).GetMethod(nameof(ExecuteAsync), BindingFlags.Instance | BindingFlags.Public)!;
 
 	/// <summary>
 	/// Initializes a new instance of the <see cref="AsyncMappedQueryProvider"/> class.

@@ -34,6 +34,11 @@ namespace Evvovio.Data.EntityFrameworkCore
         /// </summary>
         private readonly ExpressionRedirector? expressionRedirector;
 
+        /// <summary>
+        ///     Entities created with an alternate key, added on the next save.
+        /// </summary>
+        private readonly List<object> pendingAdds = new();
+
         // <summary>
         // Faster to cache the method info than using reflection.
         // </summary>
@@ -109,8 +114,31 @@ namespace Evvovio.Data.EntityFrameworkCore
             // The entity is created from the concrete mapped type and then marked for insert;
             // CreateDetached returns it without tracking.
             var entity = CreateDetached<T>();
-            Add(entity!);
+            // An alternate key must be set before the entity is tracked, so such an entity is
+            // added when the changes are saved, after the caller has set its key.
+            if (Model.FindEntityType(entity!.GetType())?.GetKeys().Any(x => !x.IsPrimaryKey()) == true)
+            {
+                pendingAdds.Add(entity);
+            }
+            else
+            {
+                Add(entity!);
+            }
+
             return entity;
+        }
+
+        /// <summary>
+        ///     Adds the entities created with an alternate key that are not tracked yet.
+        /// </summary>
+        private void AddPendingEntities()
+        {
+            foreach (var entity in pendingAdds.Where(x => Entry(x).State == Microsoft.EntityFrameworkCore.EntityState.Detached))
+            {
+                Add(entity);
+            }
+
+            pendingAdds.Clear();
         }
 
         /// <summary>
@@ -218,6 +246,8 @@ namespace Evvovio.Data.EntityFrameworkCore
         /// <returns>The number of entities changed.</returns>
         public override int SaveChanges()
         {
+            AddPendingEntities();
+
             // Detect changes.
             ChangeTracker.DetectChanges();
 
@@ -282,6 +312,8 @@ namespace Evvovio.Data.EntityFrameworkCore
         /// <returns>Task containing the number of entities changed.</returns>
         public override async Task<int> SaveChangesAsync(CancellationToken cancellationToken = default)
         {
+            AddPendingEntities();
+
             // Detect changes.
             ChangeTracker.DetectChanges();
 
