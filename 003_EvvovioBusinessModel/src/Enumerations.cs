@@ -326,6 +326,11 @@ namespace Evvovio.BusinessModel
 		ZahlungSchuldner = 256,
 
 		/// <summary>
+		/// Zahlung schuldner (name used by the polling dispatcher)
+		/// </summary>
+		Zahlung = ZahlungSchuldner,
+
+		/// <summary>
 		/// weberv hin
 		/// </summary>
 		WebErvHin = WebErv | 512,
@@ -409,7 +414,17 @@ namespace Evvovio.BusinessModel
 		/// <summary>
 		/// Noch nicht gespeichert
 		/// </summary>
-		BeforeSave = 16
+		BeforeSave = 16,
+
+		/// <summary>
+		/// Neu hinzugekommen (name used by the polling dispatcher)
+		/// </summary>
+		Insert = New,
+
+		/// <summary>
+		/// bestehende Werte geändert (name used by the polling dispatcher)
+		/// </summary>
+		Update = Change
 	}
 
 	/// <summary>
