@@ -14,5 +14,13 @@ namespace SeldaRen.Authorization
         {
             services.AddSingleton<IServerClaimGenerator, TNrClaimProducer>();
         }
+
+        /// <summary>
+        /// Access tokens must carry the claims produced by the server (the terminal number).
+        /// </summary>
+        public static void AddRequiredClaims(this IServiceCollection services)
+        {
+            services.AddSingleton<IRequiredClaim, TNrRequiredClaim>();
+        }
     }
 }

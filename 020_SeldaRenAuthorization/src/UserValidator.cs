@@ -25,10 +25,10 @@ namespace SeldaRen.Authorization
         {
             ArgumentGuard.ThrowIfNullOrEmpty(user, nameof(user));
 
-            var claims = new List<Claim>
+            var claims = new List<System.Security.Claims.Claim>
             {
-                new Claim(ClaimTypes.Name, user.ToUpperInvariant()),
-                new Claim("sub", user.ToUpperInvariant())
+                new System.Security.Claims.Claim(ClaimTypes.Name, user.ToUpperInvariant()),
+                new System.Security.Claims.Claim("sub", user.ToUpperInvariant())
             };
 
             // Debug-Output

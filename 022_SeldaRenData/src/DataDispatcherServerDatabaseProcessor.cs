@@ -4,7 +4,6 @@ using Evvovio.Data;
 using Evvovio.Data.Remote;
 using Evvovio.Data.Remote.AspNetCore;
 using Evvovio.Data.Remote.AspNetCore.SignalR;
-using SeldaRen.Model.Entities;
 using Microsoft.Extensions.DependencyInjection;
 using System;
 using System.Collections.Generic;

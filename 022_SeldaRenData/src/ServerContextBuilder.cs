@@ -9,7 +9,6 @@ using Evvovio.Data.EntityFrameworkCore;
 using Evvovio.Data.Remote.Json;
 using Evvovio.Data.TypeMapping;
 using Evvovio.Legacy;
-using Evvovio.Legacy.EncryptedStrings;
 using Evvovio.Legacy.Extensions;
 using Evvovio.Legacy.Settings;
 using Evvovio.PlugIns;

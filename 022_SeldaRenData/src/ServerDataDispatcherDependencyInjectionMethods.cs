@@ -6,7 +6,6 @@ using Evvovio.Core.Logging;
 using Evvovio.Data;
 using Evvovio.Data.Remote.AspNetCore;
 using Evvovio.Metadata;
-using SeldaRen.Model.Entities;
 using Microsoft.AspNetCore.Builder;
 using Microsoft.Extensions.Configuration;
 using Microsoft.Extensions.DependencyInjection;

@@ -235,6 +235,9 @@ namespace SeldaRen
             Log.Debug("Add Authentication and Authorization");
             services.AddEvvovioAuthentication(Configuration);
 
+            Log.Debug("Add license services");
+            services.AddLicenseServices();
+
             Log.Debug("Add services from PlugIns");
             // Plug-in services come after core services so TryAdd registrations in core keep
             // precedence only where plug-ins use TryAdd too.
@@ -268,14 +271,15 @@ namespace SeldaRen
             WebApplication app)
         {
             ArgumentGuard.ThrowIfNull(app, nameof(app));
+            // The external models must be added before the first ITypeMapping builds the model.
+            app.Services.UseDms();
+            app.Services.UseLicenseDbModels();
+
             Log.Debug("Add metadata types.");
             IMetadataService metadataService = app.Services.GetRequiredService<IMetadataService>();
             ITypeMapping mapping = app.Services.GetRequiredService<ITypeMapping>();
             // Only mapped types marked with TypeMetadataAttribute are registered as metadata.
             metadataService.AddTypes(mapping.Types.Where(x => x.HasAttribute<Metadata.Attributes.TypeMetadataAttribute>()));
-
-            app.Services.UseDms();
-            app.Services.UseLicenseDbModels();
 
             app.UseRequestLocalization();
             app.UseHsts();
@@ -302,6 +306,7 @@ namespace SeldaRen
             // Sits between authentication and authorization to reshape unauthorized responses.
             app.UseMiddleware<ChangeUnauthorizedResponseMiddleware>();
             app.UseAuthorization();
+            app.UseLicenseServices();
 
             UseEventBus(app);
             EnsureServerAddressFeatureContainsAddress(app);

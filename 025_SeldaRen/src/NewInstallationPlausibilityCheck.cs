@@ -2,9 +2,9 @@ namespace SeldaRen
 {
   using System.Linq;
   using BusinessModel;
-  using Data;
-  using Data.Extensions;
-  using License;
+  using Evvovio.Data;
+  using Evvovio.Data.Extensions;
+  using Evvovio.License;
 
   public class NewInstallationPlausibilityCheck : INewInstallationPlausibilityCheck
   {

@@ -20,6 +20,8 @@ using Evvovio.Data;
 
 namespace SeldaRen.Authorization.Services
 {
+    using Claim = System.Security.Claims.Claim;
+
     public sealed class PersistentTokenService : TokenServiceBase
     {
         private static readonly ILogger Log = Serilog.Log.Logger.ForCurrentClass();

@@ -53,7 +53,7 @@ public class ModificationInfoSaveHandler : EvvovioEventBusHandler<BeforeSaveEven
 
 	private static void SetCreationInfo(IEnumerable<IBearbeitungsInfo> bearbeitungsInfos, string userId)
 	{
-		using var logscope = Log.LogScope(bearbeitungsInfos.Count(), userId);
+		using var logscope = Log.LogScope(nameof(SetCreationInfo), bearbeitungsInfos.Count(), userId);
 
 		// Values that are already set are kept, so an import can carry over its original creator
 		// and creation time.
@@ -70,7 +70,7 @@ public class ModificationInfoSaveHandler : EvvovioEventBusHandler<BeforeSaveEven
 
 	private static void SetModificationInfo(IEnumerable<IBearbeitungsInfo> bearbeitungsInfos, string userId)
 	{
-		using var logscope = Log.LogScope(bearbeitungsInfos.Count(), userId);
+		using var logscope = Log.LogScope(nameof(SetModificationInfo), bearbeitungsInfos.Count(), userId);
 
 		// Unlike creation info, modification info is always overwritten with the current user and
 		// local time.

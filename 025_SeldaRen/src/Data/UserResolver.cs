@@ -15,7 +15,7 @@ namespace SeldaRen.Data
 
   public class UserResolver : IUserResolver
   {
-    private static readonly ILocalizationService Localizer = Localization.Localizer.Instance;
+    private static readonly ILocalizationService Localizer = SeldaRen.Localization.Localizer.Instance;
     private readonly IDataContextFactory<IEvvovioContext> dataContextFactory;
 
     public UserResolver(IDataContextFactory<IEvvovioContext> dataContextFactory)

@@ -34,7 +34,7 @@ namespace SeldaRen.Extensions
 
             // Client ids, secret and issuer are read once here; later configuration changes do not
             // reach the token endpoint.
-            var clientIds = configuration.GetValue<string[]>(ServerConfiguration.ClientId);
+            var clientIds = configuration.GetSubSection(ServerConfiguration.ClientId).Get<string[]>();
             var clientSecret = configuration.GetValue<string>(ServerConfiguration.ClientSecret);
             var jwtIssuer = configuration.GetValue<string>(ServerConfiguration.JwtIssuer);
             // Signing keys are tied to the issuer and stored through the table context, so all
