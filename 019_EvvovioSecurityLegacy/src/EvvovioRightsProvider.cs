@@ -3,7 +3,6 @@ using Evvovio.BusinessModel;
 using Evvovio.Core;
 using Evvovio.Core.Extensions;
 using Evvovio.Core.Logging;
-using Evvovio.Core.ObjectModel;
 using Evvovio.Data;
 using Evvovio.Security.Model;
 
