@@ -54,9 +54,9 @@ public static class SplashscreenService
                 splashScreen = new SplashWindow { Text = splashScreenText, ShowActivated = false };
                 splashScreen.Show();
 
-                // Blocks this thread until CloseSplashScreen signals the event.
-                cancelSplashScreen.WaitOne();
-                splashScreen.Close();
+                // The dispatcher runs while the window is shown, so it is drawn; CloseSplashScreen
+                // signals the event and the window is closed on this thread.
+                ThreadPool.RegisterWaitForSingleObject(cancelSplashScreen, (_, _) => splashScreen.Dispatcher.InvokeAsync(splashScreen.Close), null, Timeout.Infinite, true);
 
                 Dispatcher.Run();
             });

@@ -73,7 +73,7 @@ public class ControlStateBindingService
     /// Binds a <see cref="ControlStates" /> object to a view lookin for controls and setting up bindings.
     /// The <see cref="ControlStates" /> need to be named with the default or the specifed binding name.
     /// </summary>
-    public void BindControlStates(DependencyObject view, ControlStates controlStates, string bindingName = nameof(ViewModels.ViewModel.SelectedObject))
+    public void BindControlStates(DependencyObject view, ControlStates controlStates, string bindingName = nameof(ViewModels.EditableViewModel<object>.SelectedObject))
     {
         view.ThrowIfNull(nameof(view));
         controlStates.ThrowIfNull(nameof(controlStates));

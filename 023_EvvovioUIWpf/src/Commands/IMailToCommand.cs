@@ -1,0 +1,8 @@
+using System.Windows.Input;
+
+namespace Evvovio.UI.Wpf.Commands
+{
+	public interface IMailToCommand : ICommand
+	{
+	}
+}

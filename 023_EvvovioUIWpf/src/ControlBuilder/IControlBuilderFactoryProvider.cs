@@ -1,0 +1,7 @@
+namespace Evvovio.UI.Wpf.ControlBuilder
+{
+	public interface IControlBuilderFactoryProvider
+	{
+		IControlBuilderFactory ControlBuilderFactory { get; }
+	}
+}

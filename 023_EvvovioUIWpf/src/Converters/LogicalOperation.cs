@@ -1,0 +1,7 @@
+namespace Evvovio.UI.Wpf.Converters;
+
+public enum LogicalOperation
+{
+    And,
+    Or
+}

@@ -1,0 +1,8 @@
+using System.Windows.Media;
+
+namespace Evvovio.UI.Wpf.Services;
+
+public interface IIconService
+{
+    ImageSource? GetFileIcon(string pathToFile);
+}
