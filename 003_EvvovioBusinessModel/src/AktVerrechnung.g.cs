@@ -1,5 +1,4 @@
 using Evvovio.BusinessModel;
-using Evvovio.CodeGeneration.Attributes;
 using Evvovio.License;
 using Evvovio.Metadata.Attributes;
 using Evvovio.Validation;

@@ -1,4 +1,3 @@
-using Evvovio.BusinessModel.RuleEngine;
 using Evvovio.Metadata.Attributes;
 
 namespace Evvovio.BusinessModel;

@@ -1,4 +1,3 @@
-using Evvovio.BusinessModel.RuleEngine.Enums;
 using Evvovio.Metadata.Attributes;
 using Evvovio.Security;
 

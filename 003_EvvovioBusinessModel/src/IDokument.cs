@@ -1,8 +1,6 @@
 using System;
 using System.Collections.Generic;
 
-using Evvovio.Interop;
-using Evvovio.BusinessModel.RuleEngine;
 using Evvovio.Metadata.Attributes;
 using Evvovio.Security;
 

@@ -1,6 +1,5 @@
 using System;
 
-using Evvovio.BusinessModel.RuleEngine;
 using Evvovio.Metadata.Attributes;
 using Evvovio.Validation;
 

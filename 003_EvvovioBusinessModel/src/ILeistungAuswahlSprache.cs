@@ -3,7 +3,6 @@ using Evvovio.Metadata.Attributes;
 using Evvovio.Security;
 using Evvovio.Security.Model;
 using Evvovio.Validation;
-using Evvovio.Validation.Localization;
 using Evvovio.Core;
 
 namespace Evvovio.BusinessModel

@@ -2,7 +2,6 @@ using System;
 using System.Linq.Expressions;
 using Evvovio.Metadata.Attributes;
 using Evvovio.Validation;
-using Evvovio.Validation.Localization;
 using Evvovio.Core;
 
 namespace Evvovio.BusinessModel

@@ -1,7 +1,6 @@
 using System;
 using Evvovio.Metadata.Attributes;
 using Evvovio.Validation;
-using Evvovio.Validation.Localization;
 using Evvovio.Core;
 
 namespace Evvovio.BusinessModel

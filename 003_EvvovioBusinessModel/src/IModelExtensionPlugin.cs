@@ -1,4 +1,3 @@
-using Evvovio.Data.Model;
 using Evvovio.CodeGeneration;
 using Evvovio.PlugIns;
 using Evvovio.Core;

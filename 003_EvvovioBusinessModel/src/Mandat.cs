@@ -1,5 +1,4 @@
 using Evvovio.Metadata.Attributes;
-using Evvovio.Security.Attributes;
 
 namespace Evvovio.BusinessModel
 {
@@ -482,6 +481,10 @@ namespace Evvovio.BusinessModel
 		bool? IstNebenintervenient { get; set; }
 	}
 
+	// Stale copies of IAktFreiesFeld, IAktFelder, IAktZusatz, IAktFreieKennzeichen and IAktVerrechnung: the
+	// callers use AktFreiesFeld.generated.cs, AktFelder.generated.cs, IAktZusatz.cs, AktFreieKennzeichen.generated.cs
+	// and AktVerrechnung.g.cs, so these stay out of the build.
+	/*
 	/// <summary>
 	/// Freies Feld für einen Akt
 	/// </summary>
@@ -676,6 +679,7 @@ namespace Evvovio.BusinessModel
 		[MemberMetadata("Abweichende BMGG in EUR")]
 		decimal? AbweichendeBmggTgSz { get; set; }
 	}
+	*/
 
 	/// <summary>
 	/// Metadatenobjekt für entsprechende Schnittstelle

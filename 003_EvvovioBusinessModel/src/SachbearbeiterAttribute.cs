@@ -8,7 +8,7 @@ namespace Evvovio.BusinessModel;
 public sealed class SachbearbeiterAttribute : ReferencesAttribute
 {
     public SachbearbeiterAttribute()
-        : base(typeof(ISachbearbeiter), nameof(IKürzel.Kürzel))
+        : base(typeof(ISachbearbeiter), nameof(ISachbearbeiter.Kürzel))
     {
     }
 }

@@ -652,10 +652,10 @@ namespace Evvovio.CodeGeneration.Remote
                             IdentifierName("WriteNumber")))
                     .WithArgumentList(
                         ArgumentList(
-                            SeparatedList<ArgumentSyntax>(
+                            SeparatedList<ArgumentSyntax>(new SyntaxNodeOrToken[] {
                                 SyntaxFactory.Argument(IdentifierName("JsonId")),
                                 Token(SyntaxKind.CommaToken),
-                                SyntaxFactory.Argument(IdentifierName("id")))))),
+                                SyntaxFactory.Argument(IdentifierName("id")) })))),
                 ExpressionStatement(
                     InvocationExpression(
                         MemberAccessExpression(
@@ -664,10 +664,10 @@ namespace Evvovio.CodeGeneration.Remote
                             IdentifierName("WriteString")))
                     .WithArgumentList(
                         ArgumentList(
-                            SeparatedList<ArgumentSyntax>(
+                            SeparatedList<ArgumentSyntax>(new SyntaxNodeOrToken[] {
                                 SyntaxFactory.Argument(IdentifierName("JsonType")),
                                 Token(SyntaxKind.CommaToken),
-                                SyntaxFactory.Argument(LiteralExpression(SyntaxKind.StringLiteralExpression, Literal(type.Name))))))));
+                                SyntaxFactory.Argument(LiteralExpression(SyntaxKind.StringLiteralExpression, Literal(type.Name))) })))));
 
             // Subtype cases come before the null case. Order does not matter between them, because
             // a type pattern never matches null.

@@ -4,7 +4,6 @@ using Evvovio.Core;
 using Evvovio.Data;
 using Evvovio.Metadata.Extensions;
 using Evvovio.Validation;
-using Evvovio.Validation.MessageProvider;
 using Microsoft.Extensions.DependencyInjection.Extensions;
 using Microsoft.Extensions.DependencyInjection;
 using Evvovio.Data.TypeMapping;
@@ -14,10 +13,6 @@ using Evvovio.Legacy.Extensions;
 using Evvovio.Legacy.Settings;
 using Evvovio.License;
 using Evvovio.Metadata;
-using Evvovio.Metadata.Extensions.Language;
-using Evvovio.PlugIns.Cloud;
-using Evvovio.PlugIns.Cloud.Services;
-using Evvovio.PlugIns.Extractions;
 using Evvovio.Security;
 using System.Diagnostics.CodeAnalysis;
 

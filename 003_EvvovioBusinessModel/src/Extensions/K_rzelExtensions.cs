@@ -1,5 +1,4 @@
 using Evvovio.Core;
-using Evvovio.BusinessModel.Base;
 
 namespace Evvovio.BusinessModel.Extensions
 {

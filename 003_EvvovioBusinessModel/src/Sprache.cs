@@ -1,0 +1,9 @@
+namespace Evvovio.BusinessModel
+{
+    /// <summary>
+    /// Sprache, als Zahl gespeichert.
+    /// </summary>
+    public enum Sprache
+    {
+    }
+}
