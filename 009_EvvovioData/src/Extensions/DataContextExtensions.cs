@@ -99,11 +99,13 @@ namespace Evvovio.Data.Extensions
         /// Disables the tracking and lazy loading.
         /// </summary>
         /// <param name="dataContext">The datacontext.</param>
-        public static void DisableTrackingAndLazyLoading(this IDataContext dataContext)
+        /// <returns>The same datacontext, so the call can be chained.</returns>
+        public static T DisableTrackingAndLazyLoading<T>(this T dataContext) where T : IDataContext
         {
             ArgumentGuard.ThrowIfNull(dataContext, nameof(dataContext));
             dataContext.ChangeTracker.TrackEntities = false;
             dataContext.ChangeTracker.IsLazyLoadingEnabled = false;
+            return dataContext;
         }
         /// <summary>
         /// Loads an entity with the given type and id.
