@@ -14,7 +14,7 @@ namespace Evvovio.Data.Remote.Tests;
 /// </summary>
 public class RemoteRoundTripTests
 {
-    private static readonly TestItem A = new() { Id = 1, Name = "a", Nummer = 3 };
+    private static readonly TestItem A = new() { Id = 1, Name = "a", Nummer = 3, Datum = new DateTime(2024, 5, 1) };
     private static readonly TestItem B = new() { Id = 2, Name = "b", Nummer = 1, Parent = A };
     private static readonly TestItem C = new() { Id = 3, Name = "c", Nummer = 2, Parent = A };
 
@@ -43,6 +43,7 @@ public class RemoteRoundTripTests
             { "Select", q => q.Select(x => new { x.Name, Doppelt = x.Nummer * 2 }).ToList().Select(x => x.Name + x.Doppelt).ToList(), new List<string> { "a6", "b2", "c4" } },
             { "Any", q => q.Any(x => x.Name.StartsWith("c")), true },
             { "Count", q => q.Count(x => x.Nummer != 1), 2 },
+            { "Max of a date", q => q.Max(x => x.Datum), new DateTime(2024, 5, 1) },
             { "Constant of a mapped entity", q => q.Where(x => x.Parent == parent).Select(x => x.Name).ToList(), new List<string> { "b", "c" } },
         };
     }

@@ -14,6 +14,8 @@ public interface ITestItem
 
     int Nummer { get; set; }
 
+    DateTime Datum { get; set; }
+
     ITestItem Parent { get; set; }
 
     ICollection<ITestItem> Kinder { get; }
@@ -27,6 +29,7 @@ public class TestItem : ITestItem, INotifyPropertyChanged
     private int id;
     private string name;
     private int nummer;
+    private DateTime datum;
     private ITestItem parent;
     private readonly ObservableCollection<ITestItem> kinder = new();
 
@@ -37,6 +40,8 @@ public class TestItem : ITestItem, INotifyPropertyChanged
     public string Name { get => name; set => Set(ref name, value); }
 
     public int Nummer { get => nummer; set => Set(ref nummer, value); }
+
+    public DateTime Datum { get => datum; set => Set(ref datum, value); }
 
     public ITestItem Parent { get => parent; set => Set(ref parent, value); }
 

@@ -181,11 +181,16 @@ public abstract class JsonSerializerBase : IJsonSerializer
         ArgumentGuard.ThrowIfNull(type);
 
         // Optimization path for build in types
-        if (BuildInDeserializers.ContainsKey(type))
+        if (BuildInDeserializers.TryGetValue(type, out ReadAction? buildInDeserializer))
         {
-            // Built-in scalar types take a fast path straight through System.Text.Json, without
-            // any of the "$Id"/"$Type" handling.
-            return System.Text.Json.JsonSerializer.Deserialize(stream, type);
+            // Built-in scalar types take a fast path without any of the "$Id"/"$Type" handling.
+            // They are read by the same readers that read them as properties, because they are
+            // written in the same form (dates and time spans as ticks).
+            using MemoryStream valueStream = new();
+            stream.CopyTo(valueStream);
+            Utf8JsonReader valueReader = new(valueStream.ToArray());
+            valueReader.Read();
+            return valueReader.TokenType == JsonTokenType.Null ? null : buildInDeserializer(ref valueReader);
         }
 
         // Handle Entity types
