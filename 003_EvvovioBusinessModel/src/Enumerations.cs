@@ -331,6 +331,16 @@ namespace Evvovio.BusinessModel
 		Zahlung = ZahlungSchuldner,
 
 		/// <summary>
+		/// Akt (name used by SeldaRen.Data)
+		/// </summary>
+		Akte = Akt,
+
+		/// <summary>
+		/// Dokument (name used by SeldaRen.Data)
+		/// </summary>
+		Schriftstueck = Dokument,
+
+		/// <summary>
 		/// weberv hin
 		/// </summary>
 		WebErvHin = WebErv | 512,
@@ -424,7 +434,37 @@ namespace Evvovio.BusinessModel
 		/// <summary>
 		/// bestehende Werte geändert (name used by the polling dispatcher)
 		/// </summary>
-		Update = Change
+		Update = Change,
+
+		/// <summary>
+		/// Neu hinzugekommen (name used by SeldaRen.Data)
+		/// </summary>
+		Create = New,
+
+		/// <summary>
+		/// bestehende Werte geändert (name used by SeldaRen.Data)
+		/// </summary>
+		Modify = Change,
+
+		/// <summary>
+		/// gelöscht (name used by SeldaRen.Data)
+		/// </summary>
+		Deleted = Delete,
+
+		/// <summary>
+		/// Neu hinzugekommen (name used by the history)
+		/// </summary>
+		ItemCreated = New,
+
+		/// <summary>
+		/// bestehende Werte geändert (name used by the history)
+		/// </summary>
+		ItemModified = Change,
+
+		/// <summary>
+		/// gelöscht (name used by the history)
+		/// </summary>
+		ItemDeleted = Delete
 	}
 
 	/// <summary>
