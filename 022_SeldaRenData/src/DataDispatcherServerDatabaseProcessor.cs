@@ -3,7 +3,6 @@ using Evvovio.Core;
 using Evvovio.Data;
 using Evvovio.Data.Remote;
 using Evvovio.Data.Remote.AspNetCore;
-using Evvovio.Data.Remote.AspNetCore.SignalR;
 using Microsoft.Extensions.DependencyInjection;
 using System;
 using System.Collections.Generic;

@@ -4,6 +4,7 @@ using Evvovio.CodeGeneration.Aspects;
 using Evvovio.CodeGeneration.EntityFrameworkCore;
 using Evvovio.CodeGeneration.Remote;
 using Evvovio.Core;
+using Evvovio.Core.Localization;
 using Evvovio.Data;
 using Evvovio.Data.EntityFrameworkCore;
 using Evvovio.Data.Remote.Json;
