@@ -75,7 +75,7 @@ internal abstract class BootstrapBase
         }
         catch (Newtonsoft.Json.JsonReaderException e)
         {
-            Log.Error("Das Healthcheck-Result konnte nicht gelesen werden.", e);
+            Log.Error(e, "Das Healthcheck-Result konnte nicht gelesen werden.");
             return string.Empty;
         }
     }
@@ -126,7 +126,7 @@ internal abstract class BootstrapBase
         }
         catch (Exception e)
         {
-            Log.Error($"Fehler beim Warten auf den Server. Url: '{baseUrl}'", e);
+            Log.Error(e, $"Fehler beim Warten auf den Server. Url: '{baseUrl}'");
             return string.Empty;
         }
     }

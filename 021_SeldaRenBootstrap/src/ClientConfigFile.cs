@@ -1,6 +1,5 @@
 using Serilog;
 using Newtonsoft.Json.Linq;
-using Evvovio.Common.Extensions;
 
 namespace SeldaRen.Bootstrap;
 /// <summary>
@@ -36,7 +35,7 @@ internal class ClientConfigFile
         }
         catch (Exception e)
         {
-            Log.Error($"Fehler beim Schreiben der Datei '{FilePath}' mit der Url '{url}'", e);
+            Log.Error(e, $"Fehler beim Schreiben der Datei '{FilePath}' mit der Url '{url}'");
             throw;
         }
     }
@@ -58,7 +57,7 @@ internal class ClientConfigFile
         }
         catch (Exception e)
         {
-            Log.Error($"Fehler beim Schreiben der Datei '{FilePath}' mit der Url '{url}'", e);
+            Log.Error(e, $"Fehler beim Schreiben der Datei '{FilePath}' mit der Url '{url}'");
             throw;
         }
     }

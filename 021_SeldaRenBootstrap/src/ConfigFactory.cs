@@ -1,4 +1,3 @@
-using Evvovio.Common.Extensions;
 using Serilog;
 using System.Diagnostics;
 

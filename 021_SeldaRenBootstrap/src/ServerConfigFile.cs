@@ -1,6 +1,5 @@
 using Serilog;
 using Newtonsoft.Json.Linq;
-using Evvovio.Common.Extensions;
 
 namespace SeldaRen.Bootstrap;
 
@@ -48,7 +47,7 @@ internal class ServerConfigFile
         }
         catch (Exception e)
         {
-            Log.Error($"Fehler beim Schreiben der Datei '{FilePath}' mit der Url '{url}'", e);
+            Log.Error(e, $"Fehler beim Schreiben der Datei '{FilePath}' mit der Url '{url}'");
             throw;
         }
     }
@@ -77,12 +76,12 @@ internal class ServerConfigFile
         }
         catch (Newtonsoft.Json.JsonReaderException e)
         {
-            Log.Error("Die URL konnte nicht aus der " + jsonFile + " gelesen werden.", e);
+            Log.Error(e, "Die URL konnte nicht aus der " + jsonFile + " gelesen werden.");
             return -1;
         }
         catch (UriFormatException e)
         {
-            Log.Error($"Die URL ist in einem ungültigen Format. url: '{url}'", e);
+            Log.Error(e, $"Die URL ist in einem ungültigen Format. url: '{url}'");
             return -1;
         }        
     }
