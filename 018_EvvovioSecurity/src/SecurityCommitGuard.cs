@@ -53,7 +53,7 @@ public class SecurityCommitGuard : ISecurityCommitGuard {
         // An owned item is checked as an add to its owner's collection, and only when the owner
         // already has an id.
         if(TryGetOwnerCollection(item, out var entry)) {
-            if(IdAccess.IsIdFilled(entry.Owner)) {
+            if(entry.Owner.TryGetId(out var ownerId) && ownerId.IsIdFilled()) {
                 CheckCollectionAdd(entry.Owner, entry.CollectionProperty);
             }
         } else if(item.GetOwnerProperty() is null) {
