@@ -208,7 +208,7 @@ namespace Evvovio.Data.Remote.AspNetCore
                 }
                 catch (DataSaveConcurrencyException ex)
                 {
-                    return BadRequest(new CommitResult { GeneralError = ex.JoinMessages(), IsConcurrencyError = true });
+                    return BadRequest(ex.JoinMessages(), true);
                 }
                 catch (Exception ex)
                 {

@@ -120,4 +120,17 @@ public class RemoteRoundTripTests
         var message = Assert.IsType<ValidationMessage>(Assert.Single(exception.ValidationErrors));
         Assert.Equal((ValidationLevel.Error, "Name fehlt", "Name"), (message.Level, message.Message, message.Member));
     }
+
+    [Fact]
+    public async Task A_concurrency_error_of_the_server_reaches_the_caller()
+    {
+        server.CommitStatus = HttpStatusCode.BadRequest;
+        server.CommitResult.GeneralError = "geändert";
+        server.CommitResult.IsConcurrencyError = true;
+        context.Add(new TestItem());
+
+        var exception = await Assert.ThrowsAsync<DataSaveConcurrencyException>(() => context.SaveChangesAsync());
+
+        Assert.Equal("geändert", exception.Message);
+    }
 }

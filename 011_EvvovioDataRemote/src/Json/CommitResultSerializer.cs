@@ -5,8 +5,8 @@ using System.Text.Json;
 namespace Evvovio.Data.Remote.Json;
 
 /// <summary>
-/// Writes GeneralError, then ValidationErrors, InsertedObjects and UpdatedObjects.
-/// IsConcurrencyError is not written, so it reads back as false.
+/// Writes GeneralError, IsConcurrencyError, then ValidationErrors, InsertedObjects and
+/// UpdatedObjects.
 /// </summary>
 public class CommitResultSerializer : JsonSerializationConverter<CommitResult>
 {
@@ -15,6 +15,7 @@ public class CommitResultSerializer : JsonSerializationConverter<CommitResult>
     private static readonly JsonEncodedText PropMember = JsonEncodedText.Encode("Member");
 
     private static readonly JsonEncodedText PropGeneralError = JsonEncodedText.Encode("GeneralError");
+    private static readonly JsonEncodedText PropIsConcurrencyError = JsonEncodedText.Encode("IsConcurrencyError");
     private static readonly JsonEncodedText PropValidationErrors = JsonEncodedText.Encode("ValidationErrors");
 
     private static readonly JsonEncodedText PropInsertedObjects = JsonEncodedText.Encode("InsertedObjects");
@@ -28,6 +29,7 @@ public class CommitResultSerializer : JsonSerializationConverter<CommitResult>
 
         // A null GeneralError is written as a JSON null.
         writer.WriteString(PropGeneralError, value.GeneralError);
+        writer.WriteBoolean(PropIsConcurrencyError, value.IsConcurrencyError);
 
         writer.WritePropertyName(PropValidationErrors);
         writer.WriteStartArray();
