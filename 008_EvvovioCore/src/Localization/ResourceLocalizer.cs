@@ -29,6 +29,16 @@ internal sealed class ResourceLocalizer : IStringLocalizer
 
     private string GetOrUpdateResource(string name)
     {
+        // One localizer is shared across threads through the cache, and a miss writes to the
+        // dictionary, so lookups run one at a time.
+        lock (content)
+        {
+            return GetOrUpdateResourceLocked(name);
+        }
+    }
+
+    private string GetOrUpdateResourceLocked(string name)
+    {
         // The "$key:" prefix marks a lookup by key only. It has 5 characters, so "$key:Save" looks
         // up "Save".
         bool startsWithKey = name?.StartsWith("$key:", StringComparison.Ordinal) == true;
@@ -63,8 +73,6 @@ internal sealed class ResourceLocalizer : IStringLocalizer
     // as part of the "Resources" collection, so the resource files can be updated.
     private void UpdateResources(string textToLocalize, string localizedText)
     {
-        // The dictionary is not thread-safe, but one localizer is shared across threads through
-        // the cache.
         content.Resources ??= new Dictionary<string, string>();
 
         if (!content.Resources.ContainsKey(textToLocalize))
