@@ -1,4 +1,5 @@
 using System;
+using System.Collections.Concurrent;
 using System.Collections.Generic;
 using System.Linq;
 using System.Reflection;
@@ -33,9 +34,10 @@ namespace Evvovio.Metadata
         private readonly ILocalizationServiceFactory? localizationServiceFactory;
 
         /// <summary>
-        /// <see cref="Dictionary{TKey,TValue}"/> with <see cref="TypeMetadata"/> by <see cref="System.Type"/>.
+        /// <see cref="ConcurrentDictionary{TKey,TValue}"/> with <see cref="TypeMetadata"/> by <see cref="System.Type"/>;
+        /// concurrent, since the server adds to it on request threads.
         /// </summary>
-        private readonly Dictionary<Type, TypeMetadata> typeCache = new Dictionary<Type, TypeMetadata>();
+        private readonly ConcurrentDictionary<Type, TypeMetadata> typeCache = new ConcurrentDictionary<Type, TypeMetadata>();
 
         /// <summary>
         /// Initializes a new instance of the <see cref="MetadataService"/> class.
@@ -510,8 +512,6 @@ namespace Evvovio.Metadata
         /// <param name="e">The event args <see cref="EventArgs"/>.</param>
         private void LocalizationService_CurrentCultureChanged(object? sender, EventArgs e)
         {
-            // The cache is enumerated without a lock, so a culture change during a scan may throw
-            // on a modified collection.
             foreach (var typeMetadata in this.typeCache.Values)
             {
                 typeMetadata.SetCulture(LocalizationService.CurrentCulture);
