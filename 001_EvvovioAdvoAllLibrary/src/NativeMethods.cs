@@ -7,10 +7,6 @@ namespace Evvovio.AdvoAll.Library
     [StandardModule]
     public sealed class NativeMethods
     {
-        /// <summary>
-        /// The kernel32 lookup is limited to System32.
-        /// </summary>
-        [DefaultDllImportSearchPaths(DllImportSearchPath.System32)]
         [DllImport("kernel32", CharSet = CharSet.Unicode, EntryPoint = "GetPrivateProfileString")]
         internal static extern int GetPrivateProfileString(string section, string key, string def, char[] retVal, int size, string filePath);
     }

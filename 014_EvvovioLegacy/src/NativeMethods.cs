@@ -49,28 +49,22 @@ namespace Evvovio.Legacy
             public string ProgressTitle;
         }
 
-        [DefaultDllImportSearchPaths(DllImportSearchPath.System32)]
         [DllImport("kernel32", CharSet = CharSet.Unicode, EntryPoint = "GetPrivateProfileString")]
         internal static extern int GetPrivateProfileString(string section, string key, string def, char[] retVal, int size, string filePath);
 
-        [DefaultDllImportSearchPaths(DllImportSearchPath.System32)]
         [DllImport("kernel32", CharSet = CharSet.Unicode, SetLastError = true)]
         internal static extern IntPtr CreateFileW(string fileName, uint desiredAccess, int shareMode, IntPtr securityAttributes, int creationDisposition, int flagsAndAttributes, IntPtr templateFile);
 
-        [DefaultDllImportSearchPaths(DllImportSearchPath.System32)]
         [DllImport("kernel32", SetLastError = true)]
         [return: MarshalAs(UnmanagedType.Bool)]
         internal static extern bool CloseHandle(IntPtr handle);
 
-        [DefaultDllImportSearchPaths(DllImportSearchPath.System32)]
         [DllImport("shell32", CharSet = CharSet.Unicode)]
         internal static extern int SHFileOperation(ref SHFILEOPSTRUCT fileOp);
 
-        [DefaultDllImportSearchPaths(DllImportSearchPath.System32)]
         [DllImport("shell32", CharSet = CharSet.Unicode)]
         internal static extern int GetCurrentProcessExplicitAppUserModelID([MarshalAs(UnmanagedType.LPWStr)] out string appId);
 
-        [DefaultDllImportSearchPaths(DllImportSearchPath.System32)]
         [DllImport("shell32", CharSet = CharSet.Unicode)]
         internal static extern int SetCurrentProcessExplicitAppUserModelID([MarshalAs(UnmanagedType.LPWStr)] string appId);
     }

@@ -141,6 +141,10 @@ namespace Evvovio.Legacy.Ipc
                     }
                 }
             }
+            catch (IOException) when (isDisposed)
+            {
+                // On Linux disposing the pipe breaks off the blocked read; the reader just ends.
+            }
             catch (Exception e)
             {
                 Log.Error(e, "Error IncomingMessageReader.");
