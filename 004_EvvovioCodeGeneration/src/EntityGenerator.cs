@@ -769,7 +769,8 @@ public class EntityGenerator
     {
         string entityType = modelDescription
             .GetTypeDescriptor(property.PropertyType).Name;
-        bool isNullableReferenceType = property.IsNullableReferenceType();
+        // Only a reference the model declares non-nullable is required; one without annotation may be null.
+        bool isNullableReferenceType = !property.IsNonNullableReferenceType();
         classDeclaration = AddProperty(classDeclaration,
             property.Name,
             isNullableReferenceType

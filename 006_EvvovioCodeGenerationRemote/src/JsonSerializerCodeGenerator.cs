@@ -481,9 +481,10 @@ namespace Evvovio.CodeGeneration.Remote
                             continue;
                         }
 
-                        // If the interface already declares the id member, it is serialized as a
-                        // normal property, so no second entry is synthesized.
-                        if (dateInterfaceProperties.ContainsKey(foreignKeyPropertyName))
+                        // If the interface, or another interface of the type visited before,
+                        // already declares the id member, it is serialized as a normal property, so
+                        // no second entry is synthesized.
+                        if (dateInterfaceProperties.ContainsKey(foreignKeyPropertyName) || properties.ContainsKey(foreignKeyPropertyName))
                         {
                             continue;
                         }
@@ -499,10 +500,11 @@ namespace Evvovio.CodeGeneration.Remote
                         // property, so every entity interface that reaches this point needs one.
                         var idPropertyType = IdAccess.GetIdProperty(property.PropertyType)!.PropertyType;
 
-                        // A reference that may be null gets a Nullable<> id. This means a missing
+                        // A reference that may be null (any not declared non-nullable, as in the
+                        // generated entity class) gets a Nullable<> id. This means a missing
                         // reference can be written and read back as a JSON null and not as a
                         // default id.
-                        if(property.IsNullableReferenceType())
+                        if(!property.IsNonNullableReferenceType())
                         {
                             idPropertyType = typeof(Nullable<>).MakeGenericType(idPropertyType);
                         }

@@ -17,6 +17,8 @@ namespace Evvovio.BusinessModel.Extensions
             modelDescriptionBuilder.Type<IAkt>().Property(x => x.Sachbearbeiter).ToColumn("SB");
 
             modelDescriptionBuilder.Type<IPerson>().ToTable("Namen").ToContext<IDatenContext>();
+            // Eine Person hat zwei Verweise auf IPersonBeteiligter; die Beteiligten gehören der Person (Owner).
+            modelDescriptionBuilder.Type<IPerson>().Property(x => x.Beteiligte).HasBackReference(x => x.Person);
 
             modelDescriptionBuilder.Type<ITermin>().ToTable("Termin").ToContext<IDatenContext>();
             modelDescriptionBuilder.Type<ITermin>().Property(x => x.AktId).ToColumn("ANr");
