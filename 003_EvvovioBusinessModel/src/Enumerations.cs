@@ -641,6 +641,31 @@ namespace Evvovio.BusinessModel
 		IManageDocument = 610,
 
 		/// <summary>
+		/// FileNet-CM3 (flaches DMS, Pfade "::AUT"); die Werte ab hier sind für die DMS-Erweiterungen in Evvovio.Dokumentverwaltung.Common vergeben
+		/// </summary>
+		FilenetCM3 = 700,
+
+		/// <summary>
+		/// FileNet-CM3-Eintrag
+		/// </summary>
+		FilenetCM3_FoldersAndFiles = 705,
+
+		/// <summary>
+		/// Expertenmaster (flaches DMS, Pfade "::HDM")
+		/// </summary>
+		Expertenmaster = 800,
+
+		/// <summary>
+		/// Expertenmaster-Eintrag
+		/// </summary>
+		Expertenmaster_FoldersAndFiles = 805,
+
+		/// <summary>
+		/// Eintrag unter dem Stammelement eines unbekannten DMS
+		/// </summary>
+		Unknown_FoldersAndFiles = 1,
+
+		/// <summary>
 		/// Extern
 		/// </summary>
 		[SuppressMessage(

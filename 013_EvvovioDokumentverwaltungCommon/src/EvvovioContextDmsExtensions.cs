@@ -204,7 +204,7 @@ public static class EvvovioContextDmsExtensions
 
         // Flat DMS types resolve the document id by a single whole-path lookup instead of walking
         // the tree.
-        if (rootDmsElement.Type.IsIn(DmsElementType.FilenetCM3, DmsElementType.DOMEA, DmsElementType.Expertenmaster, DmsElementType.Unknown))
+        if (rootDmsElement.Type.IsIn(DmsElementType.FilenetCM3, DmsElementType.DomeaRoot, DmsElementType.Expertenmaster, DmsElementType.Unknown))
         {
             return evvovioContext.LookUp(documentPath)?.DocumentId;
         }
@@ -255,7 +255,7 @@ public static class EvvovioContextDmsExtensions
 
         // Both branches throw through ThrowIfDmsElementIsNull when no element matches, so the id
         // is never set on a missing element.
-        if (rootDmsElement.Type.IsIn(DmsElementType.FilenetCM3, DmsElementType.DOMEA, DmsElementType.Expertenmaster, DmsElementType.Unknown))
+        if (rootDmsElement.Type.IsIn(DmsElementType.FilenetCM3, DmsElementType.DomeaRoot, DmsElementType.Expertenmaster, DmsElementType.Unknown))
         {
             var dmsElement = evvovioContext.LookUp(pathOfDocument);
             ThrowIfDmsElementIsNull(dmsElement, Localizer.Localize("DmsElement for {0} does not exist", pathOfDocument));
@@ -324,7 +324,7 @@ public static class EvvovioContextDmsExtensions
         // up as a single segment.
         string[] partialPath = root.Type switch
         {
-            DmsElementType.FilenetCM3 or DmsElementType.DOMEA or DmsElementType.Expertenmaster or DmsElementType.Unknown => new[] { path },
+            DmsElementType.FilenetCM3 or DmsElementType.DomeaRoot or DmsElementType.Expertenmaster or DmsElementType.Unknown => new[] { path },
             _ => path[root.LoadFullDMSElementPath().Length..].TrimStart('\\').Split("\\"),
         };
 
@@ -347,7 +347,7 @@ public static class EvvovioContextDmsExtensions
         switch (root.Type)
         {
             case DmsElementType.FilenetCM3:
-            case DmsElementType.DOMEA:
+            case DmsElementType.DomeaRoot:
             case DmsElementType.Expertenmaster:
             case DmsElementType.Unknown:
             {
@@ -383,19 +383,19 @@ public static class EvvovioContextDmsExtensions
                 // Set Pattern and get relative path first.
                 string pattern = string.Empty;
 
-                if (root.Type == DmsElementType.Sharepoint)
+                if (root.Type == DmsElementType.SharePointServer)
                 {
                     pattern = "::SP#";
 
                     // Find sharepoint subfolder which is directly under root and get its path.
-                    pathFromSharepointLibraryListToRoot ??= dmsElement.ChainTreeElements(x => x.Parent).First(e => e.Type == DmsElementType.Sharepoint_Library).LoadFullDMSElementPath();
+                    pathFromSharepointLibraryListToRoot ??= dmsElement.ChainTreeElements(x => x.Parent).First(e => e.Type == DmsElementType.SharePointLibraryList).LoadFullDMSElementPath();
                 }
-                else if (root.Type == DmsElementType.IManage)
+                else if (root.Type == DmsElementType.IManageRoot)
                 {
                     pattern = "::IM#";
 
                     // Find iManage root element and get its path.
-                    pathFromIManageRoot ??= dmsElement.ChainTreeElements(x => x.Parent).First(e => e.Type == DmsElementType.IManage).LoadFullDMSElementPath();
+                    pathFromIManageRoot ??= dmsElement.ChainTreeElements(x => x.Parent).First(e => e.Type == DmsElementType.IManageRoot).LoadFullDMSElementPath();
                 }
 
                 // The SharePoint library path, when found, replaces the root's PartialPath as the
@@ -418,7 +418,7 @@ public static class EvvovioContextDmsExtensions
         switch (root.Type)
         {
             case DmsElementType.FilenetCM3:
-            case DmsElementType.DOMEA:
+            case DmsElementType.DomeaRoot:
             case DmsElementType.Expertenmaster:
             case DmsElementType.Unknown:
                 // Flat DMS elements store the whole path, so renaming only replaces PartialPath
@@ -443,12 +443,12 @@ public static class EvvovioContextDmsExtensions
 
                 // The new type is derived from the current parent's type, so this has to run
                 // before Parent is reassigned below. Parent types outside these families throw.
-                var newType = dmsElement.Parent.Type.IsIn(DmsElementType.FileSystem, DmsElementType.FileSystem_Folder)
-                    ? isFile ? DmsElementType.FileSystem_File : DmsElementType.FileSystem_Folder
-                    : dmsElement.Parent.Type.IsIn(DmsElementType.Sharepoint_Library, DmsElementType.Sharepoint_Folder)
-                        ? isFile ? DmsElementType.Sharepoint_ListItem : DmsElementType.Sharepoint_Folder
-                        : dmsElement.Parent.Type.IsIn(DmsElementType.IManage, DmsElementType.IManage_Workspace)
-                            ? isFile ? DmsElementType.IManage_ListItem : DmsElementType.IManage_Workspace
+                var newType = dmsElement.Parent.Type.IsIn(DmsElementType.FileSystemRoot, DmsElementType.FileSystemFolder)
+                    ? isFile ? DmsElementType.FileSystemDocument : DmsElementType.FileSystemFolder
+                    : dmsElement.Parent.Type.IsIn(DmsElementType.SharePointLibraryList, DmsElementType.SharePointFolder)
+                        ? isFile ? DmsElementType.SharePointListItem : DmsElementType.SharePointFolder
+                        : dmsElement.Parent.Type.IsIn(DmsElementType.IManageRoot, DmsElementType.IManageFolder)
+                            ? isFile ? DmsElementType.IManageDocument : DmsElementType.IManageFolder
                             : throw new InvalidOperationException();
 
                 dmsElement.Type = newType;
@@ -476,8 +476,8 @@ public static class EvvovioContextDmsExtensions
 
     private static bool DmsSupportsFolder(this IEvvovioContext evvovioContext, string path) => evvovioContext.GetRootDmsElementForPath(path).Type switch
     {
-        DmsElementType.FileSystem or DmsElementType.Sharepoint or DmsElementType.Sharepoint_Library or DmsElementType.IManage => true,
-        DmsElementType.FilenetCM3 or DmsElementType.DOMEA or DmsElementType.Expertenmaster or DmsElementType.Unknown => false,
+        DmsElementType.FileSystemRoot or DmsElementType.SharePointServer or DmsElementType.SharePointLibraryList or DmsElementType.IManageRoot => true,
+        DmsElementType.FilenetCM3 or DmsElementType.DomeaRoot or DmsElementType.Expertenmaster or DmsElementType.Unknown => false,
         _ => throw new InvalidOperationException(Localizer.Localize("Unbekanntes DMS")),
     };
 
@@ -574,7 +574,7 @@ public static class EvvovioContextDmsExtensions
     private static DmsElementType GetChildTypeOfRoot(this DmsElementType rootType) => rootType switch
     {
         DmsElementType.FilenetCM3 => DmsElementType.FilenetCM3_FoldersAndFiles,
-        DmsElementType.DOMEA => DmsElementType.DOMEA_FoldersAndFiles,
+        DmsElementType.DomeaRoot => DmsElementType.DomeaItem,
         DmsElementType.Expertenmaster => DmsElementType.Expertenmaster_FoldersAndFiles,
         DmsElementType.Unknown => DmsElementType.Unknown_FoldersAndFiles,
         _ => throw new InvalidOperationException(Localizer.Localize("{0} has no single child item.", rootType))
@@ -586,31 +586,31 @@ public static class EvvovioContextDmsExtensions
     /// </summary>
     private static DmsElementType GetChildType(this DmsElementType parentType, string[] remainingPath) => parentType switch
     {
-        DmsElementType.FileSystem when remainingPath.Length > 1 => DmsElementType.FileSystem_Folder, // remainingPath.Count correponds with the missing levels to the remaining path.
-        DmsElementType.FileSystem when remainingPath.Length is 1 => DmsElementType.FileSystem_File,
+        DmsElementType.FileSystemRoot when remainingPath.Length > 1 => DmsElementType.FileSystemFolder, // remainingPath.Count correponds with the missing levels to the remaining path.
+        DmsElementType.FileSystemRoot when remainingPath.Length is 1 => DmsElementType.FileSystemDocument,
 
-        DmsElementType.FileSystem_Folder when remainingPath.Length > 1 => DmsElementType.FileSystem_Folder, // remainingPath.Count correponds with the missing levels to the remaining path.
-        DmsElementType.FileSystem_Folder when remainingPath.Length is 1 => DmsElementType.FileSystem_File,
+        DmsElementType.FileSystemFolder when remainingPath.Length > 1 => DmsElementType.FileSystemFolder, // remainingPath.Count correponds with the missing levels to the remaining path.
+        DmsElementType.FileSystemFolder when remainingPath.Length is 1 => DmsElementType.FileSystemDocument,
 
-        DmsElementType.Sharepoint_Library when remainingPath.Length > 1 => DmsElementType.Sharepoint_Folder, // remainingPath.Count correponds with the missing levels to the remaining path.
-        DmsElementType.Sharepoint_Library when remainingPath.Length is 1 => DmsElementType.Sharepoint_ListItem,
+        DmsElementType.SharePointLibraryList when remainingPath.Length > 1 => DmsElementType.SharePointFolder, // remainingPath.Count correponds with the missing levels to the remaining path.
+        DmsElementType.SharePointLibraryList when remainingPath.Length is 1 => DmsElementType.SharePointListItem,
 
-        DmsElementType.Sharepoint_Folder when remainingPath.Length > 1 => DmsElementType.Sharepoint_Folder,
-        DmsElementType.Sharepoint_Folder when remainingPath.Length is 1 => DmsElementType.Sharepoint_ListItem,
+        DmsElementType.SharePointFolder when remainingPath.Length > 1 => DmsElementType.SharePointFolder,
+        DmsElementType.SharePointFolder when remainingPath.Length is 1 => DmsElementType.SharePointListItem,
 
-        DmsElementType.IManage when remainingPath.Length > 1 => DmsElementType.IManage_Workspace, // remainingPath.Count correponds with the missing levels to the remaining path.
-        DmsElementType.IManage when remainingPath.Length is 1 => DmsElementType.IManage_ListItem,
-        DmsElementType.IManage_Workspace when remainingPath.Length > 1 => DmsElementType.IManage_Workspace,
-        DmsElementType.IManage_Workspace when remainingPath.Length is 1 => DmsElementType.IManage_ListItem,
+        DmsElementType.IManageRoot when remainingPath.Length > 1 => DmsElementType.IManageFolder, // remainingPath.Count correponds with the missing levels to the remaining path.
+        DmsElementType.IManageRoot when remainingPath.Length is 1 => DmsElementType.IManageDocument,
+        DmsElementType.IManageFolder when remainingPath.Length > 1 => DmsElementType.IManageFolder,
+        DmsElementType.IManageFolder when remainingPath.Length is 1 => DmsElementType.IManageDocument,
         _ => throw new InvalidOperationException(Localizer.Localize("Child Type cannot be figured out with given {0} and path {1}", parentType, remainingPath))
     };
 
     private static IQueryable<IDmsElement> GetAllRoots(this IEvvovioContext evvovioContext) => evvovioContext.DmsElemente.Where(dmsElement =>
-        dmsElement.Type == DmsElementType.FileSystem ||
-        dmsElement.Type == DmsElementType.Sharepoint_Library ||
-        dmsElement.Type == DmsElementType.IManage ||
+        dmsElement.Type == DmsElementType.FileSystemRoot ||
+        dmsElement.Type == DmsElementType.SharePointLibraryList ||
+        dmsElement.Type == DmsElementType.IManageRoot ||
         dmsElement.Type == DmsElementType.Expertenmaster ||
-        dmsElement.Type == DmsElementType.DOMEA ||
+        dmsElement.Type == DmsElementType.DomeaRoot ||
         dmsElement.Type == DmsElementType.FilenetCM3 ||
         dmsElement.Type == DmsElementType.Unknown);
 
@@ -639,7 +639,7 @@ public static class EvvovioContextDmsExtensions
         }
         else if (path is not null && path.StartsWith("::DOMEA:", StringComparison.OrdinalIgnoreCase))
         {
-            return factualroots.First(dmsElement => dmsElement.Type == DmsElementType.DOMEA);
+            return factualroots.First(dmsElement => dmsElement.Type == DmsElementType.DomeaRoot);
         }
         else if (path is not null && path.StartsWith("::HDM", StringComparison.OrdinalIgnoreCase))
         {

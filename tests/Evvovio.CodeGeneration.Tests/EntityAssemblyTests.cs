@@ -47,6 +47,21 @@ public class EntityAssemblyTests
     }
 
     [Fact]
+    public void TerminArtIsStoredAsItsCodeInTheTableTheFilterSqlReads()
+    {
+        using (var context = Model.EvvovioContextFactory.CreateContext())
+        {
+            context.Create<ITermin>().Art = TerminArt.Wiedervorlage;
+            context.SaveChanges();
+        }
+
+        using var readContext = Model.EvvovioContextFactory.CreateContext();
+        var termin = readContext.Termine.FromSqlRaw("SELECT * FROM Termin WHERE Art = 'W'").Single();
+
+        Assert.Equal(TerminArt.Wiedervorlage, termin.Art);
+    }
+
+    [Fact]
     public void GeneratedSerializerRoundTripsAnEntityGraph()
     {
         SaveAktWithKlient("Json");

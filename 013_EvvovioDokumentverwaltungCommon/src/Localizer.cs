@@ -1,0 +1,19 @@
+using System;
+using System.CodeDom.Compiler;
+using Evvovio.Core.Localization;
+
+namespace Evvovio.Dokumentverwaltung.Common
+{
+    [GeneratedCode("SampleCodeGenerator", "1.0.0.0")]
+    internal sealed class Localizer
+    {
+        public static ILocalizationService Instance => LazyLocalizer.Value;
+
+        private static readonly Lazy<ILocalizationService> LazyLocalizer =
+            new Lazy<ILocalizationService>(() => LocalizationService.ForAssemblyOf<Localizer>(), true);
+
+        private Localizer()
+        {
+        }
+    }
+}
