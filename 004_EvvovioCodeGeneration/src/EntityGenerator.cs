@@ -172,8 +172,9 @@ public class EntityGenerator
     }
 
     /// <summary>
-    ///     The cached file is named after the assemblies the generated code is made from: the model, the aspects,
-    ///     the code providers and this generator. Another build of any of them gives another file.
+    ///     The cached file is named after what the generated code is made from: the assemblies of the model, the
+    ///     aspects, the code providers and this generator, and the described types and properties. Another build of
+    ///     any of them or another model configuration gives another file.
     /// </summary>
     private string GetCachePath()
     {
@@ -181,7 +182,11 @@ public class EntityGenerator
             .Concat(Aspects.Select(x => x.GetType().Assembly)).Concat(Aspects.SelectMany(x => x.References))
             .Concat(CodeProviders.Select(x => x.GetType().Assembly)).Concat(CodeProviders.SelectMany(x => x.References).OfType<Assembly>())
             .Append(typeof(EntityGenerator).Assembly);
-        string key = string.Join(";", sources.Distinct().Select(x => x.FullName + "/" + x.ManifestModule.ModuleVersionId).Order());
+        IEnumerable<string> model = modelDescription.TypeDescriptors.Select(x => string.Join("|", x.Name, x.Kind, x.DatabaseName, x.ContextType, x.BaseType?.Name,
+            string.Join(",", x.DataInterfaces), string.Join(",", x.Indices.Select(i => $"{i.CustomName}:{i.IsUnique}:{string.Join("+", i.Properties)}")),
+            string.Join(",", x.PropertyDescriptors.Select(p => string.Join(":", string.Join(".", p.PropertyPath.Select(i => i.DeclaringType + "." + i.Name)), p.ColumnName,
+                p.ColumnType, p.BackReference?.Name, p.DefaultValue, p.DefaultValueSql, p.OnDelete, p.AlternateForeignKey, p.Conversion?.ToDatabase, p.Conversion?.FromDatabase)).Order())));
+        string key = string.Join(";", sources.Distinct().Select(x => x.FullName + "/" + x.ManifestModule.ModuleVersionId).Order().Concat(model));
         string hash = Convert.ToHexString(SHA256.HashData(Encoding.UTF8.GetBytes(AssemblyName + ";" + key)))[..16];
         return Path.Combine(CacheDirectory, $"{AssemblyName}.{hash}.dll");
     }
