@@ -1,6 +1,5 @@
 using Evvovio.BusinessModel.Serialization;
 using Evvovio.Core.Logging;
-using Evvovio.Security.Extensions;
 using Microsoft.AspNetCore.Builder;
 using Microsoft.Extensions.DependencyInjection;
 using Serilog;

@@ -75,6 +75,12 @@ public class StandInRelationalConnection : SqliteRelationalConnection
                 })
                 .ToList();
 
+            // SQL Server's default collation compares text case-insensitively.
+            foreach (var column in operations.OfType<CreateTableOperation>().SelectMany(t => t.Columns).Where(c => c.ClrType == typeof(string)))
+            {
+                column.Collation ??= "NOCASE";
+            }
+
             foreach (var migrationCommand in context.GetService<IMigrationsSqlGenerator>().Generate(operations, model))
             {
                 Execute(connection, migrationCommand.CommandText);

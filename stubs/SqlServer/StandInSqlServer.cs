@@ -3,7 +3,8 @@
 // database named in the connection string ("Database=...") is a SQLite file "<Database>.db" in the
 // folder named by the environment variable SQLSERVER_STANDIN_FOLDER (default: the folder
 // "SqlServerStandIn" in the working directory). The real server already holds the tables, so the
-// stand-in creates the tables of the context's model the first time a database is opened. The
+// stand-in creates the tables of the context's model the first time a database is opened (text
+// columns compare case-insensitively, as with SQL Server's default collation). The
 // SQL Server dialect that the project's given SQL uses is translated per command, at the
 // connection level (raw ADO.NET commands bypass EF interceptors): see SqlServerDialect.
 using System.Data.Common;

@@ -2,7 +2,8 @@ using System.Linq;
 using System.Threading.Tasks;
 
 using Microsoft.AspNetCore.Authorization;
-using Microsoft.AspNetCore.Mvc.Authorization;
+using Microsoft.AspNetCore.Authorization.Policy;
+using Microsoft.AspNetCore.Mvc;
 using Microsoft.AspNetCore.Mvc.Filters;
 using Microsoft.Extensions.DependencyInjection;
 
@@ -29,9 +30,19 @@ namespace SeldaRen.Authorization.Filter
                 return;
             }
 
-            var policyProvider = context.HttpContext.RequestServices.GetRequiredService<IAuthorizationPolicyProvider>();
-            var authorizationPolicy = await policyProvider.GetPolicyAsync(policy).ConfigureAwait(false);
-            await new AuthorizeFilter(authorizationPolicy).OnAuthorizationAsync(context).ConfigureAwait(false);
+            var services = context.HttpContext.RequestServices;
+            var authorizationPolicy = await services.GetRequiredService<IAuthorizationPolicyProvider>().GetPolicyAsync(policy).ConfigureAwait(false);
+            var policyEvaluator = services.GetRequiredService<IPolicyEvaluator>();
+            var authenticateResult = await policyEvaluator.AuthenticateAsync(authorizationPolicy, context.HttpContext).ConfigureAwait(false);
+            var authorizeResult = await policyEvaluator.AuthorizeAsync(authorizationPolicy, authenticateResult, context.HttpContext, context).ConfigureAwait(false);
+            if (authorizeResult.Challenged)
+            {
+                context.Result = new ChallengeResult(authorizationPolicy.AuthenticationSchemes.ToArray());
+            }
+            else if (authorizeResult.Forbidden)
+            {
+                context.Result = new ForbidResult(authorizationPolicy.AuthenticationSchemes.ToArray());
+            }
         }
     }
 }

@@ -10,6 +10,8 @@ namespace SeldaRen.License;
 [Entity]
 public interface ILicenseStoreEntry
 {
+    int Id { get; }
+
     /// <summary>
     /// Die Daten des Eintrags; die ersten Bytes geben die Art an.
     /// </summary>

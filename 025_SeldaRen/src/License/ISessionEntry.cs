@@ -11,6 +11,8 @@ namespace SeldaRen.License;
 [Entity]
 public interface ISessionEntry
 {
+    int Id { get; }
+
     /// <summary>
     /// Die Id der Sitzung ("LOCK" für die Sperrzeile).
     /// </summary>

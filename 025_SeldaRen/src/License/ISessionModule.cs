@@ -8,6 +8,8 @@ namespace SeldaRen.License;
 [Entity]
 public interface ISessionModule
 {
+    int Id { get; }
+
     /// <summary>
     /// Die Sitzung.
     /// </summary>

@@ -4,7 +4,6 @@ using Evvovio.CodeGeneration;
 using Evvovio.Legacy.Extensions;
 using Evvovio.License;
 using Evvovio.License.AspNetCore;
-using Evvovio.License.AspNetCore.Extensions;
 using SeldaRen.Authorization;
 
 namespace SeldaRen.License;
