@@ -48,12 +48,19 @@ namespace Evvovio.Data.Remote
         public void Load(object entity, [CallerMemberName] string navigationName = "")
         {
             var field = entity.GetType().GetFieldsIncludingBaseClasses(BindingFlags.Instance | BindingFlags.NonPublic).FirstOrDefault(x => x.Name == navigationName.ToCamelCase());
-            if (!this.changeTracker.IsLazyLoadingEnabled || field == null || field.GetValue(entity) != null || !IdAccess.TryGetId(entity, out var ownerId))
+            // An entity not yet saved has nothing on the server to load.
+            if (!this.changeTracker.IsLazyLoadingEnabled || field == null || field.GetValue(entity) != null || !IdAccess.TryGetId(entity, out var ownerId) || !ownerId.IsIdFilled())
             {
                 return;
             }
 
             var id = entity.GetType().GetFieldsIncludingBaseClasses(BindingFlags.Instance | BindingFlags.NonPublic).FirstOrDefault(x => x.Name == field.Name + IdAccess.IdName)?.GetValue(entity);
+            // A reference without a foreign id points to nothing.
+            if (id == null && this.changeTracker.ModelDescription.GetTypeKind(field.FieldType) != ModelTypeKind.Collection)
+            {
+                return;
+            }
+
             var propertyType = entity.GetType().GetProperty(navigationName)!.PropertyType;
             var task = (Task)LazyLoadMethod.MakeGenericMethod(propertyType).Invoke(this.remoteContext.CrudHandler, new[] { entity.GetType().Name, navigationName, ownerId, id });
             var value = task.AwaitAndGetResultIfAwaitable().GetAwaiter().GetResult();
