@@ -62,6 +62,21 @@ public class EntityAssemblyTests
     }
 
     [Fact]
+    public void ExtendingInterfaceIsStoredInTheTableOfTheExtendedType()
+    {
+        using (var context = Model.EvvovioContextFactory.CreateContext())
+        {
+            ((ILeistungErweiterungSonderprogramme)context.Create<ILeistung>()).Sachbearbeiter1 = "XY";
+            context.SaveChanges();
+        }
+
+        using var readContext = Model.EvvovioContextFactory.CreateContext();
+        var leistung = readContext.LeistungenInklusiveVorlagen.FromSqlRaw("SELECT * FROM Leistung WHERE SB = 'XY'").Single();
+
+        Assert.Equal("XY", ((ILeistungErweiterungSonderprogramme)leistung).Sachbearbeiter1);
+    }
+
+    [Fact]
     public void GeneratedSerializerRoundTripsAnEntityGraph()
     {
         SaveAktWithKlient("Json");
