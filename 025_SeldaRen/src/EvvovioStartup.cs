@@ -168,7 +168,8 @@ namespace SeldaRen
 
             // Add AspNetCore services
             Log.Debug("Add Global 404 page");
-            services.AddRazorPages();
+            // The pages of this part lie under src/Pages.
+            services.AddRazorPages(options => options.RootDirectory = "/src/Pages");
 
             Log.Debug("Add legacy services");
             services.AddLegacyServices();
