@@ -48,7 +48,9 @@ public sealed class ServerProcess : IAsyncLifetime
         {
             ArgumentList = { Metadata("Server"), $"-settings:{Folder}/SeldaRen.settings.json", $"-machinesettings:{Folder}/SeldaRen.machine.settings.json" },
             WorkingDirectory = Folder,
-            Environment = { ["SQLSERVER_STANDIN_FOLDER"] = Path.Combine(Folder, "databases") },
+            // Its own temp folder, so that servers of test projects running side by side do not write
+            // one generated-assembly cache file at the same time.
+            Environment = { ["SQLSERVER_STANDIN_FOLDER"] = Path.Combine(Folder, "databases"), ["TMPDIR"] = Folder },
             RedirectStandardOutput = true,
             RedirectStandardError = true,
         };
