@@ -12,7 +12,7 @@ namespace SeldaRen.Tests;
 /// The built server, started as local/start.sh starts it: on a free port of 127.0.0.1, with
 /// temporary copies of the local settings and its own database folder (SQL Server stand-in).
 /// </summary>
-public sealed class ServerProcess : IAsyncLifetime
+public class ServerProcess : IAsyncLifetime
 {
     public const string ClientId = "SeldaRen.Client";
     public const string ClientSecret = "local-client-secret";
@@ -22,6 +22,12 @@ public sealed class ServerProcess : IAsyncLifetime
     public string Folder { get; } = Directory.CreateTempSubdirectory("seldaren-").FullName;
 
     public HttpClient Client { get; private set; }
+
+    /// <summary>
+    /// Gets the minimum server version of the settings; above the server's version it starts in
+    /// maintenance mode.
+    /// </summary>
+    protected virtual string MinServerVersion => "0.0";
 
     public async Task InitializeAsync()
     {
@@ -40,7 +46,8 @@ public sealed class ServerProcess : IAsyncLifetime
             {
               "Kestrel": { "Endpoints": { "Http": { "Url": "{{url}}" } } },
               "LocalMode": { "IsLocalMode": true },
-              "EvvovioData": { "Ini": "{{Folder}}/Evvovio.ini", "FeaturesPath": "{{Folder}}/Features.xml" }
+              "EvvovioData": { "Ini": "{{Folder}}/Evvovio.ini", "FeaturesPath": "{{Folder}}/Features.xml" },
+              "Maintenance": { "MinServerVersion": "{{MinServerVersion}}" }
             }
             """);
 
@@ -75,6 +82,11 @@ public sealed class ServerProcess : IAsyncLifetime
             {
                 throw new InvalidOperationException($"The server did not start; see its log in {Folder}/logs.", e);
             }
+        }
+
+        if (MinServerVersion != "0.0")
+        {
+            return;
         }
 
         // The first use of the Tabellen database creates its tables; then the clerks are added.
