@@ -1,6 +1,7 @@
 using System.Diagnostics;
 using System.Net.Http.Headers;
 using System.Text;
+using System.Text.Json;
 using Microsoft.Data.Sqlite;
 using System.Net;
 using System.Net.Sockets;
@@ -29,6 +30,11 @@ public class ServerProcess : IAsyncLifetime
     /// </summary>
     protected virtual string MinServerVersion => "0.0";
 
+    /// <summary>
+    /// Gets whether the settings switch security (rights) on.
+    /// </summary>
+    protected virtual bool IsSecurityEnabled => false;
+
     public async Task InitializeAsync()
     {
         var local = Metadata("LocalSettings");
@@ -47,7 +53,8 @@ public class ServerProcess : IAsyncLifetime
               "Kestrel": { "Endpoints": { "Http": { "Url": "{{url}}" } } },
               "LocalMode": { "IsLocalMode": true },
               "EvvovioData": { "Ini": "{{Folder}}/Evvovio.ini", "FeaturesPath": "{{Folder}}/Features.xml" },
-              "Maintenance": { "MinServerVersion": "{{MinServerVersion}}" }
+              "Maintenance": { "MinServerVersion": "{{MinServerVersion}}" },
+              "Security": { "IsSecurityEnabled": {{IsSecurityEnabled.ToString().ToLowerInvariant()}} }
             }
             """);
 
@@ -112,6 +119,18 @@ public class ServerProcess : IAsyncLifetime
         }
 
         return Client.SendAsync(request);
+    }
+
+    /// <summary>
+    /// A client as the libraries use it: the server's address and the user's access token.
+    /// </summary>
+    public async Task<HttpClient> UserClient(string user)
+    {
+        using var response = await Send(HttpMethod.Post, "/connect/token", ("grant_type", "password"), ("username", user), ("password", ""));
+        var client = new HttpClient { BaseAddress = Client.BaseAddress };
+        client.DefaultRequestHeaders.Authorization = new AuthenticationHeaderValue("Bearer",
+            JsonDocument.Parse(await response.Content.ReadAsStringAsync()).RootElement.GetProperty("access_token").GetString());
+        return client;
     }
 
     public Task DisposeAsync()
