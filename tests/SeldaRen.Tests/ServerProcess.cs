@@ -73,7 +73,7 @@ public class ServerProcess : IAsyncLifetime
         process.BeginErrorReadLine();
 
         Client = new HttpClient { BaseAddress = new Uri(url) };
-        var deadline = DateTime.UtcNow.AddMinutes(3);
+        var deadline = DateTime.UtcNow.AddMinutes(5);
         while (true)
         {
             try
