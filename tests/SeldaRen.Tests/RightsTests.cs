@@ -86,12 +86,31 @@ public class RightsTests
         Assert.True(security.HasActionRight(12346, null));
     }
 
-    private sealed class TypeResolver : ITypeResolver, IOrganizationalUnitResolver
+    internal sealed class TypeResolver : ITypeResolver, IOrganizationalUnitResolver
     {
         public Type ResolveType(string typeName) => typeof(IAkt).Assembly.GetType("Evvovio.BusinessModel." + typeName);
 
         public Type ResolveType(object item) => item.GetType();
 
         public object GetOrganizationalUnitId(object item) => null;
+    }
+}
+
+[Collection("server")]
+public class SecurityOffTests
+{
+    private readonly ServerProcess server;
+
+    public SecurityOffTests(ServerProcess server) => this.server = server;
+
+    [Fact]
+    public async Task SecurityClientService_WithSecurityOff_GetsNoRights_AndAllowsEverything()
+    {
+        using var client = await server.UserClient("AB");
+        var resolver = new RightsTests.TypeResolver();
+        var security = new SecurityClientService(new HttpClientRightsProvider(client, typeof(Guid)), resolver, resolver);
+
+        Assert.True(security.HasActionRight(12345, null));
+        Assert.False(security.IsSecurityEnabled);
     }
 }

@@ -21,10 +21,11 @@ public class SecurityController : ControllerBase
     }
 
     /// <summary>
-    /// The raw rights of the calling user (none while security is off).
+    /// The raw rights of the calling user; while security is off none, written as JSON null (not
+    /// as an empty answer), which the client reads as security switched off.
     /// </summary>
     [HttpGet("userrights")]
-    public RightsSet GetUserRights() => securityService.GetRawRights(userResolver.GetUserId(User));
+    public JsonResult GetUserRights() => new(securityService.GetRawRights(userResolver.GetUserId(User)));
 
     /// <summary>
     /// Drops the cached rights of all users.
