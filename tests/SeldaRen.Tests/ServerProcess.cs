@@ -54,6 +54,7 @@ public class ServerProcess : IAsyncLifetime
               "LocalMode": { "IsLocalMode": true },
               "EvvovioData": { "Ini": "{{Folder}}/Evvovio.ini", "FeaturesPath": "{{Folder}}/Features.xml" },
               "Maintenance": { "MinServerVersion": "{{MinServerVersion}}" },
+              "DataDispatcher": { "ForwardDatabaseEntries": true, "DatabasePollingIntervalInSeconds": 1 },
               "Security": { "IsSecurityEnabled": {{IsSecurityEnabled.ToString().ToLowerInvariant()}} }
             }
             """);

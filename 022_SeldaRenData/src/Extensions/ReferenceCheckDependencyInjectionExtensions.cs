@@ -17,8 +17,9 @@ namespace SeldaRen.Data.Extensions
     public static class ReferenceCheckDependencyInjectionExtensions
     {
         /// <summary>
-        /// Registers the reference check, its field template provider and the controller assembly
-        /// that exposes it over HTTP.
+        /// Registers the reference check, its field template provider and the controller that
+        /// exposes it over HTTP. Only that controller is added, not its assembly, whose CRUD
+        /// controllers the CRUD plug-in turns on.
         /// </summary>
         public static void AddReferenceCheck(this IServiceCollection services)
         {
@@ -29,7 +30,7 @@ namespace SeldaRen.Data.Extensions
 
             services
                 .AddControllers()
-                .AddApplicationPart(typeof(ReferenceCheckController).Assembly);
+                .ConfigureApplicationPartManager(x => x.ApplicationParts.Add(new ControllerTypePart(typeof(ReferenceCheckController))));
         }
 
         /// <summary>
