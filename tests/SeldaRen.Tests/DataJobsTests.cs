@@ -1,3 +1,4 @@
+using System.Net;
 using System.Net.Http.Json;
 using System.Text.Json;
 using System.Threading.Channels;
@@ -137,5 +138,30 @@ public class DataJobsTests : IAsyncLifetime
         }
 
         return result.ToArray();
+    }
+}
+
+/// <summary>
+/// The server, started without the CRUD plug-in.
+/// </summary>
+public class ServerWithoutPlugInProcess : ServerProcess
+{
+    protected override bool IsCrudPlugInLoaded => false;
+}
+
+public class CrudPlugInTests : IClassFixture<ServerWithoutPlugInProcess>
+{
+    private readonly ServerProcess server;
+
+    public CrudPlugInTests(ServerWithoutPlugInProcess server) => this.server = server;
+
+    [Fact]
+    public async Task WithoutTheCrudPlugIn_TheCrudControllersAreNotReachable_TheReferenceCheckIs()
+    {
+        var http = await server.UserClient("AB");
+
+        Assert.Equal(HttpStatusCode.NotFound, (await http.GetAsync("crud/query/LazyLoad?ownerType=IAkt&path=Klient1&ownerId=1&id=1")).StatusCode);
+        Assert.Equal(HttpStatusCode.NotFound, (await http.GetAsync($"crud/DataDispatcher?timestamp={DateTime.UtcNow:O}")).StatusCode);
+        Assert.False(await http.GetFromJsonAsync<bool>("crud/ReferenceCheck/IsInUse?type=ISachbearbeiter&id=1"));
     }
 }

@@ -2,6 +2,7 @@ using System.Diagnostics;
 using System.Net.Http.Headers;
 using System.Text;
 using System.Text.Json;
+using System.Text.Json.Nodes;
 using Microsoft.Data.Sqlite;
 using System.Net;
 using System.Net.Sockets;
@@ -35,6 +36,11 @@ public class ServerProcess : IAsyncLifetime
     /// </summary>
     protected virtual bool IsSecurityEnabled => false;
 
+    /// <summary>
+    /// Gets whether the settings load the CRUD plug-in (their "PlugIns" section).
+    /// </summary>
+    protected virtual bool IsCrudPlugInLoaded => true;
+
     public async Task InitializeAsync()
     {
         var local = Metadata("LocalSettings");
@@ -42,6 +48,13 @@ public class ServerProcess : IAsyncLifetime
         {
             Directory.CreateDirectory(Path.GetDirectoryName(Path.Combine(Folder, file))!);
             File.Copy(Path.Combine(local, file), Path.Combine(Folder, file));
+        }
+
+        if (!IsCrudPlugInLoaded)
+        {
+            var settings = JsonNode.Parse(File.ReadAllText(Path.Combine(Folder, "SeldaRen.settings.json")))!.AsObject();
+            settings.Remove("PlugIns");
+            File.WriteAllText(Path.Combine(Folder, "SeldaRen.settings.json"), settings.ToJsonString());
         }
 
         var listener = new TcpListener(IPAddress.Loopback, 0);
