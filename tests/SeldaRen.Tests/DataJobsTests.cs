@@ -27,6 +27,7 @@ public class DataJobsTests : IAsyncLifetime
     public async Task InitializeAsync()
     {
         http = await server.UserClient("AB");
+        File.WriteAllText(Path.Combine(server.Folder, "Features.xml"), """<Features><Feature Kürzel="HistorieAkt" Datum="01.01.2026"/><Feature Kürzel="AktLeistungId" Datum="01.01.2026"/></Features>""");
         factory = new RemoteContextBuilder(http).DataContexts.DatenContextFactory;
     }
 
@@ -35,7 +36,6 @@ public class DataJobsTests : IAsyncLifetime
     [Fact]
     public async Task Akt_IsInsertedQueriedWithIncludeUpdatedWithModificationInfoAndHistoryAndDeleted()
     {
-        File.WriteAllText(Path.Combine(server.Folder, "Features.xml"), """<Features><Feature Kürzel="HistorieAkt" Datum="01.01.2026"/></Features>""");
         var (aktId, _) = await NewAkt();
 
         using (var context = factory.CreateContext())
@@ -57,6 +57,24 @@ public class DataJobsTests : IAsyncLifetime
         }
 
         Assert.Equal(new[] { "2/AB", "1/AB", "8/AB" }, Rows("SELECT Reason || '/' || Sachbearbeiter FROM History WHERE ItemId = $id ORDER BY Id", aktId));
+    }
+
+    [Fact]
+    public async Task Leistungen_AreNumberedPerAkt_AndFillTheLegacySachbearbeiterColumns()
+    {
+        var (aktId, _) = await NewAkt();
+        foreach (var kurz in new[] { "TB", "BR" })
+        {
+            using var context = factory.CreateContext();
+            var leistung = context.Create<ILeistung>();
+            (leistung.AktId, leistung.LeistungKurz) = (aktId, kurz);
+            var sachbearbeiter = context.Create<ILeistungSachbearbeiter>();
+            (sachbearbeiter.Index, sachbearbeiter.Sachbearbeiter) = (1, "AB");
+            leistung.Sachbearbeiter.Add(sachbearbeiter);
+            await context.SaveChangesAsync();
+        }
+
+        Assert.Equal(new[] { "1/TB/AB", "2/BR/AB" }, Rows("SELECT AktLeistungID || '/' || LeistungKurz || '/' || SB FROM Leistung WHERE ANr = $id ORDER BY Id", aktId));
     }
 
     [Fact]
