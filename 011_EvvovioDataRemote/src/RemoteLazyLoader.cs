@@ -2,6 +2,7 @@ namespace Evvovio.Data.Remote
 {
     using System;
     using System.Collections;
+    using System.Collections.Generic;
     using System.Collections.Specialized;
     using System.Linq;
     using System.Reflection;
@@ -34,6 +35,11 @@ namespace Evvovio.Data.Remote
         private readonly RemoteChangeTracker changeTracker;
 
         /// <summary>
+        /// The collections per entity that were loaded or found empty.
+        /// </summary>
+        private readonly ConditionalWeakTable<object, HashSet<string>> loadedCollections = new();
+
+        /// <summary>
         /// Initializes a new instance of the <see cref="RemoteLazyLoader" /> class.
         /// </summary>
         /// <param name="remoteContext">The remote context.</param>
@@ -48,8 +54,13 @@ namespace Evvovio.Data.Remote
         public void Load(object entity, [CallerMemberName] string navigationName = "")
         {
             var field = entity.GetType().GetFieldsIncludingBaseClasses(BindingFlags.Instance | BindingFlags.NonPublic).FirstOrDefault(x => x.Name == navigationName.ToCamelCase());
+            // A collection is never null (the server sends one it did not load as an empty list), so an
+            // empty one is loaded once.
+            var isUnloaded = field != null && (field.GetValue(entity) is ICollection collection
+                ? collection.Count == 0 && this.loadedCollections.GetOrCreateValue(entity).Add(navigationName)
+                : field.GetValue(entity) == null);
             // An entity not yet saved has nothing on the server to load.
-            if (!this.changeTracker.IsLazyLoadingEnabled || field == null || field.GetValue(entity) != null || !IdAccess.TryGetId(entity, out var ownerId) || !ownerId.IsIdFilled())
+            if (!this.changeTracker.IsLazyLoadingEnabled || !isUnloaded || !IdAccess.TryGetId(entity, out var ownerId) || !ownerId.IsIdFilled())
             {
                 return;
             }
@@ -71,14 +82,14 @@ namespace Evvovio.Data.Remote
 
             if (this.changeTracker.ModelDescription.GetTypeKind(field.FieldType) == ModelTypeKind.Collection)
             {
-                var collection = (IList)Activator.CreateInstance(field.FieldType.IsInterface ? value.GetType() : field.FieldType);
+                var loaded = (IList)Activator.CreateInstance(field.FieldType.IsInterface ? value.GetType() : field.FieldType);
                 foreach (var item in this.changeTracker.MaterializeEntities((IEnumerable)value))
                 {
-                    collection.Add(item);
+                    loaded.Add(item);
                 }
 
-                field.SetValue(entity, collection);
-                if (collection is INotifyCollectionChanged notifyCollectionChanged)
+                field.SetValue(entity, loaded);
+                if (loaded is INotifyCollectionChanged notifyCollectionChanged)
                 {
                     this.changeTracker.TrackList(notifyCollectionChanged, entity, navigationName);
                 }

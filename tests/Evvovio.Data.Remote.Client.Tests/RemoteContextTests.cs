@@ -30,6 +30,9 @@ public class RemoteContextTests : IClassFixture<ServerProcess>, IAsyncLifetime
         var akt = context.Create<IAkt>();
         (akt.AKurz, akt.Causa, akt.Klient1) = ("A" + Guid.NewGuid().ToString("N")[..8], "alt", context.Create<IPerson>());
         (akt.Klient1.NKurz, akt.Klient1.Name1) = ("K" + Guid.NewGuid().ToString("N")[..8], "Müller");
+        var beteiligter = context.Create<IAktBeteiligter>();
+        beteiligter.Person = akt.Klient1;
+        akt.Beteiligte.Add(beteiligter);
         await context.SaveChangesAsync();
         aktId = akt.Id;
     }
@@ -37,12 +40,13 @@ public class RemoteContextTests : IClassFixture<ServerProcess>, IAsyncLifetime
     public Task DisposeAsync() => Task.CompletedTask;
 
     [Fact]
-    public async Task Akt_IsQueried_LoadsItsKlientLazily_IsChangedSavedAndReadBack()
+    public async Task Akt_IsQueried_LoadsItsKlientAndBeteiligteLazily_IsChangedSavedAndReadBack()
     {
         using (var context = factory.CreateContext())
         {
             var akt = context.Akten.Single(x => x.Id == aktId);
             Assert.Equal("Müller", akt.Klient1.Name1);
+            Assert.Equal("Müller", Assert.Single(akt.Beteiligte).Person.Name1);
             akt.Causa = "neu";
             await context.SaveChangesAsync();
         }
@@ -68,7 +72,9 @@ public class RemoteContextTests : IClassFixture<ServerProcess>, IAsyncLifetime
         using var first = factory.CreateContext();
         using var second = factory.CreateContext();
         var akt = first.FindById<IAkt>(aktId);
-        second.Delete(second.FindById<IAkt>(aktId));
+        var deleted = second.FindById<IAkt>(aktId);
+        second.Delete(deleted.Beteiligte.Single());
+        second.Delete(deleted);
         await second.SaveChangesAsync();
 
         akt.Causa = "zu spät";
