@@ -3,6 +3,7 @@ using System.Collections.Generic;
 using System.Linq;
 
 using Evvovio.Core;
+using Evvovio.Core.Extensions;
 
 namespace Evvovio.CodeGeneration;
 
@@ -47,6 +48,17 @@ public class ModelDescription
             ? descriptor
             : throw new InvalidOperationException(Localizer.Instance.Localize("Type '{0}' is not part of the model.", dataInterface.FullName));
     }
+
+    /// <summary>
+    /// Gets the names of the navigation properties of an entity: the properties whose type is an entity or a
+    /// collection of entities.
+    /// </summary>
+    public ISet<string> GetNavigationNames(TypeDescriptor descriptor)
+        => descriptor.DataInterfaces.SelectMany(x => x.GetProperties())
+            .Where(x => EntityInterfaces.Contains(x.PropertyType)
+                || (x.PropertyType.IsGenericCollection() && EntityInterfaces.Contains(x.PropertyType.GetGenericArguments()[0])))
+            .Select(x => x.Name)
+            .ToHashSet();
 
     private IEnumerable<Type> InterfacesOf(TypeKind kind)
         => descriptorsByInterface.Where(x => x.Value.Kind == kind).Select(x => x.Key);

@@ -3,7 +3,6 @@ using System.Linq;
 using System.Reflection;
 
 using Evvovio.Core;
-using Evvovio.Core.Extensions;
 using Evvovio.Data.EntityFrameworkCore;
 
 using Microsoft.CodeAnalysis;
@@ -51,12 +50,7 @@ namespace Evvovio.CodeGeneration.EntityFrameworkCore
                     return classDeclaration;
                 }
 
-                // Navigations are the properties whose type is an entity or a collection of entities.
-                var navigationNames = descriptor.DataInterfaces.SelectMany(x => x.GetProperties())
-                    .Where(x => modelDescription.EntityInterfaces.Contains(x.PropertyType)
-                        || (x.PropertyType.IsGenericCollection() && modelDescription.EntityInterfaces.Contains(x.PropertyType.GetGenericArguments()[0])))
-                    .Select(x => x.Name)
-                    .ToHashSet();
+                var navigationNames = modelDescription.GetNavigationNames(descriptor);
 
                 var navigations = classDeclaration.Members.OfType<PropertyDeclarationSyntax>()
                     .Where(x => x.ExplicitInterfaceSpecifier == null && navigationNames.Contains(x.Identifier.Text))

@@ -1,5 +1,4 @@
 using Evvovio.Core;
-using Evvovio.Core.Extensions;
 using Evvovio.Data;
 using Evvovio.Data.Remote;
 using Microsoft.CodeAnalysis;
@@ -48,12 +47,7 @@ namespace Evvovio.CodeGeneration.Remote
                     return classDeclaration;
                 }
 
-                // Navigations are the properties whose type is an entity or a collection of entities.
-                var navigationNames = descriptor.DataInterfaces.SelectMany(x => x.GetProperties())
-                    .Where(x => modelDescription.EntityInterfaces.Contains(x.PropertyType)
-                        || (x.PropertyType.IsGenericCollection() && modelDescription.EntityInterfaces.Contains(x.PropertyType.GetGenericArguments()[0])))
-                    .Select(x => x.Name)
-                    .ToHashSet();
+                var navigationNames = modelDescription.GetNavigationNames(descriptor);
 
                 // if (this.lazyLoader != null) this.lazyLoader.Load(this);
                 var load = SyntaxFactory.ParseStatement("if (this.lazyLoader != null) this.lazyLoader.Load(this);");
