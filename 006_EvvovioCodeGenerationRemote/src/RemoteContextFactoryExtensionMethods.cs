@@ -121,13 +121,13 @@ namespace Evvovio.CodeGeneration.Remote
 
             foreach (var type in modelDescription.ComplexTypeInterfaces)
             {
-                remoteContextFactory.ModelDescription.RegisterType(type, ModelTypeKind.ComplexType);
+                remoteContextFactory.ModelDescription.RegisterType(type, ModelTypeKind.Complex);
             }
 
             foreach (var typeDescriptor in modelDescription.ComplexTypeDescriptors.OfContext(customContextType))
             {
                 var type = remoteContextFactory.TypeMapping.GetTypeByName(typeDescriptor.Name);
-                remoteContextFactory.ModelDescription.RegisterType(type, ModelTypeKind.ComplexType);
+                remoteContextFactory.ModelDescription.RegisterType(type, ModelTypeKind.Complex);
             }
 
             foreach (var type in modelDescription.EntityInterfaces)

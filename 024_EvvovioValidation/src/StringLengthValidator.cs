@@ -60,7 +60,7 @@ namespace Evvovio.Validation
     /// <summary>
     /// Gets event at least which should validator be used.
     /// </summary>
-    public ValidationEvent MinimumValidationEvent => ValidationEvent.PropertyChanged;
+    public ValidationEvent MinimumValidationEvent { get; }
 
     /// <summary>
     /// Initializes a new instance of the <see cref="StringLengthValidator"/> class.

@@ -93,7 +93,8 @@ public sealed class FileSignatureInfo
 
         if (!TryReadDigest(cms.ContentInfo.Content, out var algorithm, out var signedDigest))
         {
-            return new FileSignatureInfo(SignatureState.Invalid, SignatureStateReason.UnspecifiedError, certificate);
+            // A digest that can't be read can't vouch for the file's content.
+            return new FileSignatureInfo(SignatureState.Invalid, SignatureStateReason.FileSignatureCorrupted, certificate);
         }
 
         using var hash = IncrementalHash.CreateHash(algorithm);

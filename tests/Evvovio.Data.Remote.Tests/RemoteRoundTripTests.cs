@@ -53,7 +53,6 @@ public class RemoteRoundTripTests
     public void Query_shapes_come_back_from_the_server(string shape, Func<IQueryable<ITestItem>, object> query, object expected)
     {
         Assert.Equal(expected, query(context.Query<ITestItem>()));
-        Assert.NotNull(shape);
     }
 
     [Fact]

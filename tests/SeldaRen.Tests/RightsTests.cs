@@ -23,8 +23,8 @@ public class SecuredServerProcess : ServerProcess, IAsyncLifetime
     public new async Task InitializeAsync()
     {
         await base.InitializeAsync();
-        Execute("EvvovioTabellen", $"INSERT INTO Sachbearbeiter (SB, Name, TNr) VALUES ('CD', 'Carl Dorn', '3'); INSERT INTO SecRechteEntries (ACLID, ACRID, SB, Zulassen, Verweigern) VALUES ('{Area}', 7500, 'AB', 1, 0), (NULL, 12345, 'AB', 1, 0)");
-        Execute("EvvovioDaten", $"INSERT INTO Akten (Causa, ACLID) VALUES ('geheim', '{Area}')");
+        Execute("EvvovioTabellen", "INSERT INTO Sachbearbeiter (SB, Name, TNr) VALUES ('CD', 'Carl Dorn', '3'); INSERT INTO SecRechteEntries (ACLID, ACRID, SB, Zulassen, Verweigern) VALUES ($area, 7500, 'AB', 1, 0), (NULL, 12345, 'AB', 1, 0)");
+        Execute("EvvovioDaten", "INSERT INTO Akten (Causa, ACLID) VALUES ('geheim', $area)");
     }
 
     public void Execute(string database, string sql)
@@ -33,6 +33,7 @@ public class SecuredServerProcess : ServerProcess, IAsyncLifetime
         connection.Open();
         using var command = connection.CreateCommand();
         command.CommandText = sql;
+        command.Parameters.AddWithValue("$area", Area);
         command.ExecuteNonQuery();
     }
 }
