@@ -586,8 +586,15 @@ namespace Evvovio.AdvoAll.Library
             return false;
         }
 
-        [DllImport("Kernel32", SetLastError = false, ExactSpelling = false)]
+        /// <summary>
+        /// As in NativeMethods: with the stand-ins, kernel32 is the stand-in library next to the
+        /// program, not in System32; its name is lower case because file names here are
+        /// case-sensitive.
+        /// </summary>
+        [DllImport("kernel32", SetLastError = false, ExactSpelling = false)]
+#if !STANDINS
         [DefaultDllImportSearchPaths(DllImportSearchPath.System32)]
+#endif
         private static extern bool SetConsoleCtrlHandler(ConsoleEventHandler Handler, bool Add);
 
         #endregion

@@ -9,6 +9,9 @@
  * mark is read in the Windows code page 1252, as the legacy program writes it; UTF-8 and UTF-16LE
  * files with a byte order mark are read as such. A missing file or value gives the default.
  * The lists of sections or keys (section or key NULL) are not served: no caller asks for them.
+ *
+ * SetConsoleCtrlHandler keeps the list of handlers a program registers and removes; this machine
+ * has no Windows console, so no console event ever calls them.
  */
 #include <stdint.h>
 #include <stdio.h>
@@ -145,4 +148,26 @@ uint32_t GetPrivateProfileString(const wchar16 *section, const wchar16 *key, con
                                  wchar16 *ret, uint32_t size, const wchar16 *path)
 {
     return GetPrivateProfileStringW(section, key, def, ret, size, path);
+}
+
+#define MAX_CTRL_HANDLERS 64
+static void *ctrl_handlers[MAX_CTRL_HANDLERS];
+static int ctrl_handler_count;
+
+/* Adds or removes a handler as Windows does; removing one that is not registered fails. */
+int SetConsoleCtrlHandler(void *handler, int add)
+{
+    if (add) {
+        if (ctrl_handler_count == MAX_CTRL_HANDLERS) return 0;
+        ctrl_handlers[ctrl_handler_count++] = handler;
+        return 1;
+    }
+    for (int i = ctrl_handler_count - 1; i >= 0; i--) {
+        if (ctrl_handlers[i] == handler) {
+            for (; i < ctrl_handler_count - 1; i++) ctrl_handlers[i] = ctrl_handlers[i + 1];
+            ctrl_handler_count--;
+            return 1;
+        }
+    }
+    return 0;
 }

@@ -15,15 +15,13 @@ public class AdvoAllConnectorTests
         File.WriteAllText(ini, "[Benutzer Default]\r\n");
         var cfg = Path.Combine(bestand.AdvoAllDirectory, "AdvoAll.cfg");
         File.WriteAllText(cfg, $"<AdvoAll><Test><LocalConfigs><Pc Computer=\"{CEnvironment.MachineName}\" /></LocalConfigs></Test></AdvoAll>");
-        // Not disposed: like the start, the stop unhooks SystemEvents, which only Windows has.
         var connector = new CAdvoAllConnector();
         var signal = new TaskCompletionSource<EnCloseReason>();
         connector.CloseSignal += reason => signal.TrySetResult(reason);
 
-        // The start ends at SystemEvents, which only Windows has; by then the status is written
-        // and the polling runs.
-        Assert.Throws<PlatformNotSupportedException>(() => connector.Init("Test", ini));
-        Assert.Equal("1", File.ReadAllText(bestand.GetStatusFQPN("Test", "")));
+        connector.Init("Test", ini);
+        var status = bestand.GetStatusFQPN("Test", "");
+        Assert.Equal("1", File.ReadAllText(status));
 
         connector.WriteConfig("<Einstellung Wert=\"Grüße\" />");
         Assert.Contains("Grüße", File.ReadAllText(cfg, CodePagesEncodingProvider.Instance.GetEncoding(1252)));
@@ -31,5 +29,9 @@ public class AdvoAllConnectorTests
 
         File.AppendAllText(ini, "LockForUser=anna\r\n");
         Assert.Equal(EnCloseReason.SoftwareUpdate, await signal.Task.WaitAsync(TimeSpan.FromSeconds(10)));
+
+        // The stop removes the alive status.
+        connector.Dispose();
+        Assert.False(File.Exists(status));
     }
 }
