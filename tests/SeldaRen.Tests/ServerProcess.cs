@@ -41,6 +41,11 @@ public class ServerProcess : IAsyncLifetime
     /// </summary>
     protected virtual bool IsCrudPlugInLoaded => true;
 
+    /// <summary>
+    /// Gets environment variables the server process is started with beside its own.
+    /// </summary>
+    protected virtual IEnumerable<(string Name, string Value)> ServerEnvironment => [];
+
     public async Task InitializeAsync()
     {
         var local = Metadata("LocalSettings");
@@ -82,6 +87,11 @@ public class ServerProcess : IAsyncLifetime
             RedirectStandardOutput = true,
             RedirectStandardError = true,
         };
+        foreach (var (name, value) in ServerEnvironment)
+        {
+            process.StartInfo.Environment[name] = value;
+        }
+
         process.Start();
         process.BeginOutputReadLine();
         process.BeginErrorReadLine();
