@@ -141,9 +141,10 @@ namespace Evvovio.Legacy.Ipc
                     }
                 }
             }
-            catch (IOException) when (isDisposed)
+            catch (Exception e) when (isDisposed && e is IOException or ObjectDisposedException)
             {
-                // On Linux disposing the pipe breaks off the blocked read; the reader just ends.
+                // On Linux disposing the pipe breaks off the blocked read, or comes before the next
+                // one; the reader just ends.
             }
             catch (Exception e)
             {
