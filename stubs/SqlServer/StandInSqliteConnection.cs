@@ -20,6 +20,14 @@ public class StandInSqliteConnection : SqliteConnection
     public override void Open()
     {
         base.Open();
+        // SQL Server lets readers work beside a writer and waits for locks; SQLite does so in WAL
+        // mode with a busy timeout. Without them a save beside a query failed as "database is locked".
+        using (var pragma = base.CreateCommand())
+        {
+            pragma.CommandText = "PRAGMA busy_timeout = 30000; PRAGMA journal_mode = WAL;";
+            pragma.ExecuteNonQuery();
+        }
+
         SqlServerDialect.EnsureCatalog(this);
         Opened?.Invoke();
     }
