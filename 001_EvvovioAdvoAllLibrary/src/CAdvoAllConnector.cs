@@ -382,7 +382,6 @@ namespace Evvovio.AdvoAll.Library
                         // if not, search in common config for a host without user
                         if ((lConfig2.Attribute("User")?.Value ?? "") == "")
                         {
-                            _LocalConfigOverrideId = lConfig2.Attribute("Id")?.Value;
                             lEmptyHostConfig = lConfig2;
                         }
                     }
@@ -390,6 +389,8 @@ namespace Evvovio.AdvoAll.Library
 
                 // Use it when we found a host with empty user
                 lResult = lEmptyHostConfig;
+                if (lEmptyHostConfig is object)
+                    _LocalConfigOverrideId = lEmptyHostConfig.Attribute("Id")?.Value;
             }
             else
             {
@@ -630,6 +631,13 @@ namespace Evvovio.AdvoAll.Library
                 // every tick; test mode runs everything each tick.
                 if (_i >= 10 | _TestMode)
                 {
+                    if (_CommonActionFQPN is null)
+                    {
+                        _LastSettings = this.ReadConfig();
+                        _SpecificActionFQPN = _Bestand.GetActionFQPN(_ProgramName, this.LocalConfigOverrideId);
+                        _CommonActionFQPN = _Bestand.GetActionFQPN(_ProgramName, CEnvironment.MachineName, "", this.LocalConfigOverrideId);
+                    }
+
                     this.WriteAliveStatus(true);
                     if (!_AlreadyLocked)
                         _AlreadyLocked = CheckCloseAction();
