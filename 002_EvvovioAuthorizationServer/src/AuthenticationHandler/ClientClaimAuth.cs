@@ -29,7 +29,7 @@ namespace Evvovio.Authorization.Server.AuthenticationHandler
         protected override Func<Task<EvvovioAuthenticateResult>> Handle =>
             () => Task.Run(() =>
             {
-                var form = Request.Form;
+                var form = Request.HasFormContentType ? Request.Form : null;
 
                 // Read mandatory claims
                 foreach (var claimGenerator in claimGenerators.Claims)
@@ -46,7 +46,7 @@ namespace Evvovio.Authorization.Server.AuthenticationHandler
 
         private static bool TryGetValueFromFormOtherwiseHeader(HttpRequest request, string key, out string value)
         {
-            if (!request.Form.TryGetValue(key, out var claimType))
+            if (!request.HasFormContentType || !request.Form.TryGetValue(key, out var claimType))
             {
                 if (!request.Headers.TryGetValue(key, out var headerValue))
                 {
