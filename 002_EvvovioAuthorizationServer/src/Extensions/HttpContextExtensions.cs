@@ -28,7 +28,12 @@ namespace Evvovio.Authorization.Server.Extensions
             {
                 var base64 = base64Credentials.Substring("Basic ".Length).Trim();
                 var credentialString = Encoding.UTF8.GetString(Convert.FromBase64String(base64));
-                var credentials = credentialString.Split(':');
+                var credentials = credentialString.Split(':', 2);
+                if (credentials.Length < 2)
+                {
+                    result = (string.Empty, string.Empty);
+                    return false;
+                }
                 var clientId = credentials[0];
                 var clientSecret = credentials[1];
                 result = (clientId, clientSecret);
