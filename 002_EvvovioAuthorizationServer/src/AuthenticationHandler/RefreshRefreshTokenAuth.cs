@@ -49,7 +49,8 @@ namespace Evvovio.Authorization.Server.AuthenticationHandler
 
                 var claims = revocation.Claims
                     .Where(c => !TokenOnlyClaims.Contains(c.Key))
-                    .Select(c => new System.Security.Claims.Claim(c.Key, c.Value?.ToString() ?? string.Empty));
+                    .SelectMany(c => (c.Value as string[] ?? new[] { c.Value?.ToString() ?? string.Empty })
+                        .Select(value => new System.Security.Claims.Claim(c.Key, value)));
 
                 var principal = new ClaimsPrincipal(new ClaimsIdentity(claims, "RefreshTokenAuth"));
                 return EvvovioAuthenticateResult.Success(new AuthenticationTicket(principal, "RefreshTokenAuth"));

@@ -62,9 +62,10 @@ internal sealed class InMemoryTokenService : TokenServiceBase
         }
 
         Log.Debug("Token successfully revoked.");
-        // ToDictionary throws if a claim type repeats in the stored token.
+        // A claim type that repeats in the stored token maps to an array of its values.
         var claims = new JwtSecurityTokenHandler()
-            .ReadJwtToken(key).Claims.ToDictionary(c => c.Type, c => (object)c.Value);
+            .ReadJwtToken(key).Claims.GroupBy(c => c.Type)
+            .ToDictionary(g => g.Key, g => g.Count() == 1 ? (object)g.First().Value : g.Select(c => c.Value).ToArray());
 
         return Task.FromResult(new TokenRevocationResult(true, claims));
     }
