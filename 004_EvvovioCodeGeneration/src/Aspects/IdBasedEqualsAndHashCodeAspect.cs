@@ -38,8 +38,8 @@ public class IdBasedEqualsAndHashCodeAspect : IAspect
     {
         private readonly ModelDescription modelDescription;
         /// <summary>
-        /// Set while the properties are visited and never reset, so once any class has an Id, every
-        /// class visited after it by the same rewriter also gets the overrides.
+        /// Set while the properties of the class currently being visited are visited; it is reset
+        /// for each class and restored afterwards for an enclosing class.
         /// </summary>
         private bool hasIdProperty;
 
@@ -60,9 +60,13 @@ public class IdBasedEqualsAndHashCodeAspect : IAspect
 
             // The children must be visited first, because that is what sets hasIdProperty for this
             // class.
+            bool outerHasIdProperty = hasIdProperty;
+            hasIdProperty = false;
             classDeclaration = (ClassDeclarationSyntax)base.VisitClassDeclaration(classDeclaration)!;
+            bool classHasIdProperty = hasIdProperty;
+            hasIdProperty = outerHasIdProperty;
 
-            if (hasIdProperty)
+            if (classHasIdProperty)
             {
                 // AddMembers does not check for existing overrides, so a class that already
                 // declares Equals or GetHashCode ends up with a duplicate.
