@@ -516,7 +516,9 @@ public class EntityGenerator
             // The cast narrows "i + offset" to the type of the element's Index property; without
             // it an offset sum is an int and cannot be assigned to a short Index.
             if (property.PropertyType.TryGetEnumerableItemType(out Type? propertyType) &&
-                propertyType.GetProperty("Index")!.PropertyType == typeof(short))
+                (propertyType.GetProperty("Index") ??
+                 propertyType.GetInterfaces().Select(x => x.GetProperty("Index")).FirstOrDefault(x => x != null))!
+                .PropertyType == typeof(short))
             {
                 predefinedType = SyntaxKind.ShortKeyword;
             }
