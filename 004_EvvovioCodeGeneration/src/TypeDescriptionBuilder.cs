@@ -46,8 +46,8 @@ public class TypeDescriptionBuilder<T> : TypeDescriptionBuilder
     #region fields
 
     /// <summary>
-    /// The dictionary uses reference equality on the key sequences; the same path built twice
-    /// yields two lists and so two separate builders.
+    /// The dictionary uses reference equality on the key sequences, so lookups first find an
+    /// existing key with the same path to reuse its builder.
     /// </summary>
     private readonly Dictionary<IEnumerable<PropertyInfo>, PropertyDescriptionBuilder> propertyDescriptors = new();
 
@@ -198,7 +198,8 @@ public class TypeDescriptionBuilder<T> : TypeDescriptionBuilder
         }
 
         // The cast holds only while each path is configured with one TProperty.
-        return (PropertyDescriptionBuilder<TProperty, T>)this.propertyDescriptors.GetOrAddValue(propertyPath, () => new PropertyDescriptionBuilder<TProperty, T>(propertyPath));
+        var existingKey = this.propertyDescriptors.Keys.FirstOrDefault(x => x.SequenceEqual(propertyPath));
+        return (PropertyDescriptionBuilder<TProperty, T>)this.propertyDescriptors.GetOrAddValue(existingKey ?? propertyPath, () => new PropertyDescriptionBuilder<TProperty, T>(propertyPath));
     }
 
     private void AddUniqueIndices()
