@@ -27,10 +27,10 @@ public class ConcurrentRingBuffer<T> : IEnumerable<T>, IDisposable
     private bool disposed;
 
     /// <summary>
-    /// The value starts at -1, so the first Add is stamped 0 after the increment. Clear resets it
+    /// The value starts at 0, so the first Add is stamped 1 after the increment. Clear resets it
     /// to 0, so the first stamp after a clear is 1.
     /// </summary>
-    private long counterForSorting = -1;
+    private long counterForSorting = 0;
     private (long counter, T value)[] ringBuffer;
 
     /// <summary>
