@@ -13,7 +13,7 @@ namespace Evvovio.Core.ComponentModel;
 [BasedOn(typeof(string))]
 public sealed class Iban
 {
-    private static readonly Regex IbanRegex = new Regex("^[A-Z]{2}[0-9]{10,32}$", RegexOptions.Compiled);
+    private static readonly Regex IbanRegex = new Regex("^[A-Z]{2}[0-9]{2}[A-Z0-9]{8,30}$", RegexOptions.Compiled);
 
     private readonly string iban;
 
