@@ -53,12 +53,12 @@ namespace Evvovio.Core.Configuration
             }
 
             // Without a default value the setting is required, unless T is a Nullable<> type. A
-            // missing reference-type value throws.
+            // missing value throws.
             if (attribute.DefaultValue == null)
             {
                 var value = section.GetValue<T>(elements.Last());
 
-                if (value == null && !(typeof(T).IsGenericType && typeof(T).GetGenericTypeDefinition() == typeof(Nullable<>)))
+                if ((value == null || !section.GetSection(elements.Last()).Exists()) && !(typeof(T).IsGenericType && typeof(T).GetGenericTypeDefinition() == typeof(Nullable<>)))
                     throw new ConfigurationException(Localizer.Localize("Required configuration value '{0}' not found.", attribute.Path));
 
                 return value;

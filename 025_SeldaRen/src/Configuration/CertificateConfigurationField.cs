@@ -1,4 +1,5 @@
 using Evvovio.Core.Configuration;
+using System.Security.Cryptography.X509Certificates;
 
 namespace SeldaRen.Configuration
 {
@@ -16,7 +17,7 @@ namespace SeldaRen.Configuration
         Store,
 
         /// <summary>Ort des Zertifikatspeichers; fehlt er, werden CurrentUser und LocalMachine durchsucht.</summary>
-        [Configuration("Certificate\\Location")]
+        [Configuration("Certificate\\Location", DefaultValue = default(StoreLocation))]
         Location,
     }
 }
