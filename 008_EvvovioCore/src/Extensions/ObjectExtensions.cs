@@ -56,8 +56,8 @@ namespace Evvovio.Core.Extensions
                 if (toAwaitType.IsGenericType && toAwaitType.GetGenericTypeDefinition() == typeof(ValueTask<>))
                 {
                     // AsTask is called once and the ValueTask is awaited only through that task,
-                    // because a ValueTask must not be consumed twice. Result is then read from the
-                    // original boxed copy.
+                    // because a ValueTask must not be consumed twice. Result is then read from that
+                    // task.
                     var awaitProperty = toAwaitType.GetMethod(nameof(ValueTask<object>.AsTask))!.Invoke(toAwait, default) as Task;
                     if (awaitProperty is null)
                     {
@@ -66,8 +66,8 @@ namespace Evvovio.Core.Extensions
 
                     await awaitProperty.ConfigureAwait(false);
 
-                    var valueProperty = toAwaitType.GetProperty(nameof(ValueTask<object>.Result), BindingFlags.Instance | BindingFlags.Public);
-                    return valueProperty!.GetValue(toAwait);
+                    var valueProperty = typeof(Task<>).MakeGenericType(toAwaitType.GetGenericArguments()[0]).GetProperty(nameof(Task<object>.Result), BindingFlags.Instance | BindingFlags.Public);
+                    return valueProperty!.GetValue(awaitProperty);
                 }
             }
 
