@@ -9,6 +9,8 @@ internal sealed class ResourceLocalizer : IStringLocalizer
 
     private ResourceContent content;
 
+    private readonly object resourcesLock = new();
+
     public ResourceLocalizer(Assembly assembly, CultureInfo currentCulture)
     {
         this.currentCulture = currentCulture;
@@ -29,40 +31,33 @@ internal sealed class ResourceLocalizer : IStringLocalizer
 
     private string GetOrUpdateResource(string name)
     {
-        // One localizer is shared across threads through the cache, and a miss writes to the
-        // dictionary, so lookups run one at a time.
-        lock (content)
-        {
-            return GetOrUpdateResourceLocked(name);
-        }
-    }
-
-    private string GetOrUpdateResourceLocked(string name)
-    {
         // The "$key:" prefix marks a lookup by key only. It has 5 characters, so "$key:Save" looks
         // up "Save".
         bool startsWithKey = name?.StartsWith("$key:", StringComparison.Ordinal) == true;
         string text = startsWithKey ? name[5..] : name;
 
-        if (content.Resources != null && content.Resources.TryGetValue(text, out string value))
+        lock (resourcesLock)
         {
-            // A found text is returned as stored. Word overrides were already applied when the
-            // files were merged.
-            text = value;
-        }
-        else if (!startsWithKey)
-        {
-            // If the key is not supplied, fallback to the override merge dictionary
-            string overriddenWords = OverrideMergeReader.OverrideWords(text, content.Words);
-            // Caches the result so the next lookup of the same text skips the regex.
-            UpdateResources(text, overriddenWords);
+            if (content.Resources != null && content.Resources.TryGetValue(text, out string value))
+            {
+                // A found text is returned as stored. Word overrides were already applied when the
+                // files were merged.
+                text = value;
+            }
+            else if (!startsWithKey)
+            {
+                // If the key is not supplied, fallback to the override merge dictionary
+                string overriddenWords = OverrideMergeReader.OverrideWords(text, content.Words);
+                // Caches the result so the next lookup of the same text skips the regex.
+                UpdateResources(text, overriddenWords);
 
-            text = overriddenWords;
-        }
-        else
-        {
-            // If its not found and starts with a $key, fallback to empty string
-            text = string.Empty;
+                text = overriddenWords;
+            }
+            else
+            {
+                // If its not found and starts with a $key, fallback to empty string
+                text = string.Empty;
+            }
         }
 
         return text;
