@@ -34,9 +34,11 @@ namespace Evvovio.Core.Logging
                 resolvedPath = resolvedPath.Replace("$sb$", sbPath!, System.StringComparison.OrdinalIgnoreCase);
             }
 
-            // Each doubled backslash is collapsed to one, which also shortens a leading UNC
-            // "\\server".
-            resolvedPath = resolvedPath.Replace("\\\\", "\\", System.StringComparison.OrdinalIgnoreCase);
+            // Each doubled backslash is collapsed to one, except a leading UNC "\\server" prefix,
+            // which is kept.
+            resolvedPath = resolvedPath.StartsWith("\\\\", System.StringComparison.Ordinal)
+                ? "\\" + resolvedPath.Substring(1).Replace("\\\\", "\\", System.StringComparison.OrdinalIgnoreCase)
+                : resolvedPath.Replace("\\\\", "\\", System.StringComparison.OrdinalIgnoreCase);
 
             return resolvedPath;
         }
