@@ -8,12 +8,20 @@ public class RecurringTaskTests
     private static readonly TimeSpan Timeout = TimeSpan.FromSeconds(10);
 
     [Fact]
-    public async Task TaskFiresRepeatedlyUntilRemoved()
+    public async Task TaskFiresRepeatedly_AlsoAfterAFailedRun_UntilRemoved()
     {
         using var service = new RecurringTaskService();
         var runs = 0;
         var twice = new TaskCompletionSource();
-        var task = new RecurringTask(() => { if (Interlocked.Increment(ref runs) == 2) twice.TrySetResult(); }, new IntervalRecurrence(TimeSpan.FromMilliseconds(20)));
+        // The first run fails; the task runs again all the same.
+        var task = new RecurringTask(
+            () =>
+            {
+                var run = Interlocked.Increment(ref runs);
+                if (run == 1) throw new InvalidOperationException("first run fails");
+                if (run == 2) twice.TrySetResult();
+            },
+            new IntervalRecurrence(TimeSpan.FromMilliseconds(20)));
 
         service.AddTask(task);
         await twice.Task.WaitAsync(Timeout);

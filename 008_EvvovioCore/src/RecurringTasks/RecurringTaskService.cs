@@ -73,11 +73,18 @@ namespace Evvovio.Core.RecurringTasks
             // Hook up the Elapsed event for the timer. 
             timer.Elapsed += (s, e) =>
             {
-                // An exception from Execute skips RestartTimer, which stops this task from running
+                // An exception from Execute is logged and does not stop this task from running
                 // again.
                 if (!MaintenanceMode)
                 {
-                    task.Execute();
+                    try
+                    {
+                        task.Execute();
+                    }
+                    catch (Exception ex)
+                    {
+                        Log.Error(ex, $"'{task.Tag}' execution failed.");
+                    }
                 }
                 else
                 {
