@@ -294,52 +294,63 @@ namespace Evvovio.Data
 
                     TypeCache? cache;
 
-                    if (this.dispatcherEvent != null)
+                    try
                     {
-                        if (!this.cachedEntities.TryGetValue(this.dispatcherEvent.ItemType, out cache))
+                        if (this.dispatcherEvent != null)
                         {
-                            // Falls back to the first cached interface of the item type, matching
-                            // the entries that CacheTypeInternal made for interfaces.
-                            foreach (Type itf in this.dispatcherEvent.ItemType.GetInterfaces())
+                            if (!this.cachedEntities.TryGetValue(this.dispatcherEvent.ItemType, out cache))
                             {
-                                if (this.cachedEntities.TryGetValue(itf, out cache))
+                                // Falls back to the first cached interface of the item type, matching
+                                // the entries that CacheTypeInternal made for interfaces.
+                                foreach (Type itf in this.dispatcherEvent.ItemType.GetInterfaces())
                                 {
-                                    break;
+                                    if (this.cachedEntities.TryGetValue(itf, out cache))
+                                    {
+                                        break;
+                                    }
                                 }
                             }
-                        }
 
-                        if (cache == null)
-                        {
-                            // This is a cached dispatcher therefore such notification should not come.
-                            throw new InvalidOperationException(Localizer.Localize("An entity has been reported to the EntityCache whose type is not cached."));
-                        }
+                            if (cache == null)
+                            {
+                                // This is a cached dispatcher therefore such notification should not come.
+                                throw new InvalidOperationException(Localizer.Localize("An entity has been reported to the EntityCache whose type is not cached."));
+                            }
 
-                        switch (this.dispatcherEvent.DataEvent)
-                        {
-                            case DataEvent.ItemCreated:
-                            case DataEvent.ItemModified:
-                                object? entity;
-                                using (var context = this.dataContextFactory.CreateContext())
-                                {
-                                    entity = context.LoadWithOwnedObjects(this.dispatcherEvent.ItemId!, this.dispatcherEvent.ItemType);
-
-                                    if (entity == null)
+                            switch (this.dispatcherEvent.DataEvent)
+                            {
+                                case DataEvent.ItemCreated:
+                                case DataEvent.ItemModified:
+                                    object? entity;
+                                    using (var context = this.dataContextFactory.CreateContext())
                                     {
-                                        // When a created or modified item can no longer be loaded,
-                                        // it is removed from the cache, and the continue skips the
-                                        // rest of the switch.
-                                        cache.EntitiesById.TryRemove(this.dispatcherEvent.ItemId!, out _);
-                                        continue;
-                                    }
+                                        entity = context.LoadWithOwnedObjects(this.dispatcherEvent.ItemId!, this.dispatcherEvent.ItemType);
 
-                                    cache.EntitiesById[this.dispatcherEvent.ItemId!] = entity;
-                                }
-                                break;
-                            case DataEvent.ItemDeleted:
-                                cache.EntitiesById.TryRemove(this.dispatcherEvent.ItemId!, out _);
-                                break;
+                                        if (entity == null)
+                                        {
+                                            // When a created or modified item can no longer be loaded,
+                                            // it is removed from the cache, and the continue skips the
+                                            // rest of the switch.
+                                            cache.EntitiesById.TryRemove(this.dispatcherEvent.ItemId!, out _);
+                                            continue;
+                                        }
+
+                                        cache.EntitiesById[this.dispatcherEvent.ItemId!] = entity;
+                                    }
+                                    break;
+                                case DataEvent.ItemDeleted:
+                                    cache.EntitiesById.TryRemove(this.dispatcherEvent.ItemId!, out _);
+                                    break;
+                            }
                         }
+                    }
+                    catch (Exception) when (!this.isDisposed)
+                    {
+                        // An event that cannot be applied is dropped so the consumer keeps running.
+                    }
+                    finally
+                    {
+                        this.dispatcherEvent = null;
                     }
                 }
             }, this.cancellationTokenSource.Token);
