@@ -47,7 +47,7 @@ public class MultiDataContextFactory<T> : IDataContextFactory<T> where T : IData
     {
         // The factory array is passed as the single argument, matching a params
         // IDataContextFactory[] constructor such as MultiDataContext's.
-        var context = Activator.CreateInstance(this.contextClassType ?? typeof(T), this.factories);
+        var context = Activator.CreateInstance(this.contextClassType ?? typeof(T), new object[] { this.factories });
         if (context == null)
         {
             throw new InvalidOperationException(Localizer.Localize("Context creation was not succesful"));
