@@ -331,14 +331,33 @@ public class ExpressionRedirector
 
     private NewExpression Convert(NewExpression newExpression)
     {
+      if (newExpression.Constructor == null)
+      {
+        return Expression.New(Convert(newExpression.Type));
+      }
+
       var args = newExpression.Arguments.Select(Convert).ToList();
-      return Expression.New(Convert(newExpression.Constructor), args);
+      var constructor = Convert(newExpression.Constructor)!;
+      if (newExpression.Members != null)
+      {
+        return Expression.New(
+          constructor,
+          args,
+          newExpression.Members.Select(x => constructor.DeclaringType!.GetMember(x.Name)[0]));
+      }
+
+      return Expression.New(constructor, args);
     }
 
     private NewArrayExpression Convert(NewArrayExpression newArrayExpression)
     {
       var type = Convert(newArrayExpression.Type);
       var newExpressions = newArrayExpression.Expressions.Select(Convert).ToList();
+      if (newArrayExpression.NodeType == ExpressionType.NewArrayBounds)
+      {
+        return Expression.NewArrayBounds(type.GetElementType()!, newExpressions);
+      }
+
       return Expression.NewArrayInit(type.GetElementType()!, newExpressions);
     }
 
@@ -459,11 +478,11 @@ public class ExpressionRedirector
         return memberInfo;
       }
 
-      if (expressionRedirector.typeMappings.TryGetValue(memberInfo.DeclaringType, out var mappedType))
+      if (GetMappedType(memberInfo.DeclaringType, out var mappedType))
       {
         // The member is looked up by name on the mapped type; the first match is taken, so
         // overloads or hidden members pick whichever reflection returns first.
-        return mappedType.GetMember(memberInfo.Name)[0];
+        return mappedType!.GetMember(memberInfo.Name)[0];
       }
 
       return memberInfo;
