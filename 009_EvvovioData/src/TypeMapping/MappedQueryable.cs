@@ -67,7 +67,7 @@ public class MappedQueryable<T> : IQueryable<T>, IOrderedQueryable<T>
     ArgumentGuard.ThrowIfNull(expressionToString, nameof(expressionToString));
 
     this.expressionRedirector = expressionRedirector;
-    ElementType = wrappedQueryable.ElementType;
+    ElementType = typeof(T);
     Expression = expression;
     this.expressionToString = expressionToString;
     // Convert is passed in so the provider can rebuild projected results into T.
