@@ -52,7 +52,7 @@ namespace Evvovio.Data.EntityFrameworkCore
         /// <summary>
         ///     Faster to cache the method info than using reflection.
         /// </summary>
-        private static readonly MethodInfo SetMethodInfo = typeof(DbContext).GetMethods().FirstOrDefault(x => x.Name == nameof(DbContext.Set))!;
+        private static readonly MethodInfo SetMethodInfo = typeof(DbContext).GetMethods().FirstOrDefault(x => x.Name == nameof(DbContext.Set) && x.IsGenericMethodDefinition && x.GetParameters().Length == 0)!;
 
         /// <summary>
         /// Both constructors must build the change tracker adapter last, after the mapping and
@@ -493,8 +493,7 @@ namespace Evvovio.Data.EntityFrameworkCore
             // Resolve concrete type.
             var type = TypeMapping.GetConcreteType(queryType)!;
 
-            // The generic Set method found by name is used, so a second public overload named Set
-            // could be chosen instead.
+            // The parameterless generic Set method is used.
             return (IQueryable)SetMethodInfo
                 .MakeGenericMethod(type!)
                 .Invoke(this, null)!;
