@@ -28,9 +28,10 @@ public sealed class DeserializationState : IDisposable
         // never the requested size.
         buffer = ArrayPool<byte>.Shared.Rent(InitialBufferSize);
 
-        // Only the first read fills the buffer here. A short read leaves trailing bytes that are
-        // not cleared.
-        this.stream.Read(buffer);
+        // The first reads fill the buffer until it is full or the stream ends. Any unfilled tail
+        // is cleared.
+        var initialRead = FillFromStream(buffer);
+        Array.Clear(buffer, initialRead, buffer.Length - initialRead);
         JsonOptions = jsonOptions ?? new JsonOptions();
     }
 
@@ -60,7 +61,7 @@ public sealed class DeserializationState : IDisposable
             var tempBuffer = shouldExtend ? ArrayPool<byte>.Shared.Rent(buffer.Length * 2) : buffer;
             remainingBytes.CopyTo(tempBuffer);
 
-            readerByte = stream.Read(tempBuffer.AsSpan(remainingBytes.Length));
+            readerByte = FillFromStream(tempBuffer.AsSpan(remainingBytes.Length));
 
             if (shouldExtend)
             {
@@ -72,7 +73,7 @@ public sealed class DeserializationState : IDisposable
         }
         else
         {
-            readerByte = stream.Read(buffer);
+            readerByte = FillFromStream(buffer);
         }
 
         var totalBytesRead = readerByte + remaining;
@@ -88,6 +89,23 @@ public sealed class DeserializationState : IDisposable
 
         // Passing CurrentState lets the new reader continue the token nesting of the old one.
         reader = new Utf8JsonReader(buffer, isFinallBlock, reader.CurrentState);
+    }
+
+    private int FillFromStream(Span<byte> target)
+    {
+        var total = 0;
+        while (total < target.Length)
+        {
+            var read = stream.Read(target.Slice(total));
+            if (read == 0)
+            {
+                break;
+            }
+
+            total += read;
+        }
+
+        return total;
     }
 
     public Utf8JsonReader CreateReader()
