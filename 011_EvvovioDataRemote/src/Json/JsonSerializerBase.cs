@@ -131,7 +131,7 @@ public abstract class JsonSerializerBase : IJsonSerializer
         AddValueTypeHandler<long>((ref Utf8JsonReader reader) => reader.GetInt64(), (writer, value) => writer.WriteNumberValue((long)value));
         AddValueTypeHandler<short>((ref Utf8JsonReader reader) => reader.GetInt16(), (writer, value) => writer.WriteNumberValue((short)value));
         AddValueTypeHandler<byte>((ref Utf8JsonReader reader) => reader.GetByte(), (writer, value) => writer.WriteNumberValue((byte)value));
-        AddValueTypeHandler<char>((ref Utf8JsonReader reader) => reader.GetString()[0], (writer, value) => writer.WriteNumberValue((char)value));
+        AddValueTypeHandler<char>((ref Utf8JsonReader reader) => (char)reader.GetUInt16(), (writer, value) => writer.WriteNumberValue((char)value));
 
         AddValueTypeHandler<uint>((ref Utf8JsonReader reader) => reader.GetUInt32(), (writer, value) => writer.WriteNumberValue((uint)value));
         AddValueTypeHandler<ulong>((ref Utf8JsonReader reader) => reader.GetUInt64(), (writer, value) => writer.WriteNumberValue((ulong)value));
@@ -143,7 +143,7 @@ public abstract class JsonSerializerBase : IJsonSerializer
 
         AddValueTypeHandler<Guid>((ref Utf8JsonReader reader) => reader.GetGuid(), (writer, value) => writer.WriteStringValue(value.ToString()));
         // DateTimeOffset and TimeSpan are written as tick counts.
-        AddValueTypeHandler<DateTimeOffset>((ref Utf8JsonReader reader) => reader.GetDateTimeOffset(), (writer, value) => writer.WriteNumberValue(((DateTimeOffset)value).Ticks));
+        AddValueTypeHandler<DateTimeOffset>((ref Utf8JsonReader reader) => reader.TokenType == JsonTokenType.Number ? new DateTimeOffset(reader.GetInt64(), TimeSpan.Zero) : reader.GetDateTimeOffset(), (writer, value) => writer.WriteNumberValue(((DateTimeOffset)value).Ticks));
         AddValueTypeHandler<TimeSpan>((ref Utf8JsonReader reader) => reader.GetTimeSpan(), (writer, value) => writer.WriteNumberValue(((TimeSpan)value).Ticks));
         // A number token goes through GetDateTimeFromBinary, and any other token is parsed as a
         // date string.
