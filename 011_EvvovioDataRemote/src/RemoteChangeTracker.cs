@@ -429,7 +429,7 @@ public sealed class RemoteChangeTracker : IChangeTracker
                         // Don't update properties that are lazily loaded but already loaded, because they may have unsaved changes.
                         if (currentValue != null && currentValue.TryGetId(out var currentId))
                         {
-                            var sourceId = field.DeclaringType!.GetField(IdAccess.GetCorrespondingIdMemberName(field.Name), BindingFlags.Instance | BindingFlags.NonPublic)?.GetValue(target);
+                            var sourceId = field.DeclaringType!.GetField(IdAccess.GetCorrespondingIdMemberName(field.Name), BindingFlags.Instance | BindingFlags.NonPublic)?.GetValue(source);
                             if (Equals(currentId, sourceId))
                             {
                                 continue;
