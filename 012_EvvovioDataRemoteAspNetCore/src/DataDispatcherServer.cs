@@ -91,7 +91,14 @@ namespace Evvovio.Data.Remote.AspNetCore
                     dataDispatcherMessage.ModifiedItems.Any() ||
                     dataDispatcherMessage.DeletedItems.Any())
                 {
-                    await Processors.ForEachAsync(x => x.Process(dataDispatcherMessage)).ConfigureAwait(false);
+                    try
+                    {
+                        await Processors.ForEachAsync(x => x.Process(dataDispatcherMessage)).ConfigureAwait(false);
+                    }
+                    catch (Exception ex)
+                    {
+                        Log.Error(ex, "Processing of data dispatcher message failed.");
+                    }
                 }
             }
         }
