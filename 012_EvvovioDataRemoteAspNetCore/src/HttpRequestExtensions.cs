@@ -18,7 +18,7 @@ namespace Evvovio.Data.Remote.AspNetCore
 
         public static async Task<Expression> GetExpression(this HttpRequest request, IJsonSerializer jsonSerializer, ITypeMapping typeMapping, IDataContext dataContext)
         {
-            var bufferStream = new MemoryStream((int)(request.ContentLength ?? 10000));
+            var bufferStream = new MemoryStream((int)Math.Min(request.ContentLength ?? 10000, 10000));
             try
             {
                 await request.Body.CopyToAsync(bufferStream).ConfigureAwait(false);
