@@ -34,9 +34,9 @@ namespace Evvovio.Legacy
                 if (chr == '#')
                 {
                     var index = text.IndexOf('#', i + 1);
-                    if (index > 0 && index - i <= 4 && index - i > 1)
+                    if (index > 0 && index - i <= 4 && index - i > 1 && int.TryParse(text.Substring(i + 1, index - i - 1), NumberStyles.Integer, CultureInfo.InvariantCulture, out var code))
                     {
-                        chr = (char)Convert.ToInt32(text.Substring(i + 1, index - i - 1), CultureInfo.InvariantCulture);
+                        chr = (char)code;
                         i = index;
                     }
                 }
