@@ -39,8 +39,8 @@ internal sealed class DriveMapper : IDriveMapper
         if (!string.IsNullOrEmpty(partToReplaceWith))
         {
             ThrowIfNotValidRootOrUNC(partToReplaceWith);
-            // The constructor normalises the replacement drive, but the PartToReplaceWith setter
-            // stores the value exactly as given.
+            // The constructor normalises the replacement drive, as the PartToReplaceWith setter
+            // also does.
             this.PartToReplaceWith = IsRoot(partToReplaceWith)
                 ? ConvertToValidRoot(partToReplaceWith)
                 : partToReplaceWith;
@@ -65,7 +65,7 @@ internal sealed class DriveMapper : IDriveMapper
         set
         {
             ThrowIfNotValidRootOrUNC(value!);
-            this.partToReplaceWith = value;
+            this.partToReplaceWith = IsRoot(value!) ? ConvertToValidRoot(value!) : value;
         }
     }
 
