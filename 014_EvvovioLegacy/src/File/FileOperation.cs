@@ -71,7 +71,7 @@ namespace Evvovio.Legacy.File
                 NativeMethods.GENERIC_WRITE, 
                 0, IntPtr.Zero, 
                 NativeMethods.OPEN_EXISTING, 
-                (int)(NativeMethods.FILE_ATTRIBUTE.Normal | NativeMethods.FILE_ATTRIBUTE.DeleteOnClose | NativeMethods.FILE_ATTRIBUTE.PosixSemantics | NativeMethods.FILE_ATTRIBUTE.OpenReparsePoint), 
+                (int)(NativeMethods.FILE_ATTRIBUTE.Normal | NativeMethods.FILE_ATTRIBUTE.PosixSemantics | NativeMethods.FILE_ATTRIBUTE.OpenReparsePoint), 
                 IntPtr.Zero);
 
             if (lvReturn == new IntPtr(-1)) // Eigentlich -1, aber in IntPtr verpackt.
@@ -444,7 +444,7 @@ namespace Evvovio.Legacy.File
             if (fileInfo.Exists)
             {
                 FileInfo destinationFileInfo = new FileInfo(destination);
-                if (destinationFileInfo.Exists) destinationFileInfo.Delete();
+                if (destinationFileInfo.Exists && !string.Equals(destinationFileInfo.FullName, fileInfo.FullName, StringComparison.OrdinalIgnoreCase)) destinationFileInfo.Delete();
                 fileInfo.MoveTo(destination);
             }
             else
