@@ -141,13 +141,13 @@ namespace Evvovio.Legacy.Ipc
                     }
                 }
             }
-            catch (Exception e) when (isDisposed && e is IOException or ObjectDisposedException)
-            {
-                // On Linux disposing the pipe breaks off the blocked read, or comes before the next
-                // one; the reader just ends.
-            }
             catch (Exception e)
             {
+                if (isDisposed)
+                {
+                    return;
+                }
+
                 Log.Error(e, "Error IncomingMessageReader.");
                 throw;
             }
