@@ -194,7 +194,7 @@ public class RemoteCallExecutor
 
         void OnConnectionLost(object sender, EventArgs e)
         {
-            taskCompletionSource.SetException(new RemoteException("Verbindung ist abgebrochen"));
+            taskCompletionSource.TrySetException(new RemoteException("Verbindung ist abgebrochen"));
             cancellationTokenSource.Dispose();
         }
 
