@@ -258,18 +258,30 @@ public class RemoteReceiver<T> : RemoteReceiver
         {
             SetException(callResult, ex.InnerException);
         }
+        catch (Exception ex)
+        {
+            SetException(callResult, ex);
+        }
 
         if (callResult.Result is Task task)
         {
-            // waiting for the call on "receiver side"
-            await task.ConfigureAwait(false);
+            try
+            {
+                // waiting for the call on "receiver side"
+                await task.ConfigureAwait(false);
 
-            // fetching the result which must be the awaited object
-            // not related to type of the task
-            var resultProperty = callResult.Result.GetType()
-                .GetProperty(nameof(Task<string>.Result));
+                // fetching the result which must be the awaited object
+                // not related to type of the task
+                var resultProperty = callResult.Result.GetType()
+                    .GetProperty(nameof(Task<string>.Result));
 
-            callResult.Result = resultProperty == null ? null : resultProperty.GetValue(task);
+                callResult.Result = resultProperty == null ? null : resultProperty.GetValue(task);
+            }
+            catch (Exception ex)
+            {
+                callResult.Result = null;
+                SetException(callResult, ex);
+            }
         }
 
         var jsonResult = JsonConvert.SerializeObject(callResult, JsonSettings);
