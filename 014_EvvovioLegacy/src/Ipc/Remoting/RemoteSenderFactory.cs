@@ -15,8 +15,7 @@ namespace Evvovio.Legacy.Ipc.Remoting;
 public class RemoteSenderFactory : IRemoteSenderFactory
 {
     /// <summary>
-    /// The cache is static and not locked, so concurrent first lookups from several threads can
-    /// race on Add.
+    /// The cache is static and shared by all instances, so every access to it is locked.
     /// </summary>
     private static readonly Dictionary<string, Type> typeNameToTypeCache = new();
 
@@ -48,7 +47,13 @@ public class RemoteSenderFactory : IRemoteSenderFactory
         ArgumentGuard.ThrowIfNull(twoWayIpcInstance, nameof(twoWayIpcInstance));
         ArgumentGuard.ThrowIfNull(waitingInstance, nameof(waitingInstance));
 
-        if (!typeNameToTypeCache.TryGetValue(interfaceName, out var type))
+        Type? type;
+        lock (typeNameToTypeCache)
+        {
+            typeNameToTypeCache.TryGetValue(interfaceName, out type);
+        }
+
+        if (type is null)
         {
             // Types are matched by simple name, ignoring case, in every loaded assembly; the first
             // match wins, so equal names in different namespaces are ambiguous.
@@ -62,7 +67,10 @@ public class RemoteSenderFactory : IRemoteSenderFactory
             // a later call.
             if (type is not null)
             {
-                typeNameToTypeCache.Add(interfaceName, type);
+                lock (typeNameToTypeCache)
+                {
+                    typeNameToTypeCache[interfaceName] = type;
+                }
             }
         }
 
