@@ -15,6 +15,20 @@ namespace Evvovio.Legacy.Taskbar
     {
         private static readonly ILogger Log = Serilog.Log.Logger.ForContext<TaskbarGrouping>();
 
+        private static int GetStableHashCode(string value)
+        {
+            unchecked
+            {
+                var hash = 17;
+                foreach (var c in value)
+                {
+                    hash = hash * 31 + c;
+                }
+
+                return hash;
+            }
+        }
+
         public string GetGrouping()
         {
             string pszName;
@@ -36,7 +50,7 @@ namespace Evvovio.Legacy.Taskbar
         {
             ArgumentGuard.ThrowIfNull(name, nameof(name));
 
-            var aumidString = "Evvovio." + name.ToUpperInvariant().GetHashCode();
+            var aumidString = "Evvovio." + GetStableHashCode(name.ToUpperInvariant());
 
             var hResult = NativeMethods.SetCurrentProcessExplicitAppUserModelID(aumidString);
             if (hResult != 0)
