@@ -89,7 +89,10 @@ namespace Evvovio.Metadata
                     typesToAdd.Add(typeMetadata);
                     // Caching each type before references are resolved lets SetReferenceMetadata
                     // find batch members in the cache instead of creating them again.
-                    this.AddToCache(typeMetadata);
+                    if (!this.typeCache.ContainsKey(type))
+                    {
+                        this.AddToCache(typeMetadata);
+                    }
                 }
             }
 
@@ -115,9 +118,12 @@ namespace Evvovio.Metadata
                 }
 
                 typeMetadata = this.CreateMetadataWithMembers(type, true);
-                // CreateMetadataWithMembers has already cached this type, so this second add
-                // overwrites the same entry and raises TypeAdded a second time.
-                this.AddToCache(typeMetadata);
+                // CreateMetadataWithMembers has already cached this type, so it is added here
+                // only when it is still missing.
+                if (!this.typeCache.ContainsKey(type))
+                {
+                    this.AddToCache(typeMetadata);
+                }
             }
 
             return typeMetadata;
@@ -424,9 +430,10 @@ namespace Evvovio.Metadata
                 if (memberMetadata.MemberType.IsGenericEnumerable())
                 {
                     memberMetadata.IsCollection = true;
-                    // Single throws for collection types with more than one generic argument, such
-                    // as dictionaries.
-                    referencedType = memberMetadata.MemberType.GetGenericArguments().Single();
+                    // Collection types with more than one generic argument, such as dictionaries,
+                    // keep their own type as the referenced type.
+                    var genericArguments = memberMetadata.MemberType.GetGenericArguments();
+                    referencedType = genericArguments.Length == 1 ? genericArguments[0] : referencedType;
                 }
 
                 // Lookup uses the unwrapped type only after a miss, so Nullable<T> is resolved on
@@ -439,7 +446,7 @@ namespace Evvovio.Metadata
                     }
 
                     var hasTypeMetadataAttribute = referencedType.HasAttribute<TypeMetadataAttribute>();
-                    if (hasTypeMetadataAttribute)
+                    if (hasTypeMetadataAttribute && !typeCache.TryGetValue(referencedType, out referencedMetadata))
                     {
                         // This recurses through SetReferenceMetadata, and each type is cached
                         // before its references are resolved, so reference cycles end.
