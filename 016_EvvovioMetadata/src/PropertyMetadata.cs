@@ -23,7 +23,7 @@ namespace Evvovio.Metadata
             this.PropertyInfo = propertyInfo;
             // Attributes are read once with inheritance included, so overrides also see attributes
             // from base declarations.
-            this.Attributes = propertyInfo.GetCustomAttributes(true).Cast<Attribute>().ToList();
+            this.Attributes = Attribute.GetCustomAttributes(propertyInfo, true).ToList();
         }
 
         /// <summary>
