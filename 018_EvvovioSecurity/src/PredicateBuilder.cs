@@ -24,10 +24,10 @@ internal class PredicateBuilder : IPredicateBuilder
         // References and imports are added to the options on each call, so later changes to these
         // lists affect later compilations.
         foreach(var reference in this.References) {
-            opts = opts.WithReferences(reference);
+            opts = opts.AddReferences(reference);
         }
         foreach(var import in this.Imports) {
-            opts = opts.WithImports(import);
+            opts = opts.AddImports(import);
         }
         return await CSharpScript
             .EvaluateAsync<Func<T, bool>>(code, opts)
