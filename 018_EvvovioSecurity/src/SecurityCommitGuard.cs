@@ -56,7 +56,7 @@ public class SecurityCommitGuard : ISecurityCommitGuard {
             if(entry.Owner.TryGetId(out var ownerId) && ownerId.IsIdFilled()) {
                 CheckCollectionAdd(entry.Owner, entry.CollectionProperty);
             }
-        } else if(item.GetOwnerProperty() is null) {
+        } else if(item.GetOwnerProperty()?.GetValue(item) is null) {
             if(!securityService.HasDataRight(item, DataAction.Create, userId)) {
                 var typeLabel = GetLabels(item).Item1;
                 throw new DataSecurityException(Localizer.Localize("User has no right to create item of type {0}", typeLabel));

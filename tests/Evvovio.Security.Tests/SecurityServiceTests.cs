@@ -102,5 +102,7 @@ public class SecurityServiceTests
         Assert.Throws<DataSecurityException>(() => guard.CheckFieldModification(offen, nameof(Auftrag.Betrag), 5m));
         Assert.Throws<DataSecurityException>(() => guard.CheckFieldModification(erledigt, nameof(Auftrag.Status), "offen"));
         Assert.Throws<DataSecurityException>(() => guard.CheckNewItem(new Position { Auftrag = erledigt }));
+        // A position without an order needs the right to create positions, which nobody has.
+        Assert.Throws<DataSecurityException>(() => guard.CheckNewItem(new Position()));
     }
 }
