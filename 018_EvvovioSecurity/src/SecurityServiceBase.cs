@@ -208,12 +208,16 @@ public abstract class SecurityServiceBase
         var tasks = new List<Task>();
         // Rights sharing a type and condition text are grouped so each condition is compiled once.
         var conditions = new Dictionary<(Type, string), List<CompiledRightBase>>();
-        // Raw types are resolved before keying, so several raw keys mapping to one type overwrite
-        // each other and only the last group's data rights remain.
+        // Raw types are resolved before keying, so several raw keys mapping to one type share
+        // one entry and all their data rights are kept.
         foreach (var dataRight in rawRights.DataRights.GroupBy(x => x.Type))
         {
-            var rightsPerType = new RightsPerType(this.typeResolver.ResolveType(dataRight.Key));
-            effectiveRights.RightsPerType[rightsPerType.Type] = rightsPerType;
+            var resolvedType = this.typeResolver.ResolveType(dataRight.Key);
+            if (!effectiveRights.RightsPerType.TryGetValue(resolvedType, out var rightsPerType))
+            {
+                rightsPerType = new RightsPerType(resolvedType);
+                effectiveRights.RightsPerType[resolvedType] = rightsPerType;
+            }
 
             foreach (var x in dataRight)
             {
