@@ -117,15 +117,15 @@ public sealed class EvvovioRightsProvider : IRightsProvider, IDisposable
             {
                 if (allUsersRights is null)
                 {
-                    allUsersRights = context.Query<ISecurityRechtEntry>();
+                    IQueryable<ISecurityRechtEntry> query = context.Query<ISecurityRechtEntry>();
                     if (!ProvidesReadRights)
                     {
-                        allUsersRights = allUsersRights.Where(x => x.Recht != 7500);
+                        query = query.Where(x => x.Recht != 7500);
                     }
                     // The cache is materialized with ToList, so later filters run in memory. This
                     // lets the cached rights outlive the data context that loaded them, which is
                     // disposed at the end of this call.
-                    allUsersRights = allUsersRights.ToList().AsQueryable();
+                    allUsersRights = query.ToList().AsQueryable();
                 }
 
                 // Group memberships are cached together with the rights, and both are cleared by
@@ -543,7 +543,7 @@ public sealed class EvvovioRightsProvider : IRightsProvider, IDisposable
                         // prefix is the lookup key, as in the case above.
                         if (KanzleiBeziehungen.TryGetValue(rechtName[11].ToString(), out var beziehung))
                         {
-                            CreateDataRight<IPerson>(rights, recht, DataAction.Create, $"x => x.{nameof(IPerson.BeziehungKanzlei)} == \"{beziehung}\"");
+                            CreateDataRight<IPerson>(rights, recht, DataAction.Write, $"x => x.{nameof(IPerson.BeziehungKanzlei)} == \"{beziehung}\"");
                         }
                     }
                     else if (rechtName.StartsWith("Pgm", StringComparison.OrdinalIgnoreCase))
