@@ -18,6 +18,7 @@ public class SecurityExpressionModifier : ISecurityExpressionModifier
 
     private readonly Dictionary<Type, LambdaExpression> aclExpressions = new();
     private readonly ConcurrentDictionary<object, AktenFilter> filterCache = new();
+    private long cacheVersion;
 
     private readonly string tabellenDatenbank;
     private readonly IServiceProvider serviceProvider;
@@ -160,8 +161,11 @@ public class SecurityExpressionModifier : ISecurityExpressionModifier
         // filter, and TryAdd keeps whichever arrives first.
         if (!filterCache.TryGetValue(useId, out var retval))
         {
+            var version = Interlocked.Read(ref cacheVersion);
             retval = CreateFilter(useId);
             filterCache.TryAdd(useId, retval);
+            if (version != Interlocked.Read(ref cacheVersion))
+                filterCache.TryRemove(new KeyValuePair<object, AktenFilter>(useId, retval));
         }
 
         return retval;
@@ -302,7 +306,7 @@ GROUP BY a.ACLID HAVING MAX(IIF(a.KraftZulassen IS NULL, 0, a.KraftZulassen)) > 
                     aclIdsDictionary.Remove(f.Key);
                 denySet.Add(f.Key);
             }
-            else if (allAllowed != null && allAllowed.Value >= maxAssignee)
+            else if (allAllowed == null || allAllowed.Value >= maxAssignee)
             {
                 allAllowed = null;
                 allDenied = maxAssignee;
@@ -355,6 +359,7 @@ GROUP BY a.ACLID HAVING MAX(IIF(a.KraftZulassen IS NULL, 0, a.KraftZulassen)) > 
     private void SecurityServerService_SecurityChanged(object? sender, RightsChangedEventArgs e)
     {
         // An empty list of affected users means every cached filter may be stale.
+        Interlocked.Increment(ref cacheVersion);
         if (e.AffectedUserIds.Count == 0)
             filterCache.Clear();
         else
