@@ -53,9 +53,9 @@ internal class BootstrapSelfHostedLocal : BootstrapBase
             // (-1 or 0).
             bestandPort = bestandPort < 1 ? configs[ConfigType.Local].PortHttp : bestandPort;
 
-            // Ports below zero and occupied ports are replaced by a free one; the chosen URL is
+            // Ports below one and occupied ports are replaced by a free one; the chosen URL is
             // always written into the machine configs.
-            if (bestandPort < 0 || !IsPortAvailable(bestandPort))
+            if (bestandPort < 1 || !IsPortAvailable(bestandPort))
                 bestandPort = GetFreePort();
 
             url = GetUrlWithPort(bestandPort);
