@@ -63,18 +63,23 @@ public class DataJobsTests : IAsyncLifetime
     public async Task Leistungen_AreNumberedPerAkt_AndFillTheLegacySachbearbeiterColumns()
     {
         var (aktId, _) = await NewAkt();
-        foreach (var kurz in new[] { "TB", "BR" })
+        // The last save creates two services of the file at once.
+        foreach (var kurzen in new[] { new[] { "TB" }, new[] { "BR" }, new[] { "KO", "ZE" } })
         {
             using var context = factory.CreateContext();
-            var leistung = context.Create<ILeistung>();
-            (leistung.AktId, leistung.LeistungKurz) = (aktId, kurz);
-            var sachbearbeiter = context.Create<ILeistungSachbearbeiter>();
-            (sachbearbeiter.Index, sachbearbeiter.Sachbearbeiter) = (1, "AB");
-            leistung.Sachbearbeiter.Add(sachbearbeiter);
+            foreach (var kurz in kurzen)
+            {
+                var leistung = context.Create<ILeistung>();
+                (leistung.AktId, leistung.LeistungKurz) = (aktId, kurz);
+                var sachbearbeiter = context.Create<ILeistungSachbearbeiter>();
+                (sachbearbeiter.Index, sachbearbeiter.Sachbearbeiter) = (1, "AB");
+                leistung.Sachbearbeiter.Add(sachbearbeiter);
+            }
+
             await context.SaveChangesAsync();
         }
 
-        Assert.Equal(new[] { "1/TB/AB", "2/BR/AB" }, Rows("SELECT AktLeistungID || '/' || LeistungKurz || '/' || SB FROM Leistung WHERE ANr = $id ORDER BY Id", aktId));
+        Assert.Equal(new[] { "1/TB/AB", "2/BR/AB", "3/KO/AB", "4/ZE/AB" }, Rows("SELECT AktLeistungID || '/' || LeistungKurz || '/' || SB FROM Leistung WHERE ANr = $id ORDER BY Id", aktId));
     }
 
     [Fact]

@@ -1,4 +1,5 @@
 using System;
+using System.Collections.Generic;
 using System.Linq;
 using Evvovio.BusinessModel;
 using Evvovio.Common;
@@ -38,9 +39,10 @@ namespace SeldaRen.Data.EventBus
             }
 
             // A separate context reads committed data, so unsaved services in this batch are not
-            // counted. Two new services for the same file in one save can therefore receive the
-            // same number.
+            // counted. New services numbered earlier in this save are therefore taken into account
+            // separately.
             using var context = contextFactory.CreateContext();
+            var assigned = new List<ILeistung>();
             foreach (var leistung in busEvent.CreatedObjects.OfType<ILeistung>())
             {
                 // Next number is the current maximum plus one; a case file with no services starts
@@ -48,7 +50,9 @@ namespace SeldaRen.Data.EventBus
                 var nextID = context.LeistungenInklusiveVorlagen
                     .Where(x => x.AktId == leistung.AktId)
                     .Max(x => x.AktLeistungID) ?? 0;
+                nextID = Math.Max(nextID, assigned.Where(x => x.AktId == leistung.AktId).Max(x => x.AktLeistungID) ?? 0);
                 leistung.AktLeistungID = ++nextID;
+                assigned.Add(leistung);
             }
 
             foreach (var leistung in busEvent.LogicalModifiedObjects.OfType<ILeistung>())
