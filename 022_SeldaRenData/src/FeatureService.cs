@@ -57,7 +57,7 @@ public class FeatureService : IFeatureService
     lock (lockObject)
     {
       var noteModDate = GetModDate();
-      if (lastModified != noteModDate)
+      if (features == null || lastModified != noteModDate)
       {
         features = ReadFeaturesFromFile(GetFeaturesPath());
         Log.Debug($"GetFeatures: {features.Count()} features loaded.");
