@@ -69,7 +69,7 @@ namespace Evvovio.UI.Wpf.Commands
 
 				await this.TaskInfo.RunAndWatchTaskAsync().ConfigureAwait(true);
 			}
-			catch (TaskCanceledException)
+			catch (OperationCanceledException)
 			{
 			}
 			catch (Exception ex) when (AsyncErrorHandler != null)
