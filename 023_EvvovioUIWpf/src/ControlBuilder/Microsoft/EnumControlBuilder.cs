@@ -19,10 +19,10 @@ namespace Evvovio.UI.Wpf.ControlBuilder.Microsoft
 			ArgumentGuard.ThrowIfNull(memberMetadata, nameof(memberMetadata));
 			ArgumentGuard.ThrowIfNull(bindings, nameof(bindings));
 
-			// Enum.GetValues throws for a non-enum type, so a nullable enum member fails here.
+			// Enum.GetValues throws for a non-enum type, so a nullable enum member uses its underlying enum type.
 			var control = new ComboBox
 			{
-				ItemsSource = Enum.GetValues(memberMetadata.MemberType)
+				ItemsSource = Enum.GetValues(Nullable.GetUnderlyingType(memberMetadata.MemberType) ?? memberMetadata.MemberType)
 			};
 
 			control.SetBinding(Selector.SelectedValueProperty, bindings.DataBinding);
