@@ -84,6 +84,12 @@ namespace Evvovio.UI.Wpf.Controls
 				return;
 			}
 
+			if (bindingExpression.DataItem == null)
+			{
+				Log.Warning("The binding for GenericControl has no resolved data item. No control instance is created");
+				return;
+			}
+
 			// The path is looked up as a single property name on the data item, so a dotted path
 			// such as "Address.Street" finds nothing and no control is built.
 			PropertyInfo? sourceProperty = bindingExpression.DataItem.GetType().GetProperty(bindingExpression.ParentBinding.Path.Path);
