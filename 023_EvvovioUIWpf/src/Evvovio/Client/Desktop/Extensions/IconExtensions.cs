@@ -1,4 +1,5 @@
 using System.Drawing;
+using System.Runtime.InteropServices;
 using System.Windows;
 using System.Windows.Interop;
 using System.Windows.Media;
@@ -18,10 +19,22 @@ public static class IconExtensions
         // multi-size icon is picked instead of scaling the default one.
         using var newIcon = new Icon(icon, new System.Drawing.Size(sizeX, sizeY));
         using var bitmap  = newIcon.ToBitmap();
-        // The HBITMAP from GetHbitmap is passed straight on and never released here; the returned
-        // source is built from a copy of its pixels.
-        return Imaging.CreateBitmapSourceFromHBitmap(bitmap.GetHbitmap(),
-            IntPtr.Zero, Int32Rect.Empty,
-            BitmapSizeOptions.FromWidthAndHeight(sizeX, sizeY));
+        // The HBITMAP from GetHbitmap is released once the returned source, which is built from a
+        // copy of its pixels, has been created.
+        var hBitmap = bitmap.GetHbitmap();
+        try
+        {
+            return Imaging.CreateBitmapSourceFromHBitmap(hBitmap,
+                IntPtr.Zero, Int32Rect.Empty,
+                BitmapSizeOptions.FromWidthAndHeight(sizeX, sizeY));
+        }
+        finally
+        {
+            DeleteObject(hBitmap);
+        }
     }
+
+    [DllImport("gdi32.dll")]
+    [return: MarshalAs(UnmanagedType.Bool)]
+    private static extern bool DeleteObject(IntPtr hObject);
 }
