@@ -68,8 +68,15 @@ public static class BindingExtensions
         }
         else
         {
-            result.RelativeSource  = binding.RelativeSource;
-            result.ElementName     = binding.ElementName;
+            if (binding.RelativeSource is not null)
+            {
+                result.RelativeSource = binding.RelativeSource;
+            }
+            else
+            {
+                result.ElementName = binding.ElementName;
+            }
+
             result.BindingGroupName = binding.BindingGroupName;
         }
 
