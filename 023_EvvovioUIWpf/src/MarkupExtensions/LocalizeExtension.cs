@@ -60,8 +60,8 @@ public class LocalizeExtension : MarkupExtension
             rootObject = (serviceProvider?.GetRequiredService(typeof(IRootObjectProvider)) as IRootObjectProvider)?.RootObject as FrameworkElement;
         }
 
-        // 2. Return text if RoodObject is in design mode
-        if (DesignerProperties.GetIsInDesignMode(rootObject))
+        // 2. Return text if RoodObject is missing or in design mode
+        if (rootObject is null || DesignerProperties.GetIsInDesignMode(rootObject))
         {
             return Text;
         }
