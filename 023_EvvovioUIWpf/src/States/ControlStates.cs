@@ -106,7 +106,7 @@ namespace Evvovio.UI.Wpf.States
 
                 path = memberExpression.Member.Name + path;
 
-                info = memberExpression.Member;
+                info ??= memberExpression.Member;
                 parentExpression = memberExpression.Expression;
             }
 
