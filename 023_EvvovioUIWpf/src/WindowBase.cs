@@ -48,6 +48,8 @@ public class WindowBase : Window
 
     protected WindowViewModelBase ViewModel { get; private set; }
 
+    private bool _closingCancelled;
+
     protected virtual void OnLoaded() { }
 
     protected virtual void OnDataContextChanged(DependencyPropertyChangedEventArgs e)
@@ -77,7 +79,9 @@ public class WindowBase : Window
 
     protected virtual void OnViewModelCloseRequest(CancelEventArgs args)
     {
+        _closingCancelled = false;
         Close();
+        args.Cancel = _closingCancelled;
     }
 
     protected override void OnClosing(CancelEventArgs e)
@@ -86,6 +90,7 @@ public class WindowBase : Window
         // The view model sees the event after the base handlers and can still cancel closing
         // through e.Cancel.
         ViewModel?.OnViewClosing(e);
+        _closingCancelled = e.Cancel;
     }
 
     protected override void OnClosed(EventArgs e)
