@@ -50,11 +50,11 @@ public class PhoneNumberValidator : MemberValidatorBase
 
     if (value is string stringValue)
       {
-      // Empty text passes; any non-string other than PhoneNumber, including null, falls through to
+      // Empty text passes, as does null; any other non-string other than PhoneNumber falls through to
       // false.
       return string.IsNullOrEmpty(stringValue) || new Core.ComponentModel.PhoneNumber(stringValue).IsValid();
       }
 
-    return false;
+    return value is null;
     }
   }
