@@ -121,9 +121,9 @@ namespace SeldaRen
       }
       finally
       {
-        // Runs on every exit path, including the throws, so the backing field holds whatever
-        // Location reports at that moment.
-        location = Location;
+        // Runs on every exit path, including the throws, so the backing field, unless already set,
+        // holds whatever Location reports at that moment.
+        location ??= Location;
       }
     }
 
