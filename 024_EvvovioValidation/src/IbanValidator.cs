@@ -39,8 +39,8 @@ namespace Evvovio.Validation
     /// <inheritdoc/>
     public override bool IsValid(object value)
       {
-      // Unlike EmailValidator, a value of any other type, including null, falls through to false
-      // rather than throwing.
+      // Unlike EmailValidator, a value of any other type falls through to false rather than
+      // throwing.
       if (value is Core.ComponentModel.Iban iban)
         {
         return iban.IsValid();
@@ -52,8 +52,8 @@ namespace Evvovio.Validation
         return string.IsNullOrEmpty(stringValue) || new Core.ComponentModel.Iban(stringValue).IsValid();
         }
 
-      // Null also reaches this line, so a null IBAN member is reported as invalid.
-      return false;
+      // Null is accepted like empty text; a value of any other type is invalid.
+      return value is null;
       }
     }
   }
