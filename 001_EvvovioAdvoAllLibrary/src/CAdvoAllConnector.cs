@@ -612,7 +612,7 @@ namespace Evvovio.AdvoAll.Library
 
         private bool _AlreadyLocked;
 
-        private int _i;
+        private int _TickCount;
 
         private void Timer_Elapsed(object sender, ElapsedEventArgs e)
         {
@@ -625,11 +625,11 @@ namespace Evvovio.AdvoAll.Library
                     _AlreadyLocked = CheckLockFile();
                 }
 
-                _i += 1;
+                _TickCount += 1;
                 // The status file, close action and config change run only every tenth tick, about
                 // every 20 seconds with the 2 second interval, while the lock file is checked on
                 // every tick; test mode runs everything each tick.
-                if (_i >= 10 | _TestMode)
+                if (_TickCount >= 10 | _TestMode)
                 {
                     if (_CommonActionFQPN is null)
                     {
@@ -645,7 +645,7 @@ namespace Evvovio.AdvoAll.Library
                     if (!_AlreadyLocked)
                         this.CheckIfConfigIsChanged();
 
-                    _i = 0;
+                    _TickCount = 0;
                 }
 
                 // Reaching this line means the tick touched the share without a network path
