@@ -356,33 +356,33 @@ namespace Evvovio.AdvoAll.Library
             if (lConfig is object && lConfig.Any())
             {
                 XElement lEmptyHostConfig = null;
-                foreach (var lConfig2 in lConfig.Elements())
+                foreach (var lLocalConfig in lConfig.Elements())
                 {
                     // is a local override set?
                     if ((LocalConfigOverrideId ?? "") != "")
                     {
-                        if (string.Equals(lConfig2.Attribute("Id")?.Value, LocalConfigOverrideId, StringComparison.OrdinalIgnoreCase))
+                        if (string.Equals(lLocalConfig.Attribute("Id")?.Value, LocalConfigOverrideId, StringComparison.OrdinalIgnoreCase))
                         {
-                            return lConfig2;
+                            return lLocalConfig;
                         }
 
                         continue;
                     }
 
                     // search in common config for a matching host name
-                    if (string.Equals((lConfig2.Attribute("Computer")?.Value), CEnvironment.MachineName, StringComparison.OrdinalIgnoreCase))
+                    if (string.Equals((lLocalConfig.Attribute("Computer")?.Value), CEnvironment.MachineName, StringComparison.OrdinalIgnoreCase))
                     {
                         // if yes, maybe the user name also matches?
-                        if (string.Equals((lConfig2.Attribute("User")?.Value), CEnvironment.UserName, StringComparison.OrdinalIgnoreCase))
+                        if (string.Equals((lLocalConfig.Attribute("User")?.Value), CEnvironment.UserName, StringComparison.OrdinalIgnoreCase))
                         {
-                            _LocalConfigOverrideId = lConfig2.Attribute("Id")?.Value;
-                            return lConfig2;
+                            _LocalConfigOverrideId = lLocalConfig.Attribute("Id")?.Value;
+                            return lLocalConfig;
                         }
 
                         // if not, search in common config for a host without user
-                        if ((lConfig2.Attribute("User")?.Value ?? "") == "")
+                        if ((lLocalConfig.Attribute("User")?.Value ?? "") == "")
                         {
-                            lEmptyHostConfig = lConfig2;
+                            lEmptyHostConfig = lLocalConfig;
                         }
                     }
                 }
