@@ -112,15 +112,15 @@ public static class DependencyInjectionExtensionMethod
                 Localizer.Localize("Given uservalidator is of wrong type"));
         }
 
-        var test = new Authorization.Server.Token.DefaultJwtKeyService(jwtIssuer);
+        var keyService = new Authorization.Server.Token.DefaultJwtKeyService(jwtIssuer);
 
         // TryAdd keeps any earlier IJwtKeyService. The token service below is still built with
         // this instance, so the two could hold different keys.
-        serviceCollection.TryAddSingleton<IJwtKeyService>(_ => test);
+        serviceCollection.TryAddSingleton<IJwtKeyService>(_ => keyService);
 
         // This uses AddSingleton, not TryAdd, so a later registration replaces any earlier
         // ITokenService when resolving a single service.
-        serviceCollection.AddSingleton<ITokenService>(sp => new Authorization.Server.Token.InMemoryTokenService(test));
+        serviceCollection.AddSingleton<ITokenService>(sp => new Authorization.Server.Token.InMemoryTokenService(keyService));
 
         AddServicesForTokenEndpointInternal(serviceCollection, clientIds, clientSecret);
     }
