@@ -34,11 +34,11 @@ namespace Evvovio.Authorization.Server.AuthenticationHandler
                 // Read mandatory claims
                 foreach (var claimGenerator in claimGenerators.Claims)
                 {
-                    if (!TryGetValueFromFormOtherwiseHeader(Request, claimGenerator.Type, out var claimType))
+                    if (!TryGetValueFromFormOtherwiseHeader(Request, claimGenerator.Type, out var claimValue))
                     {
                         return EvvovioAuthenticateResult.Fail(Context, Localizer.Localize("The claim {0} is missing.", claimGenerator.Type));
                     }
-                    Context.AddClaimToIncludeInToken(claimGenerator.Type, claimType);
+                    Context.AddClaimToIncludeInToken(claimGenerator.Type, claimValue);
                 }
 
                 return EvvovioAuthenticateResult.NoResult();
@@ -46,7 +46,7 @@ namespace Evvovio.Authorization.Server.AuthenticationHandler
 
         private static bool TryGetValueFromFormOtherwiseHeader(HttpRequest request, string key, out string value)
         {
-            if (!request.HasFormContentType || !request.Form.TryGetValue(key, out var claimType))
+            if (!request.HasFormContentType || !request.Form.TryGetValue(key, out var formValue))
             {
                 if (!request.Headers.TryGetValue(key, out var headerValue))
                 {
@@ -58,7 +58,7 @@ namespace Evvovio.Authorization.Server.AuthenticationHandler
                 return true;
             }
 
-            value = claimType;
+            value = formValue;
             return true;
         }
     }
