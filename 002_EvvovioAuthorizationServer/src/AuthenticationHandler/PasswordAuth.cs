@@ -12,7 +12,7 @@ namespace Evvovio.Authorization.Server.AuthenticationHandler
 {
     internal sealed class PasswordAuth : GrantTypeDependentAuthHandler<PasswordAuthOptions>
     {
-        private IUserValidator uservalidator;
+        private IUserValidator userValidator;
         private IServiceProvider serviceProvider;
         private IServerClaimGenerators serverClaimGenerators;
 
@@ -25,7 +25,7 @@ namespace Evvovio.Authorization.Server.AuthenticationHandler
                             IServerClaimGenerators serverClaimGenerators)
                 : base(options, logger, encoder, clock)
         {
-            this.uservalidator = userValidator;
+            this.userValidator = userValidator;
             this.serviceProvider = serviceProvider;
             this.serverClaimGenerators = serverClaimGenerators;
         }
@@ -45,12 +45,12 @@ namespace Evvovio.Authorization.Server.AuthenticationHandler
                     password = string.Empty;
                 }
 
-                if (!uservalidator.IsUserValid(username[0], password[0]))
+                if (!userValidator.IsUserValid(username[0], password[0]))
                 {
                     return EvvovioAuthenticateResult.Fail(Context, "Invalid user");
                 }
 
-                var principal = uservalidator.GetClaimsPrincipal(username[0], "UsernamePasswordAuth");
+                var principal = userValidator.GetClaimsPrincipal(username[0], "UsernamePasswordAuth");
 
                 foreach (var claimGenerator in serverClaimGenerators.ClaimGenerators)
                 {

@@ -16,7 +16,7 @@ namespace Evvovio.Authorization.Server.AuthenticationHandler
     /// </summary>
     internal sealed class WindowsAuth : GrantTypeDependentAuthHandler<WindowsAuthOptions>
     {
-        private IUserValidator uservalidator;
+        private IUserValidator userValidator;
         private IServiceProvider serviceProvider;
         private IServerClaimGenerators serverClaimGenerators;
 
@@ -29,7 +29,7 @@ namespace Evvovio.Authorization.Server.AuthenticationHandler
                            IServerClaimGenerators serverClaimGenerators)
                 : base(options, logger, encoder, clock)
         {
-            this.uservalidator = userValidator;
+            this.userValidator = userValidator;
             this.serviceProvider = serviceProvider;
             this.serverClaimGenerators = serverClaimGenerators;
         }
@@ -44,13 +44,13 @@ namespace Evvovio.Authorization.Server.AuthenticationHandler
                     return EvvovioAuthenticateResult.Fail(Context, "Windows authentication failed");
                 }
 
-                var user = uservalidator.GetUserForWindowsAccount(account);
+                var user = userValidator.GetUserForWindowsAccount(account);
                 if (string.IsNullOrEmpty(user))
                 {
                     return EvvovioAuthenticateResult.Fail(Context, "Invalid user");
                 }
 
-                var principal = uservalidator.GetClaimsPrincipal(user, "WindowsAuth");
+                var principal = userValidator.GetClaimsPrincipal(user, "WindowsAuth");
 
                 foreach (var claimGenerator in serverClaimGenerators.ClaimGenerators)
                 {
