@@ -69,17 +69,17 @@ namespace Evvovio.Authorization.Server.Extensions
         {
             IDictionary<string, string> responseFields = new Dictionary<string, string>();
 
-            if (context.Items.TryGetValue(CustomResponseField, out var value1))
+            if (context.Items.TryGetValue(CustomResponseField, out var storedValue))
             {
-                if (value1 is null)
+                if (storedValue is null)
                 {
                     throw new InvalidOperationException(Localizer.Localize("The field {0} was altered", CustomResponseField));
                 }
-                responseFields = value1 as IDictionary<string, string>;
+                responseFields = storedValue as IDictionary<string, string>;
                 if (responseFields is null)
                 {
                     throw new InvalidOperationException(Localizer.Localize("The field {0} has to be of type {1}, instead {2}",
-                        CustomResponseField, typeof(Dictionary<string, string>).FullName, value1.GetType().FullName));
+                        CustomResponseField, typeof(Dictionary<string, string>).FullName, storedValue.GetType().FullName));
                 }
             }
             else
