@@ -41,13 +41,13 @@ public static class FreieFelderXElementBuilder
         element.Add(new XAttribute("Wert", freiesFeld.Wert ?? string.Empty));
         // Akt fields carry ANr and Person fields NNr; any other field type throws
         // NotSupportedException.
-        var enitityIdAttibuteName = freiesFeld switch
+        var entityIdAttributeName = freiesFeld switch
         {
             IAktFreiesFeld _  => "ANr",
             IPersonFreiesFeld _ => "NNr",
             _ => throw new NotSupportedException()
         };
-        element.Add(new XAttribute(enitityIdAttibuteName, entityId));
+        element.Add(new XAttribute(entityIdAttributeName, entityId));
         return element;
     }
 
