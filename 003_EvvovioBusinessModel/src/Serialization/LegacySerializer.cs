@@ -292,8 +292,8 @@ namespace Evvovio.BusinessModel.Serialization
         case DateTime dateTime:
           formattedValue = LegacyFormatter.Format(dateTime);
           break;
-        case double singleValue:
-          formattedValue = singleValue.ToString(culture);
+        case double doubleValue:
+          formattedValue = doubleValue.ToString(culture);
           break;
         case decimal decimalValue:
           formattedValue = decimalValue.ToString(culture);
