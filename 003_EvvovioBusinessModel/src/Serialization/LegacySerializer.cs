@@ -252,12 +252,12 @@ namespace Evvovio.BusinessModel.Serialization
       {
         // Relies on the interface exposing exactly one property named Id in any casing; more than
         // one makes SingleOrDefault throw.
-        PropertyInfo indexProperty = property.PropertyType.GetProperties().SingleOrDefault(x => x.Name.Equals("Id", StringComparison.OrdinalIgnoreCase));
-        object indexPropertyValue = property.GetValue(item);
+        PropertyInfo idProperty = property.PropertyType.GetProperties().SingleOrDefault(x => x.Name.Equals("Id", StringComparison.OrdinalIgnoreCase));
+        object referencedItem = property.GetValue(item);
         // A null reference writes no attribute.
-        if(indexPropertyValue != null)
+        if(referencedItem != null)
         {
-          xml.SetAttributeValue(elementMap, indexProperty.GetValue(indexPropertyValue));
+          xml.SetAttributeValue(elementMap, idProperty.GetValue(referencedItem));
         }
       }
       else
