@@ -48,7 +48,7 @@ namespace Evvovio.BusinessModel.Serialization
             legacySerializer.RegisterPropertyMapping<IAkt>(x => x.Beteiligte, "AktBeteiligte");
 
             // Akt - Freie Felder
-            legacySerializer.RegisterEnumerablePropertyHandler<IAkt>(x => x.FreieFelder, BuildAktFreieFelderXElement);
+            legacySerializer.RegisterEnumerablePropertyHandler<IAkt>(x => x.FreieFelder, BuildFreieFelderXElement);
 
             // AktBeteiligter
             legacySerializer.RegisterPropertyMapping<IAktBeteiligter>(x => x.IstNebenintervenient, "NebenIntervenient");
@@ -131,7 +131,7 @@ namespace Evvovio.BusinessModel.Serialization
             legacySerializer.RegisterPropertyMapping<IPerson>(x => x.ReferenzHonorarvereinbarungMutterkonzern, "HnvReferenz");
 
             // Person - Freie Felder
-            legacySerializer.RegisterEnumerablePropertyHandler<IPerson>(x => x.FreieFelder, BuildAktFreieFelderXElement);
+            legacySerializer.RegisterEnumerablePropertyHandler<IPerson>(x => x.FreieFelder, BuildFreieFelderXElement);
 
             // PersonBankverbindung
             legacySerializer.RegisterTypeMapping<IPersonBankverbindung>("Bank");
@@ -302,12 +302,12 @@ namespace Evvovio.BusinessModel.Serialization
         }
 
         /// <summary>
-        /// Shared handler for the free-field collections of both IAkt and IPerson, despite its
-        /// name. It sets doRecurse to false and hands the items to FreieFelderXElementBuilder, so
+        /// Shared handler for the free-field collections of both IAkt and IPerson.
+        /// It sets doRecurse to false and hands the items to FreieFelderXElementBuilder, so
         /// the serializer does not also write them in its default way. Any other owner type throws
         /// NotSupportedException.
         /// </summary>
-        static XElement BuildAktFreieFelderXElement(PropertyInfo info, object parentItem, IEnumerable items, XElement parentXElement, out bool doRecurse)
+        static XElement BuildFreieFelderXElement(PropertyInfo info, object parentItem, IEnumerable items, XElement parentXElement, out bool doRecurse)
         {
             doRecurse = false;
 
