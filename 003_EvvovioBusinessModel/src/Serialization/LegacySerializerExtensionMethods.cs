@@ -261,12 +261,12 @@ namespace Evvovio.BusinessModel.Serialization
             legacySerializer.RegisterPropertyMapping<IOffenerPosten>(x => x.ZielWährung, "ZielWaehrung");
             legacySerializer.RegisterPropertyMapping<IOffenerPosten>(x => x.Fälligkeitsdatum, "Faelligkeitsdatum");
 
-            // Writes nothing for Person and sets recurse to false, so the referenced person is not
+            // Writes nothing for Person and sets doIterate to false, so the referenced person is not
             // serialized as a nested element inside the open item. The person still reaches the
             // output only through the PersonId mapping to "Person".
-            legacySerializer.RegisterInterfacePropertyHandler<IOffenerPosten>(x => x.Person, (PropertyInfo info, object item, XElement element, out bool recurse) =>
+            legacySerializer.RegisterInterfacePropertyHandler<IOffenerPosten>(x => x.Person, (PropertyInfo info, object item, XElement element, out bool doIterate) =>
             {
-                recurse = false;
+                doIterate = false;
                 return element;
             });
 
@@ -303,13 +303,13 @@ namespace Evvovio.BusinessModel.Serialization
 
         /// <summary>
         /// Shared handler for the free-field collections of both IAkt and IPerson.
-        /// It sets doRecurse to false and hands the items to FreieFelderXElementBuilder, so
+        /// It sets doIterate to false and hands the items to FreieFelderXElementBuilder, so
         /// the serializer does not also write them in its default way. Any other owner type throws
         /// NotSupportedException.
         /// </summary>
-        static XElement BuildFreieFelderXElement(PropertyInfo info, object parentItem, IEnumerable items, XElement parentXElement, out bool doRecurse)
+        static XElement BuildFreieFelderXElement(PropertyInfo info, object parentItem, IEnumerable items, XElement parentXElement, out bool doIterate)
         {
-            doRecurse = false;
+            doIterate = false;
 
             // Cast is deferred, so an item that is not an IFreiesFeld throws only when the builder
             // enumerates the sequence, not here.
