@@ -12,7 +12,7 @@ public static class ValueMappings
     /// </summary>
     static ValueMappings()
     {
-        var livemapping = new TwoWayDictionary<TerminArt, string>
+        TerminArten = new TwoWayDictionary<TerminArt, string>
         {
             { TerminArt.Termin, "T" },
             { TerminArt.Auswärtstermin, "A" },
@@ -24,6 +24,5 @@ public static class ValueMappings
             { TerminArt.Frist, "F" },
             { TerminArt.Wiedervorlage, "W" },
         };
-        TerminArten = livemapping;
     }
 }
