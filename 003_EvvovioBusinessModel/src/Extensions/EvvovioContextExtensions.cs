@@ -174,9 +174,7 @@ namespace Evvovio.BusinessModel.Extensions
                 sql = SqlQueryAktenSbRegex.Replace(sql, $"${{1}}{EscapeSqlValue(currentSb)}${{3}}");
             }
 
-            var resultString = sqlJoinTable + " WHERE " + sql;
-
-            return context.Dokumente.FromSqlRaw(resultString);
+            return context.Dokumente.FromSqlRaw(sqlJoinTable + " WHERE " + sql);
         }
 
         [ConvertToExpression]
