@@ -68,11 +68,11 @@ namespace Evvovio.BusinessModel.Comparer
 		{
 			// Lifted comparisons are false when either Reihung is null, so a missing Reihung ranks
 			// equal to any other.
-			if ((int?)x?.Reihung > (int?)y?.Reihung)
+			if (x?.Reihung > y?.Reihung)
 			{
 				return 1;
 			}
-			if ((int?)x?.Reihung < (int?)y?.Reihung)
+			if (x?.Reihung < y?.Reihung)
 			{
 				return -1;
 			}
