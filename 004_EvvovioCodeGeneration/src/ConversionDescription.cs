@@ -14,5 +14,5 @@ public class ConversionDescription
 
     public Type? DatabaseType { get; init; }
 
-    public Type? PropertyTpe { get; init; }
+    public Type? PropertyType { get; init; }
 }

@@ -150,7 +150,7 @@ public class PropertyDescriptionBuilder<T, TParent> : PropertyDescriptionBuilder
         // Both directions are kept as expression trees rather than compiled delegates, so the
         // generator can inspect or emit them; they have to be exact inverses for values to
         // round-trip.
-        Conversion = new ConversionDescription() { FromDatabase = convertFromExpression, ToDatabase = convertToExpression, DatabaseType = typeof(TDatabaseType), PropertyTpe = typeof(T) };
+        Conversion = new ConversionDescription() { FromDatabase = convertFromExpression, ToDatabase = convertToExpression, DatabaseType = typeof(TDatabaseType), PropertyType = typeof(T) };
 
         return this;
     }

@@ -1034,10 +1034,10 @@ namespace Evvovio.CodeGeneration.EntityFrameworkCore
 
             // This key must be identical to the one built in Initialize.
             var key = "Converstion:" + property.DeclaringType.FullName + "."+ property.Name;
-            var toDatabaseArgument = this.CreateExpressionArgument(conversion.ToDatabase, key + "$1", conversion.PropertyTpe, conversion.DatabaseType);
+            var toDatabaseArgument = this.CreateExpressionArgument(conversion.ToDatabase, key + "$1", conversion.PropertyType, conversion.DatabaseType);
             // The from-database direction swaps the generic arguments, giving Func<DatabaseType,
             // PropertyType>.
-            var fromDatabaseArgument = this.CreateExpressionArgument(conversion.FromDatabase, key + "$2", conversion.DatabaseType, conversion.PropertyTpe);
+            var fromDatabaseArgument = this.CreateExpressionArgument(conversion.FromDatabase, key + "$2", conversion.DatabaseType, conversion.PropertyType);
 
             var typeName = conversion.DatabaseType.GetParseableName();
 
