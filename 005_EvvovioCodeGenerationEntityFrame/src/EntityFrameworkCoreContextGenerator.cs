@@ -198,7 +198,7 @@ namespace Evvovio.CodeGeneration.EntityFrameworkCore
         {
             foreach (var propertyDescriptor in typeDescriptor.PropertyDescriptors.Where(x => x.BackReference != null))
             {
-                var expresionInvocation = SyntaxFactory.InvocationExpression(
+                var expressionInvocation = SyntaxFactory.InvocationExpression(
                     SyntaxFactory.MemberAccessExpression(
                         SyntaxKind.SimpleMemberAccessExpression,
                         SyntaxFactory.InvocationExpression(
@@ -239,13 +239,13 @@ namespace Evvovio.CodeGeneration.EntityFrameworkCore
                 // DeleteBehavior.X and resolves through the using added in CreateSyntaxTree.
                 if (propertyDescriptor.OnDelete != DeleteBehavior.ClientNoAction)
                 {
-                    expresionInvocation = SyntaxFactory.InvocationExpression(
-                    SyntaxFactory.MemberAccessExpression(SyntaxKind.SimpleMemberAccessExpression, expresionInvocation, SyntaxFactory.IdentifierName("OnDelete")))
+                    expressionInvocation = SyntaxFactory.InvocationExpression(
+                    SyntaxFactory.MemberAccessExpression(SyntaxKind.SimpleMemberAccessExpression, expressionInvocation, SyntaxFactory.IdentifierName("OnDelete")))
                     .WithArgumentList(SyntaxFactory.ArgumentList(SyntaxFactory.SingletonSeparatedList(
                         SyntaxFactory.Argument(SyntaxFactory.MemberAccessExpression(SyntaxKind.SimpleMemberAccessExpression, SyntaxFactory.IdentifierName(nameof(DeleteBehavior)), SyntaxFactory.IdentifierName(GetEntityFrameworkCoreName(propertyDescriptor.OnDelete)))))));
 
                 }
-                methodBody = methodBody.AddStatements(SyntaxFactory.ExpressionStatement(expresionInvocation));
+                methodBody = methodBody.AddStatements(SyntaxFactory.ExpressionStatement(expressionInvocation));
             }
 
             return methodBody;
@@ -268,7 +268,7 @@ namespace Evvovio.CodeGeneration.EntityFrameworkCore
         {
             foreach (var propertyDescriptor in entityTypeDescriptor.PropertyDescriptors.Where(x => (x.OnDelete != DeleteBehavior.ClientNoAction) && x.BackReference == null))
             {
-                var expresionInvocation = SyntaxFactory.InvocationExpression(SyntaxFactory.MemberAccessExpression(SyntaxKind.SimpleMemberAccessExpression, 
+                var expressionInvocation = SyntaxFactory.InvocationExpression(SyntaxFactory.MemberAccessExpression(SyntaxKind.SimpleMemberAccessExpression, 
                     SyntaxFactory.InvocationExpression(SyntaxFactory.MemberAccessExpression(SyntaxKind.SimpleMemberAccessExpression, SyntaxFactory.InvocationExpression(SyntaxFactory.MemberAccessExpression(SyntaxKind.SimpleMemberAccessExpression, SyntaxFactory.InvocationExpression(
                         SyntaxFactory.MemberAccessExpression(SyntaxKind.SimpleMemberAccessExpression, SyntaxFactory.IdentifierName("modelBuilder"), SyntaxFactory.GenericName(SyntaxFactory.Identifier("Entity")).WithTypeArgumentList(SyntaxFactory.TypeArgumentList(SyntaxFactory.SingletonSeparatedList<TypeSyntax>(SyntaxFactory.IdentifierName(entityTypeDescriptor.Name))))))
                     , SyntaxFactory.IdentifierName("HasOne")))
@@ -278,7 +278,7 @@ namespace Evvovio.CodeGeneration.EntityFrameworkCore
                     .WithArgumentList(SyntaxFactory.ArgumentList(SyntaxFactory.SingletonSeparatedList(
                         SyntaxFactory.Argument(SyntaxFactory.MemberAccessExpression(SyntaxKind.SimpleMemberAccessExpression, SyntaxFactory.IdentifierName(nameof(DeleteBehavior)), SyntaxFactory.IdentifierName(GetEntityFrameworkCoreName(propertyDescriptor.OnDelete)))))));
 
-                blockSyntax = blockSyntax.AddStatements(SyntaxFactory.ExpressionStatement(expresionInvocation));
+                blockSyntax = blockSyntax.AddStatements(SyntaxFactory.ExpressionStatement(expressionInvocation));
             }
 
             return blockSyntax;
@@ -297,12 +297,12 @@ namespace Evvovio.CodeGeneration.EntityFrameworkCore
                 // The other side is the first entity that implements the property's type as one of
                 // its data interfaces. If none matches, the back-reference lookup below yields
                 // null.
-                var otherTypeDescritor = modelDescription.EntityDescriptors.FirstOrDefault(x=>x.DataInterfaces.Contains(propertyDescriptor.Property.PropertyType));
+                var otherTypeDescriptor = modelDescription.EntityDescriptors.FirstOrDefault(x=>x.DataInterfaces.Contains(propertyDescriptor.Property.PropertyType));
 
                 // A matching back reference is a property on the other entity whose BackReference
                 // is this very property. If one exists it becomes the WithMany navigation;
                 // otherwise WithMany() is emitted with no argument.
-                var backReferenceProperty = otherTypeDescritor?.PropertyDescriptors.FirstOrDefault(x => x.BackReference == propertyDescriptor.Property);
+                var backReferenceProperty = otherTypeDescriptor?.PropertyDescriptors.FirstOrDefault(x => x.BackReference == propertyDescriptor.Property);
 
                 if (backReferenceProperty is not null)
                 {
@@ -315,7 +315,7 @@ namespace Evvovio.CodeGeneration.EntityFrameworkCore
                 // them would point HasForeignKey at the principal column.
                 var (fk, pk) = propertyDescriptor.AlternateForeignKey.Value;
 
-                var expresionStatement = SyntaxFactory.ExpressionStatement(SyntaxFactory.InvocationExpression(SyntaxFactory.MemberAccessExpression(SyntaxKind.SimpleMemberAccessExpression, 
+                var expressionStatement = SyntaxFactory.ExpressionStatement(SyntaxFactory.InvocationExpression(SyntaxFactory.MemberAccessExpression(SyntaxKind.SimpleMemberAccessExpression, 
                     SyntaxFactory.InvocationExpression(SyntaxFactory.MemberAccessExpression(SyntaxKind.SimpleMemberAccessExpression, 
                     SyntaxFactory.InvocationExpression(SyntaxFactory.MemberAccessExpression(SyntaxKind.SimpleMemberAccessExpression, 
                     SyntaxFactory.InvocationExpression(SyntaxFactory.MemberAccessExpression(SyntaxKind.SimpleMemberAccessExpression, 
@@ -336,7 +336,7 @@ namespace Evvovio.CodeGeneration.EntityFrameworkCore
                     SyntaxFactory.Argument(SyntaxFactory.SimpleLambdaExpression(SyntaxFactory.Parameter(SyntaxFactory.Identifier("x"))).WithExpressionBody(
                     SyntaxFactory.MemberAccessExpression(SyntaxKind.SimpleMemberAccessExpression, SyntaxFactory.IdentifierName("x"), SyntaxFactory.IdentifierName(pk.Name))))))));
 
-                blockSyntax = blockSyntax.AddStatements(expresionStatement);
+                blockSyntax = blockSyntax.AddStatements(expressionStatement);
             }
 
             return blockSyntax;
@@ -434,13 +434,13 @@ namespace Evvovio.CodeGeneration.EntityFrameworkCore
         {
             foreach (var component in selector(descriptor))
             {
-                var hasSubComponentes = false;
+                var hasSubComponents = false;
                 foreach (var path in GetIncludePaths(component, selector))
                 {
-                    hasSubComponentes = true;
+                    hasSubComponents = true;
                     yield return component.Name + '.' + path;
                 }
-                if (!hasSubComponentes)
+                if (!hasSubComponents)
                 {
                     yield return component.Name;
                 }
@@ -521,22 +521,22 @@ namespace Evvovio.CodeGeneration.EntityFrameworkCore
         /// Statements are emitted in a fixed order: column names, column types, default values,
         /// then default SQL.
         /// </summary>
-        private static ArgumentSyntax CreateComplexTypeInitialization(TypeDescriptor complexTypeDescriptor, List<PropertyDescriptor> overridenComplexTypeProperties)
+        private static ArgumentSyntax CreateComplexTypeInitialization(TypeDescriptor complexTypeDescriptor, List<PropertyDescriptor> overriddenComplexTypeProperties)
         {
             BlockSyntax body = SyntaxFactory.Block();
 
-            body = SetColumnNames(complexTypeDescriptor, overridenComplexTypeProperties, body);
+            body = SetColumnNames(complexTypeDescriptor, overriddenComplexTypeProperties, body);
 
-            body = SetColumnTypes(complexTypeDescriptor, overridenComplexTypeProperties, body);
+            body = SetColumnTypes(complexTypeDescriptor, overriddenComplexTypeProperties, body);
 
-            body = SetDefaultValue(complexTypeDescriptor, overridenComplexTypeProperties, body);
+            body = SetDefaultValue(complexTypeDescriptor, overriddenComplexTypeProperties, body);
 
-            body = SetDefaultValueSql(complexTypeDescriptor, overridenComplexTypeProperties, body);
+            body = SetDefaultValueSql(complexTypeDescriptor, overriddenComplexTypeProperties, body);
 
             return SyntaxFactory.Argument(SyntaxFactory.SimpleLambdaExpression(SyntaxFactory.Parameter(SyntaxFactory.Identifier("o")),body));
         }
 
-        private static BlockSyntax SetDefaultValue(TypeDescriptor complexTypeDescriptor, List<PropertyDescriptor> overridenComplexTypeProperties, BlockSyntax block)
+        private static BlockSyntax SetDefaultValue(TypeDescriptor complexTypeDescriptor, List<PropertyDescriptor> overriddenComplexTypeProperties, BlockSyntax block)
         {
             // Keyed by PropertyInfo, so an override replaces a setting rather than adding a second
             // statement. Add throws if the complex type itself lists the same property twice.
@@ -549,9 +549,9 @@ namespace Evvovio.CodeGeneration.EntityFrameworkCore
 
             // Override entries come from the owning entity and are applied last, so the entity's
             // value wins over the complex type's value.
-            foreach (var overridenPropertyDescriptor in overridenComplexTypeProperties.Where(x => x?.DefaultValue != null))
+            foreach (var overriddenPropertyDescriptor in overriddenComplexTypeProperties.Where(x => x?.DefaultValue != null))
             {
-                defaultValueProperties[overridenPropertyDescriptor.Property] = overridenPropertyDescriptor.DefaultValue;
+                defaultValueProperties[overriddenPropertyDescriptor.Property] = overriddenPropertyDescriptor.DefaultValue;
             }
 
             foreach (var kvp in defaultValueProperties)
@@ -563,7 +563,7 @@ namespace Evvovio.CodeGeneration.EntityFrameworkCore
             return block;
         }
 
-        private static BlockSyntax SetDefaultValueSql(TypeDescriptor complexTypeDescriptor, List<PropertyDescriptor> overridenComplexTypeProperties, BlockSyntax block)
+        private static BlockSyntax SetDefaultValueSql(TypeDescriptor complexTypeDescriptor, List<PropertyDescriptor> overriddenComplexTypeProperties, BlockSyntax block)
         {
             // Uses the same merge rule as SetDefaultValue: complex type values first, then entity
             // overrides replace them per property.
@@ -574,9 +574,9 @@ namespace Evvovio.CodeGeneration.EntityFrameworkCore
                 defaultValueSqlProperties.Add(propertyDescriptor.Property, propertyDescriptor.DefaultValueSql);
             }
 
-            foreach (var overridenPropertyDescriptor in overridenComplexTypeProperties.Where(x => x?.DefaultValueSql != null))
+            foreach (var overriddenPropertyDescriptor in overriddenComplexTypeProperties.Where(x => x?.DefaultValueSql != null))
             {
-                defaultValueSqlProperties[overridenPropertyDescriptor.Property] = overridenPropertyDescriptor.DefaultValueSql;
+                defaultValueSqlProperties[overriddenPropertyDescriptor.Property] = overriddenPropertyDescriptor.DefaultValueSql;
             }
 
             foreach (var kvp in defaultValueSqlProperties)
@@ -588,7 +588,7 @@ namespace Evvovio.CodeGeneration.EntityFrameworkCore
             return block;
         }
 
-        private static BlockSyntax SetColumnNames(TypeDescriptor complexTypeDescriptor, List<PropertyDescriptor> overridenComplexTypeProperties, BlockSyntax block)
+        private static BlockSyntax SetColumnNames(TypeDescriptor complexTypeDescriptor, List<PropertyDescriptor> overriddenComplexTypeProperties, BlockSyntax block)
         {
             // Uses the same merge rule as SetDefaultValue. Empty names count as unset and do not
             // override.
@@ -600,10 +600,10 @@ namespace Evvovio.CodeGeneration.EntityFrameworkCore
                 columnNameProperties.Add(propertyDescriptor.Property, propertyDescriptor.ColumnName);
             }
 
-            foreach (var overridenPropertyDescriptor in overridenComplexTypeProperties.Where(x =>
+            foreach (var overriddenPropertyDescriptor in overriddenComplexTypeProperties.Where(x =>
                      !string.IsNullOrEmpty(x.ColumnName)))
             {
-                columnNameProperties[overridenPropertyDescriptor.Property] = overridenPropertyDescriptor.ColumnName;
+                columnNameProperties[overriddenPropertyDescriptor.Property] = overriddenPropertyDescriptor.ColumnName;
             }
 
             foreach (var kvp in columnNameProperties)
@@ -615,7 +615,7 @@ namespace Evvovio.CodeGeneration.EntityFrameworkCore
             return block;
         }
 
-        private static BlockSyntax SetColumnTypes(TypeDescriptor complexTypeDescriptor, List<PropertyDescriptor> overridenComplexTypeProperties, BlockSyntax block)
+        private static BlockSyntax SetColumnTypes(TypeDescriptor complexTypeDescriptor, List<PropertyDescriptor> overriddenComplexTypeProperties, BlockSyntax block)
         {
             // Uses the same merge rule as SetColumnNames. Empty column types count as unset.
             var columnTypeProperties = new Dictionary<PropertyInfo, string>();
@@ -626,10 +626,10 @@ namespace Evvovio.CodeGeneration.EntityFrameworkCore
                 columnTypeProperties.Add(propertyDescriptor.Property, propertyDescriptor.ColumnType);
             }
 
-            foreach (var overridenPropertyDescriptor in overridenComplexTypeProperties.Where(x =>
+            foreach (var overriddenPropertyDescriptor in overriddenComplexTypeProperties.Where(x =>
                      !string.IsNullOrEmpty(x.ColumnType)))
             {
-                columnTypeProperties[overridenPropertyDescriptor.Property] = overridenPropertyDescriptor.ColumnType;
+                columnTypeProperties[overriddenPropertyDescriptor.Property] = overriddenPropertyDescriptor.ColumnType;
             }
 
             foreach (var kvp in columnTypeProperties)

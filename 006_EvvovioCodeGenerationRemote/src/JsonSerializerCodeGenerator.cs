@@ -457,9 +457,9 @@ namespace Evvovio.CodeGeneration.Remote
             {
                 // The dictionary is used for the foreign-key lookup below. ToDictionary throws if
                 // one interface returns two properties with the same name.
-                var dateInterfaceProperties = dataInterface.GetProperties().ToDictionary(x => x.Name);
+                var dataInterfaceProperties = dataInterface.GetProperties().ToDictionary(x => x.Name);
 
-                foreach (var property in dateInterfaceProperties.Values)
+                foreach (var property in dataInterfaceProperties.Values)
                 {
                     var foreignKeyPropertyName = IdAccess.GetCorrespondingIdMemberName(property.Name);
                     // Interface properties whose getter has a body are computed and not stored, so
@@ -484,7 +484,7 @@ namespace Evvovio.CodeGeneration.Remote
                         // If the interface, or another interface of the type visited before,
                         // already declares the id member, it is serialized as a normal property, so
                         // no second entry is synthesized.
-                        if (dateInterfaceProperties.ContainsKey(foreignKeyPropertyName) || properties.ContainsKey(foreignKeyPropertyName))
+                        if (dataInterfaceProperties.ContainsKey(foreignKeyPropertyName) || properties.ContainsKey(foreignKeyPropertyName))
                         {
                             continue;
                         }
