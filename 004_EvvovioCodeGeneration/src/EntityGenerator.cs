@@ -508,16 +508,16 @@ public class EntityGenerator
 
         // Without a ListOffsetAttribute, the setter lambda assigns the list position unchanged, so
         // the first element gets index 0.
-        ExpressionSyntax valueProperty = SyntaxFactory.IdentifierName("i");
+        ExpressionSyntax indexValue = SyntaxFactory.IdentifierName("i");
         var listOffsetAttribute = property.GetCustomAttribute<ListOffsetAttribute>();
         if (listOffsetAttribute != null)
         {
             SyntaxKind predefinedType = SyntaxKind.IntKeyword;
             // The cast narrows "i + offset" to the type of the element's Index property; without
             // it an offset sum is an int and cannot be assigned to a short Index.
-            if (property.PropertyType.TryGetEnumerableItemType(out Type? propertyType) &&
-                (propertyType.GetProperty("Index") ??
-                 propertyType.GetInterfaces().Select(x => x.GetProperty("Index")).FirstOrDefault(x => x != null))!
+            if (property.PropertyType.TryGetEnumerableItemType(out Type? itemType) &&
+                (itemType.GetProperty("Index") ??
+                 itemType.GetInterfaces().Select(x => x.GetProperty("Index")).FirstOrDefault(x => x != null))!
                 .PropertyType == typeof(short))
             {
                 predefinedType = SyntaxKind.ShortKeyword;
@@ -525,11 +525,11 @@ public class EntityGenerator
 
             // Example: with an offset of 1, the generated lambda assigns x.Index = (int)(i + 1),
             // so the first element gets index 1 instead of 0.
-            valueProperty = SyntaxFactory.CastExpression(
+            indexValue = SyntaxFactory.CastExpression(
                 SyntaxFactory.PredefinedType(SyntaxFactory.Token(predefinedType)),
                 SyntaxFactory.BinaryExpression(
                     SyntaxKind.AddExpression,
-                    valueProperty,
+                    indexValue,
                     SyntaxFactory.LiteralExpression(SyntaxKind.NumericLiteralExpression,
                         SyntaxFactory.Literal(listOffsetAttribute.Offset))));
         }
@@ -621,7 +621,7 @@ public class EntityGenerator
                                                                                                 SyntaxFactory
                                                                                                     .IdentifierName(
                                                                                                         "Index")),
-                                                                                        valueProperty)))
+                                                                                        indexValue)))
                                                                     })))))))),
                                     SyntaxFactory.ReturnStatement(
                                         SyntaxFactory.MemberAccessExpression(
@@ -659,7 +659,7 @@ public class EntityGenerator
 
         @class = @class.AddMembers(CreateConstructor(typeDescriptor));
 
-        bool idProperty_exists = false;
+        bool idPropertyExists = false;
         // Properties come from every data interface, so one name declared by two interfaces
         // reaches AddProperty twice and is only added once.
         var allProperties = typeDescriptor.DataInterfaces.SelectMany(x => x.GetProperties()).ToList();
@@ -706,7 +706,7 @@ public class EntityGenerator
                 @class = AddProperty(@class, property.Name, propertyTypeClassName);
                 if (property.Name == "Id")
                 {
-                    idProperty_exists = true;
+                    idPropertyExists = true;
                 }
             }
         }
@@ -716,7 +716,7 @@ public class EntityGenerator
         // But the metadata does not force the Id property onto the metadata,
         // which means the property may be missing.
         // Type complex controls this, whereas entity model does not.
-        if (!idProperty_exists && typeDescriptor.Kind == TypeKind.Entity && typeDescriptor.BaseType == null)
+        if (!idPropertyExists && typeDescriptor.Kind == TypeKind.Entity && typeDescriptor.BaseType == null)
         {
             @class = AddProperty(@class, "Id", typeof(long).FullName!);
         }

@@ -29,14 +29,14 @@ public static class SyntaxExtensions
         ArgumentGuard.ThrowIfNull(classDeclaration, nameof(classDeclaration));
         ArgumentGuard.ThrowIfNull(modelDescription, nameof(modelDescription));
 
-        var firstInterface = classDeclaration.BaseList?.Types.FirstOrDefault();
-        if (firstInterface == null)
+        var firstBaseType = classDeclaration.BaseList?.Types.FirstOrDefault();
+        if (firstBaseType == null)
         {
             return false;
         }
 
         // Is inherited
-        var firstChild = firstInterface.ChildNodes().FirstOrDefault();
+        var firstChild = firstBaseType.ChildNodes().FirstOrDefault();
         // For a qualified name such as Models.Person, only the right-hand part "Person" is
         // compared.
         if (firstChild is QualifiedNameSyntax qualifiedNameSyntax)

@@ -857,13 +857,13 @@ namespace Evvovio.CodeGeneration.EntityFrameworkCore
         /// </summary>
         private ClassDeclarationSyntax OverrideOnModelCreating(ClassDeclarationSyntax classDeclaration, ModelDescription modelDescription)
         {
-            var onModelCreatingDeclaration = SyntaxFactory.ParseTypeName(typeof(ModelBuilder).FullName);
+            var modelBuilderType = SyntaxFactory.ParseTypeName(typeof(ModelBuilder).FullName);
             var methodDeclaration = SyntaxFactory.MethodDeclaration(SyntaxFactory.PredefinedType(SyntaxFactory.Token(SyntaxKind.VoidKeyword)), SyntaxFactory.Identifier("OnModelCreating"))
                 .WithModifiers(
                     SyntaxFactory.TokenList(
                         SyntaxFactory.Token(SyntaxKind.ProtectedKeyword),
                     SyntaxFactory.Token(SyntaxKind.OverrideKeyword)))
-                .WithParameterList(SyntaxFactory.ParameterList(SyntaxFactory.SingletonSeparatedList(SyntaxFactory.Parameter(SyntaxFactory.Identifier("modelBuilder")).WithType(onModelCreatingDeclaration))));
+                .WithParameterList(SyntaxFactory.ParameterList(SyntaxFactory.SingletonSeparatedList(SyntaxFactory.Parameter(SyntaxFactory.Identifier("modelBuilder")).WithType(modelBuilderType))));
             var methodBody = SyntaxFactory.Block();
 
             methodBody = this.AddEntitiesAndComplexTypes(methodBody, modelDescription);

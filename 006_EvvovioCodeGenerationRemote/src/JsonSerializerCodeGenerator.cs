@@ -572,20 +572,20 @@ namespace Evvovio.CodeGeneration.Remote
                     continue;
                 }
 
-                var typeCode = propertyType;
+                var writtenType = propertyType;
 
                 // A converted value type is written with the call that fits its base type.
                 // ConvertForSerialization is the generated member that turns values into that base
                 // type.
-                if (BasedOnAttribute.HasBaseType(typeCode, out var baseType))
+                if (BasedOnAttribute.HasBaseType(writtenType, out var baseType))
                 {
-                    typeCode = baseType;
+                    writtenType = baseType;
                 }
 
                 // Any type code not listed, for example Object for entities, collections and byte
                 // arrays, falls to the default branch. That branch writes the property name and
                 // then hands the value to the overload matching its static type.
-                switch (Type.GetTypeCode(typeCode))
+                switch (Type.GetTypeCode(writtenType))
                 {
                     case TypeCode.Boolean:
                         expressions.Add(CreateWriteExpression("WriteBoolean", name));
@@ -673,16 +673,16 @@ namespace Evvovio.CodeGeneration.Remote
 
             // Subtype cases come before the null case. Order does not matter between them, because
             // a type pattern never matches null.
-            var switchPropertyNameStatement = SyntaxFactory.SwitchStatement(SyntaxFactory.IdentifierName("entity"));
+            var switchStatement = SyntaxFactory.SwitchStatement(SyntaxFactory.IdentifierName("entity"));
 
             if (switchSections.Count > 0)
             {
-                switchPropertyNameStatement = switchPropertyNameStatement.WithSections(
+                switchStatement = switchStatement.WithSections(
                     new SyntaxList<SwitchSectionSyntax>(
                         switchSections));
             }
 
-            switchPropertyNameStatement = switchPropertyNameStatement.AddSections(
+            switchStatement = switchStatement.AddSections(
                 SyntaxFactory.SwitchSection()
                 .WithLabels(
                     SyntaxFactory.SingletonList<SwitchLabelSyntax>(
@@ -734,7 +734,7 @@ namespace Evvovio.CodeGeneration.Remote
                                                 SyntaxKind.SimpleMemberAccessExpression,
                                                 IdentifierName("state"),
                                                 IdentifierName("Writer"))))))),
-                        switchPropertyNameStatement,
+                        switchStatement,
                         ExpressionStatement(
                             InvocationExpression(
                                 MemberAccessExpression(
@@ -1001,7 +1001,7 @@ namespace Evvovio.CodeGeneration.Remote
         /// </summary>
         private static MethodDeclarationSyntax CreateReadMethod(TypeDescriptor type)
         {
-            var switchPropertyNameStatements = new List<SwitchSectionSyntax>();
+            var propertyNameSwitchSections = new List<SwitchSectionSyntax>();
             // The case labels come from GetProperties, so they follow the same names, including
             // the synthesized id properties, that the serializer writes.
             foreach (var property in GetProperties(type))
@@ -1016,13 +1016,13 @@ namespace Evvovio.CodeGeneration.Remote
                                 Literal(property.name)))),
                     statements);
 
-                switchPropertyNameStatements.Add(propertySwitchSection);
+                propertyNameSwitchSections.Add(propertySwitchSection);
             }
 
             // An unknown property with an array or object value is skipped as a whole, so the
             // reader stays in step. An unknown scalar needs no skip, because the EnsureRead after
             // the switch moves past it.
-            switchPropertyNameStatements.Add(
+            propertyNameSwitchSections.Add(
                 SyntaxFactory.SwitchSection()
                 .WithLabels(
                     SyntaxFactory.SingletonList<SwitchLabelSyntax>(
@@ -1132,7 +1132,7 @@ namespace Evvovio.CodeGeneration.Remote
                                 ExpressionStatement(InvocationExpression(MemberAccessExpression(SyntaxKind.SimpleMemberAccessExpression, IdentifierName("reader"), IdentifierName("EnsureRead"))).WithArgumentList(ArgumentList(SingletonSeparatedList(Argument(IdentifierName("state")))))),
                                 SyntaxFactory.SwitchStatement(
                                     SyntaxFactory.IdentifierName("propertyName")).AddSections(
-                                        switchPropertyNameStatements.ToArray()),
+                                        propertyNameSwitchSections.ToArray()),
                                 ExpressionStatement(InvocationExpression(MemberAccessExpression(SyntaxKind.SimpleMemberAccessExpression, IdentifierName("reader"), IdentifierName("EnsureRead"))).WithArgumentList(ArgumentList(SingletonSeparatedList(Argument(IdentifierName("state"))))))))));
         }
 

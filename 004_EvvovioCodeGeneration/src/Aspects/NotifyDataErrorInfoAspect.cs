@@ -161,10 +161,10 @@ namespace Evvovio.CodeGeneration.Aspects
                     return base.VisitAccessorDeclaration(accessorDeclaration);
                 }
 
-                PropertyDeclarationSyntax explicitInterfaceImplementation;
+                PropertyDeclarationSyntax propertyDeclaration;
                 // Setters of explicit interface implementations are returned untouched and get no
                 // notification.
-                if (accessorDeclaration.IsExplicitInterface(out explicitInterfaceImplementation))
+                if (accessorDeclaration.IsExplicitInterface(out propertyDeclaration))
                 {
                     return accessorDeclaration;
                 }
@@ -179,7 +179,7 @@ namespace Evvovio.CodeGeneration.Aspects
                             SyntaxFactory.MemberAccessExpression(SyntaxKind.SimpleMemberAccessExpression, SyntaxFactory.ThisExpression(), SyntaxFactory.IdentifierName("OnDataErrorChanged")))
                         .WithArgumentList(
                             SyntaxFactory.ArgumentList(
-                                SyntaxFactory.SingletonSeparatedList(SyntaxFactory.Argument(SyntaxFactory.LiteralExpression(SyntaxKind.StringLiteralExpression, SyntaxFactory.Literal(explicitInterfaceImplementation.Identifier.Text)))))));
+                                SyntaxFactory.SingletonSeparatedList(SyntaxFactory.Argument(SyntaxFactory.LiteralExpression(SyntaxKind.StringLiteralExpression, SyntaxFactory.Literal(propertyDeclaration.Identifier.Text)))))));
 
                 var newBody = unequalBranch.AddStatements(statement);
                 // Because AddStatements returns a new block, the original branch has to be
