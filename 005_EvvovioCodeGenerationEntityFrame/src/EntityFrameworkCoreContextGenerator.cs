@@ -714,9 +714,9 @@ namespace Evvovio.CodeGeneration.EntityFrameworkCore
                 // DateTime has no literal form, so it is written as a FromBinary call with the
                 // value's binary encoding.
                 case DateTime dateTime:
-                    return ConvertDateTime((DateTime)obj);
+                    return ConvertDateTime(dateTime);
                 case bool b:
-                    return ConvertBool((bool)obj);
+                    return ConvertBool(b);
                 case decimal d:
                     return SyntaxFactory.LiteralExpression(SyntaxKind.NumericLiteralExpression, SyntaxFactory.Literal(d));
                 case double d:
