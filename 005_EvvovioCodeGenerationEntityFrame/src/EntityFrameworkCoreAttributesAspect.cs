@@ -319,8 +319,7 @@ namespace Evvovio.CodeGeneration.EntityFrameworkCore
                 // Only a property whose direct parent is a class is accepted. A property declared
                 // in an interface, struct or record makes the rewrite throw rather than be
                 // skipped.
-                SyntaxNode declarationParent = propertyDeclaration.Parent;
-                if (!(declarationParent is ClassDeclarationSyntax classDeclaration))
+                if (!(propertyDeclaration.Parent is ClassDeclarationSyntax classDeclaration))
                 {
                     throw new ArgumentException(Localizer.Localize("Property's parent is no class."), nameof(propertyDeclaration));
                 }
@@ -337,10 +336,9 @@ namespace Evvovio.CodeGeneration.EntityFrameworkCore
                 // The data interfaces are searched in order, and the first one that declares a
                 // property with this name supplies the attributes. If none declares it, the result
                 // is null and the property is left untouched.
-                PropertyInfo propertyInfo = descriptor.DataInterfaces
-                                                      .Select(x => x.GetProperty(propertyDeclaration.Identifier.Text))
-                                                      .FirstOrDefault(x => x != null);
-                return propertyInfo;
+                return descriptor.DataInterfaces
+                                 .Select(x => x.GetProperty(propertyDeclaration.Identifier.Text))
+                                 .FirstOrDefault(x => x != null);
             }
 
             #endregion

@@ -130,14 +130,12 @@ namespace Evvovio.CodeGeneration.EntityFrameworkCore
             // The using for Microsoft.EntityFrameworkCore is required because the emitted code
             // calls its extension methods (ToTable, HasColumnName, OnDelete and others) and names
             // DeleteBehavior without a namespace.
-            var syntaxTree = SyntaxFactory.CompilationUnit()
+            return SyntaxFactory.CompilationUnit()
                 .AddMembers(
                     SyntaxFactory.NamespaceDeclaration(SyntaxFactory.ParseName(assemblyName))
                         .AddMembers(classDeclaration, factoryClassDeclaration)
                         .WithUsings(SyntaxFactory.SingletonList(SyntaxFactory.UsingDirective(SyntaxFactory.ParseName("Microsoft.EntityFrameworkCore")))))
                 .SyntaxTree;
-
-            return syntaxTree;
         }
 
         /// <summary>

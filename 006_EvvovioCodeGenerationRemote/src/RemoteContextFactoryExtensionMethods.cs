@@ -148,10 +148,9 @@ namespace Evvovio.CodeGeneration.Remote
         /// </summary>
         private static Type GetCustomContextType(RemoteContextFactory remoteContextFactory)
         {
-            var customContextType = remoteContextFactory.GetType().GetInterfaces()
+            return remoteContextFactory.GetType().GetInterfaces()
                 .FirstOrDefault(x => x.IsGenericType
                     && x.GetGenericTypeDefinition() == typeof(IDataContextFactory<>))?.GetGenericArguments()[0];
-            return customContextType;
         }
     }
 }

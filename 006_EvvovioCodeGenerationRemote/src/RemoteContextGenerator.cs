@@ -102,13 +102,12 @@ namespace Evvovio.CodeGeneration.Remote
             factoryDeclarationSyntax = ImplementCustomInterfaceForFactory(factoryDeclarationSyntax);
 
             // assemblyName is parsed as the namespace, so it must be a valid dotted C# name.
-            var syntaxTree = CompilationUnit().
+            return CompilationUnit().
                     AddMembers(
                         NamespaceDeclaration(ParseName(assemblyName))
                         .AddMembers(new[] { declarationSyntax })
                         .AddMembers(new[] { factoryDeclarationSyntax })
                     ).SyntaxTree;
-            return syntaxTree;
         }
 
         /// <summary>
