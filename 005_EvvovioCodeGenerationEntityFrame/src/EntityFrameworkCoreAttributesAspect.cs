@@ -124,7 +124,7 @@ namespace Evvovio.CodeGeneration.EntityFrameworkCore
         public IEnumerable<Assembly> References { get; } = new[]
                                                                        {
                                                                            typeof (ValidationAttribute).Assembly, // Evvovio.Metadata
-                                                                           typeof (System.ComponentModel.DataAnnotations.ValidationAttribute).Assembly, // System.Components.DataAnnotations
+                                                                           typeof (System.ComponentModel.DataAnnotations.ValidationAttribute).Assembly, // System.ComponentModel.Annotations
                                                                        };
 
         #endregion
