@@ -8,9 +8,9 @@ namespace Evvovio.CodeGeneration;
 /// </summary>
 public class PropertyDescriptionBuilder
 {
-    public PropertyDescriptionBuilder(IReadOnlyList<PropertyInfo> property)
+    public PropertyDescriptionBuilder(IReadOnlyList<PropertyInfo> propertyPath)
     {
-        PropertyPath = property;
+        PropertyPath = propertyPath;
     }
 
     public IReadOnlyList<PropertyInfo> PropertyPath { get; }

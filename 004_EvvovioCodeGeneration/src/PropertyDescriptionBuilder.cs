@@ -22,9 +22,9 @@ public class PropertyDescriptionBuilder<T, TParent> : PropertyDescriptionBuilder
     #region constructors
 
     /// <summary>Initializes a new instance of the <see cref="PropertyDescriptionBuilder{T, TParent}" /> class.</summary>
-    /// <param name="property">The property.</param>
-    public PropertyDescriptionBuilder(IReadOnlyList<PropertyInfo> property)
-        : base(property)
+    /// <param name="propertyPath">The property path.</param>
+    public PropertyDescriptionBuilder(IReadOnlyList<PropertyInfo> propertyPath)
+        : base(propertyPath)
     { }
 
     #endregion constructors

@@ -46,7 +46,7 @@ namespace Evvovio.CodeGeneration.Aspects
         /// The same name is used for the cache field, the reset in OnDataErrorChanged and the ??=
         /// in HasErrors. All three must agree, or the generated class will not compile.
         /// </summary>
-        private const string HasErrorsVariableName = "_hasErrors";
+        private const string HasErrorsFieldName = "_hasErrors";
 
         private class ClassRewriter : CSharpSyntaxRewriter
         {
@@ -95,7 +95,7 @@ namespace Evvovio.CodeGeneration.Aspects
                     SyntaxFactory.FieldDeclaration(
                         SyntaxFactory.VariableDeclaration(SyntaxFactory.NullableType(SyntaxFactory.PredefinedType(SyntaxFactory.Token(SyntaxKind.BoolKeyword))))
                         .WithVariables(SyntaxFactory.SingletonSeparatedList(
-                            SyntaxFactory.VariableDeclarator(SyntaxFactory.Identifier(HasErrorsVariableName)))))
+                            SyntaxFactory.VariableDeclarator(SyntaxFactory.Identifier(HasErrorsFieldName)))))
                         .WithModifiers(SyntaxFactory.TokenList(SyntaxFactory.Token(SyntaxKind.PrivateKeyword))));
                 
 
@@ -117,7 +117,7 @@ namespace Evvovio.CodeGeneration.Aspects
                         .WithModifiers(SyntaxFactory.TokenList(SyntaxFactory.Token(SyntaxKind.ProtectedKeyword)))
                         .WithParameterList(SyntaxFactory.ParameterList(SyntaxFactory.SingletonSeparatedList(SyntaxFactory.Parameter(SyntaxFactory.Identifier("propertyName")).WithType(SyntaxFactory.PredefinedType(SyntaxFactory.Token(SyntaxKind.StringKeyword)))))) 
                         .WithBody(SyntaxFactory.Block(
-                            SyntaxFactory.ExpressionStatement(SyntaxFactory.AssignmentExpression(SyntaxKind.SimpleAssignmentExpression, SyntaxFactory.MemberAccessExpression(SyntaxKind.SimpleMemberAccessExpression, SyntaxFactory.ThisExpression(), SyntaxFactory.IdentifierName(HasErrorsVariableName)), SyntaxFactory.LiteralExpression(SyntaxKind.NullLiteralExpression))),
+                            SyntaxFactory.ExpressionStatement(SyntaxFactory.AssignmentExpression(SyntaxKind.SimpleAssignmentExpression, SyntaxFactory.MemberAccessExpression(SyntaxKind.SimpleMemberAccessExpression, SyntaxFactory.ThisExpression(), SyntaxFactory.IdentifierName(HasErrorsFieldName)), SyntaxFactory.LiteralExpression(SyntaxKind.NullLiteralExpression))),
                             SyntaxFactory.ExpressionStatement(SyntaxFactory.ConditionalAccessExpression(SyntaxFactory.MemberAccessExpression(SyntaxKind.SimpleMemberAccessExpression, SyntaxFactory.ThisExpression(), SyntaxFactory.IdentifierName("ErrorsChanged")), SyntaxFactory.InvocationExpression(SyntaxFactory.MemberBindingExpression(SyntaxFactory.IdentifierName("Invoke"))).WithArgumentList(SyntaxFactory.ArgumentList(SyntaxFactory.SeparatedList<ArgumentSyntax>(
                                 new SyntaxNodeOrToken[] 
                                 { 
@@ -216,7 +216,7 @@ namespace Evvovio.CodeGeneration.Aspects
                             SyntaxFactory.MemberAccessExpression(
                                 SyntaxKind.SimpleMemberAccessExpression,
                                 SyntaxFactory.ThisExpression(),
-                                SyntaxFactory.IdentifierName(HasErrorsVariableName)), 
+                                SyntaxFactory.IdentifierName(HasErrorsFieldName)), 
                             SyntaxFactory.InvocationExpression(
                                 SyntaxFactory.MemberAccessExpression(
                                     SyntaxKind.SimpleMemberAccessExpression,
