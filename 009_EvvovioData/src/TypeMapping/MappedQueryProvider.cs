@@ -19,11 +19,11 @@ namespace Evvovio.Data.TypeMapping
         private readonly Func<Expression, string> expressionToString;
 
         public MappedQueryProvider(IQueryable queryable, ExpressionRedirector expressionRedirector,
-            Func<Type, IQueryable> dataContext, Func<Expression, string> expressionToString, Func<object, object> converter)
+            Func<Type, IQueryable> getRootQuery, Func<Expression, string> expressionToString, Func<object, object> converter)
         {
             this.expressionRedirector = expressionRedirector;
             this.Queryable = queryable;
-            this.GetRootQuery = dataContext;
+            this.GetRootQuery = getRootQuery;
             this.expressionToString = expressionToString;
             this.Converter = converter;
         }
