@@ -39,8 +39,8 @@ namespace Evvovio.Core.Extensions
 
                 // Result is read through reflection because T is unknown at compile time. The task
                 // has already completed, so the read does not block.
-                var awaitProperty = toAwaitType.GetProperty(nameof(Task<object>.Result), BindingFlags.Instance | BindingFlags.Public);
-                return awaitProperty!.GetValue(toAwait);
+                var resultProperty = toAwaitType.GetProperty(nameof(Task<object>.Result), BindingFlags.Instance | BindingFlags.Public);
+                return resultProperty!.GetValue(toAwait);
             }
 
             // This matches only the non-generic ValueTask. ValueTask<T> is a different struct and
@@ -58,16 +58,16 @@ namespace Evvovio.Core.Extensions
                     // AsTask is called once and the ValueTask is awaited only through that task,
                     // because a ValueTask must not be consumed twice. Result is then read from that
                     // task.
-                    var awaitProperty = toAwaitType.GetMethod(nameof(ValueTask<object>.AsTask))!.Invoke(toAwait, default) as Task;
-                    if (awaitProperty is null)
+                    var asTask = toAwaitType.GetMethod(nameof(ValueTask<object>.AsTask))!.Invoke(toAwait, default) as Task;
+                    if (asTask is null)
                     {
                         throw new InvalidOperationException("ValueTask could not be converted to Task");
                     }
 
-                    await awaitProperty.ConfigureAwait(false);
+                    await asTask.ConfigureAwait(false);
 
-                    var valueProperty = typeof(Task<>).MakeGenericType(toAwaitType.GetGenericArguments()[0]).GetProperty(nameof(Task<object>.Result), BindingFlags.Instance | BindingFlags.Public);
-                    return valueProperty!.GetValue(awaitProperty);
+                    var resultProperty = typeof(Task<>).MakeGenericType(toAwaitType.GetGenericArguments()[0]).GetProperty(nameof(Task<object>.Result), BindingFlags.Instance | BindingFlags.Public);
+                    return resultProperty!.GetValue(asTask);
                 }
             }
 
