@@ -77,11 +77,11 @@ namespace Evvovio.Data
             /// </summary>
             private static bool ContainsSecurityAwareReference(MethodCallExpression node)
             {
-                if (node.Arguments[1] is UnaryExpression operandExpression)
+                if (node.Arguments[1] is UnaryExpression unaryExpression)
                 {
-                    if (operandExpression.Operand is LambdaExpression methodExpression)
+                    if (unaryExpression.Operand is LambdaExpression lambdaExpression)
                     {
-                        if (methodExpression.Body is MemberExpression memberExpression)
+                        if (lambdaExpression.Body is MemberExpression memberExpression)
                         {
                             if (HasSecurityAwareMember(memberExpression))
                             {
