@@ -46,7 +46,7 @@ namespace Evvovio.Data
                     {
                         Result |= SecurityAwareReferenceCheckResult.Include;
                     }
-                    else if ((node.Arguments[1] as ConstantExpression) is { } constExpression &&
+                    else if (node.Arguments[1] is ConstantExpression constExpression &&
                         constExpression.Value is string includedProperty &&
                         node.Type.IsAssignableTo(typeof(IQueryable)))
                     {

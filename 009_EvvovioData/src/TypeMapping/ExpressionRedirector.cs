@@ -226,7 +226,7 @@ public class ExpressionRedirector
       // The body is converted before the parameters so that converted parameters used in the body
       // are created first and reused for the parameter list through the shared map.
       var body = Convert(lambdaExpression.Body);
-      var lambdaParameters = lambdaExpression.Parameters.Select(x => (ParameterExpression)Convert(x));
+      var lambdaParameters = lambdaExpression.Parameters.Select(x => Convert(x));
 
       return Expression.Lambda(
         body,
