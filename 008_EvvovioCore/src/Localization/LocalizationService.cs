@@ -118,8 +118,7 @@ public class LocalizationService: ILocalizationServiceFactory
         string? assemblyName = new AssemblyName(assembly.FullName).Name;
         // The static lambda receives the assembly through the extra argument, so it captures
         // nothing. Under a race, the factory can run more than once, but only one service is kept.
-        var localizationService = LocalizerAssemblyCache.GetOrAdd(assemblyName, static (name, args) => new LocalizationServiceImplementation(args), assembly);
-        return localizationService;
+        return LocalizerAssemblyCache.GetOrAdd(assemblyName, static (name, args) => new LocalizationServiceImplementation(args), assembly);
     }
     private class LocalizationServiceImplementation : ILocalizationService
     {

@@ -23,9 +23,8 @@ internal sealed class ResourceLocalizer : IStringLocalizer
     {
         get
         {
-            string content = GetOrUpdateResource(name);
             // Formats with this localizer's culture, not the thread's culture.
-            return new LocalizedString(name, string.Format(currentCulture, content, arguments));
+            return new LocalizedString(name, string.Format(currentCulture, GetOrUpdateResource(name), arguments));
         }
     }
 
