@@ -118,10 +118,10 @@ public class ConcurrentRingBuffer<T> : IEnumerable<T>, IDisposable
         this.semaphore.Wait();
         // Slots equal to default, meaning empty ones, are skipped, and the rest are ordered oldest
         // first by stamp. The list is a snapshot and does not change with later Adds.
-        List<T> l = this.ringBuffer.Where(x => !x.Equals(default)).OrderBy(x => x.counter).Select(x => x.value).ToList();
+        List<T> snapshot = this.ringBuffer.Where(x => !x.Equals(default)).OrderBy(x => x.counter).Select(x => x.value).ToList();
         this.semaphore.Release();
 
-        return l.GetEnumerator();
+        return snapshot.GetEnumerator();
     }
 
     /// <inheritdoc />
