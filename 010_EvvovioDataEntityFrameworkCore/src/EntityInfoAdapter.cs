@@ -45,7 +45,7 @@ namespace Evvovio.Data.EntityFrameworkCore
             {
                 // The states are mapped by name, so adding a state on either side needs a new arm
                 // here and in the setter.
-                return (Microsoft.EntityFrameworkCore.EntityState)entry.State switch
+                return entry.State switch
                 {
                     Microsoft.EntityFrameworkCore.EntityState.Added => Evvovio.Data.EntityState.Added,
                     Microsoft.EntityFrameworkCore.EntityState.Deleted => Evvovio.Data.EntityState.Deleted,

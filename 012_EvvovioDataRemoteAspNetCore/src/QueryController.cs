@@ -80,7 +80,7 @@ public class QueryController : ControllerBase
         {
             // Execute query asynchronously, we maybe want to cancel it
             // And await the result ourselves, to maintain the type of `expression.Type`
-            result = (Task<object?>)((IAsyncQueryProvider)queryable.Provider).ExecuteAsync(expression, cancellationToken);
+            result = ((IAsyncQueryProvider)queryable.Provider).ExecuteAsync(expression, cancellationToken);
         }
         else
         {
