@@ -297,7 +297,7 @@ public sealed class RemoteChangeTracker : IChangeTracker
         // Every collection raising this event was registered through TrackList, so the lookup is
         // expected to succeed; an unregistered sender throws KeyNotFoundException.
         var (owningEntity, owningEntryProperty) = trackedCollections[(INotifyCollectionChanged)sender];
-        var owingEntityType = owningEntity.GetType();
+        var owningEntityType = owningEntity.GetType();
         var owningEntityInfo = Entity(owningEntity);
         // Collection edits on an added owner are not recorded, because the whole owner and its
         // current lists are sent as new.
@@ -311,7 +311,7 @@ public sealed class RemoteChangeTracker : IChangeTracker
             owningEntityInfo.SetState(EntityState.Modified);
         }
 
-        var backReferenceProperty = ModelDescription.GetBackReferenceProperty(owingEntityType, owningEntryProperty);
+        var backReferenceProperty = ModelDescription.GetBackReferenceProperty(owningEntityType, owningEntryProperty);
         var propertyMetadata = owningEntityInfo.ModifiedCollections.GetOrAddValue(owningEntryProperty, () => new CommitCollectionUpdate { PropertyPath = owningEntryProperty });
         // True when no back reference is known or the back reference is itself a collection
         // (many-to-many); a single-valued back reference is left untouched.

@@ -78,17 +78,17 @@ public sealed class DeserializationState : IDisposable
 
         var totalBytesRead = readerByte + remaining;
 
-        var isFinallBlock = false;
+        var isFinalBlock = false;
         // When fewer bytes arrive than the buffer holds, the stream is taken as finished. The tail
         // is zeroed and the reader is marked as the final block.
         if (totalBytesRead < buffer.Length)
         {
             Array.Clear(buffer, totalBytesRead, buffer.Length - totalBytesRead);
-            isFinallBlock = true;
+            isFinalBlock = true;
         }
 
         // Passing CurrentState lets the new reader continue the token nesting of the old one.
-        reader = new Utf8JsonReader(buffer, isFinallBlock, reader.CurrentState);
+        reader = new Utf8JsonReader(buffer, isFinalBlock, reader.CurrentState);
     }
 
     private int FillFromStream(Span<byte> target)

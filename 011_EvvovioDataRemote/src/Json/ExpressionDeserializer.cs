@@ -63,7 +63,7 @@ namespace Evvovio.Data.Remote.Json
                         case "BinaryExpression": return DeserializeBinary(ref reader, state);
                         case "UnaryExpression": return DeserializeUnary(ref reader, state);
                         case "ConstantExpression": return DeserializeConstant(ref reader, state);
-                        case "LambdaExpression": return DeserializeLamba(ref reader, state);
+                        case "LambdaExpression": return DeserializeLambda(ref reader, state);
                         case "ParameterExpression": return DeserializeParameter(ref reader, state);
                         case "NewExpression": return DeserializeNew(ref reader, state);
                         case "NewArrayExpression": return DeserializeNewArray(ref reader, state);
@@ -332,7 +332,7 @@ namespace Evvovio.Data.Remote.Json
             return dataContext.Query(entityType).Expression;
         }
 
-        private LambdaExpression DeserializeLamba(ref Utf8JsonReader reader, DeserializationState state)
+        private LambdaExpression DeserializeLambda(ref Utf8JsonReader reader, DeserializationState state)
         {
             Expression body = null;
             ParameterExpression[] parameters = null;

@@ -878,7 +878,7 @@ public abstract class JsonSerializerBase : IJsonSerializer
     /// <summary>
     /// Write a collection of tuple types using reflection but only an attempt to find a serialization extension method.
     /// </summary>
-    private void SerializerTupleCollection([NotNull] SerializationState state, IEnumerable? items)
+    private void SerializeTupleCollection([NotNull] SerializationState state, IEnumerable? items)
     {
         if (items == null)
         {
@@ -1050,7 +1050,7 @@ public abstract class JsonSerializerBase : IJsonSerializer
         // NOTE: A tuple implements IEnumerable which cause this function to end up here instead of being handled like any other object!
         if (!itemType.HasDefaultConstructor() && itemType != typeof(string))
         {
-            SerializerTupleCollection(state, (IEnumerable)collection);
+            SerializeTupleCollection(state, (IEnumerable)collection);
             return;
         }
 
