@@ -209,18 +209,18 @@ namespace Evvovio.Data.Remote
 
             // The cache lookup is non-public and generic, so it is reached through reflection and
             // closed over the field type.
-            var entityFromCache = typeof(RemoteChangeTracker).GetMethod("TryGetEntityFromCache", BindingFlags.Instance | BindingFlags.NonPublic);
-            if (entityFromCache == null)
+            var tryGetEntityFromCacheMethod = typeof(RemoteChangeTracker).GetMethod("TryGetEntityFromCache", BindingFlags.Instance | BindingFlags.NonPublic);
+            if (tryGetEntityFromCacheMethod == null)
             {
                 throw new InvalidOperationException(Localizer.Localize("{0} method not found.", "TryGetEntityFromCache"));
             }
 
-            var entityFound = entityFromCache.MakeGenericMethod(field.FieldType);
+            var tryGetEntityOfFieldTypeMethod = tryGetEntityFromCacheMethod.MakeGenericMethod(field.FieldType);
 
             // The second slot receives the out value. It starts as a non-null placeholder, so the
             // result is true only if the call writes something non-null back.
             var parameters = new object[] { id, new object() };
-            entityFound.Invoke(this.remoteContext.ChangeTracker, parameters);
+            tryGetEntityOfFieldTypeMethod.Invoke(this.remoteContext.ChangeTracker, parameters);
 
             return parameters[1] != null;
         }

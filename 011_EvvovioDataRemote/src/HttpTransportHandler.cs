@@ -137,20 +137,20 @@ namespace Evvovio.Data.Remote
                 }
 
                 await using var stream = await response.Content.ReadAsStreamAsync(cancellationToken).ConfigureAwait(false);
-                var error = this.jsonSerializer.Deserialize<CommitResult>(stream, new JsonOptions { DeserializationConverters = { new CommitResultDeserializer() } });
-                if (error == null)
+                var commitResult = this.jsonSerializer.Deserialize<CommitResult>(stream, new JsonOptions { DeserializationConverters = { new CommitResultDeserializer() } });
+                if (commitResult == null)
                 {
                     throw new DataSaveException(Localizer.Localize("Result from server was null."));
                 }
 
                 // Only a concurrency error is thrown here. Validation errors and a general error
                 // are returned in the result for the caller to inspect.
-                if (error.IsConcurrencyError)
+                if (commitResult.IsConcurrencyError)
                 {
-                    throw new DataSaveConcurrencyException(error.GeneralError);
+                    throw new DataSaveConcurrencyException(commitResult.GeneralError);
                 }
 
-                return error;
+                return commitResult;
             }
             catch (DataException ex)
             {

@@ -27,10 +27,10 @@ public sealed class RemoteChangeTracker : IChangeTracker
     private readonly RemoteLazyLoader remoteLazyLoader;
     private readonly IEntityCache? entityCache;
 
-    internal RemoteChangeTracker(RemoteContext remoteContext, RemoteModelDescription backReferenceCollection, IEntityCache? entityCache)
+    internal RemoteChangeTracker(RemoteContext remoteContext, RemoteModelDescription modelDescription, IEntityCache? entityCache)
     {
         this.remoteContext = remoteContext;
-        ModelDescription = backReferenceCollection;
+        ModelDescription = modelDescription;
         remoteLazyLoader = new RemoteLazyLoader(remoteContext, this);
         this.entityCache = entityCache;
     }
@@ -312,7 +312,7 @@ public sealed class RemoteChangeTracker : IChangeTracker
         }
 
         var backReferenceProperty = ModelDescription.GetBackReferenceProperty(owningEntityType, owningEntryProperty);
-        var propertyMetadata = owningEntityInfo.ModifiedCollections.GetOrAddValue(owningEntryProperty, () => new CommitCollectionUpdate { PropertyPath = owningEntryProperty });
+        var collectionUpdate = owningEntityInfo.ModifiedCollections.GetOrAddValue(owningEntryProperty, () => new CommitCollectionUpdate { PropertyPath = owningEntryProperty });
         // True when no back reference is known or the back reference is itself a collection
         // (many-to-many); a single-valued back reference is left untouched.
         var hasBackReference = backReferenceProperty == null || backReferenceProperty.PropertyType.IsGenericCollection();
@@ -334,12 +334,12 @@ public sealed class RemoteChangeTracker : IChangeTracker
                 // AddedObjects.
                 if (removedEntityId.IsIdFilled())
                 {
-                    propertyMetadata.RemovedIds.Add(removedEntityId!);
-                    propertyMetadata.AddedIds.Remove(removedEntityId!);
+                    collectionUpdate.RemovedIds.Add(removedEntityId!);
+                    collectionUpdate.AddedIds.Remove(removedEntityId!);
                 }
                 else
                 {
-                    propertyMetadata.AddedObjects.Remove(removedEntity);
+                    collectionUpdate.AddedObjects.Remove(removedEntity);
                 }
             }
         }
@@ -359,12 +359,12 @@ public sealed class RemoteChangeTracker : IChangeTracker
                 var newEntityId = newEntity.GetId();
                 if (newEntityId.IsIdFilled())
                 {
-                    propertyMetadata.AddedIds.Add(newEntityId!);
-                    propertyMetadata.RemovedIds.Remove(newEntityId!);
+                    collectionUpdate.AddedIds.Add(newEntityId!);
+                    collectionUpdate.RemovedIds.Remove(newEntityId!);
                 }
                 else
                 {
-                    propertyMetadata.AddedObjects.Add(newEntity);
+                    collectionUpdate.AddedObjects.Add(newEntity);
                 }
             }
         }
@@ -383,10 +383,10 @@ public sealed class RemoteChangeTracker : IChangeTracker
                 }
             }
 
-            propertyMetadata.AddedObjects.Clear();
-            propertyMetadata.AddedIds.Clear();
-            propertyMetadata.RemovedIds.Clear();
-            propertyMetadata.IsCleared = true;
+            collectionUpdate.AddedObjects.Clear();
+            collectionUpdate.AddedIds.Clear();
+            collectionUpdate.RemovedIds.Clear();
+            collectionUpdate.IsCleared = true;
         }
     }
 

@@ -67,12 +67,12 @@ public class CommitDataSerializer : JsonSerializationConverter<CommitData>
 
             writer.WritePropertyName(PropUpdateValues);
             writer.WriteStartArray();
-            foreach (var value2 in update.UpdateValues)
+            foreach (var updateValue in update.UpdateValues)
             {
                 writer.WriteStartObject();
-                writer.WriteString(PropPropertyPath, value2.PropertyPath);
+                writer.WriteString(PropPropertyPath, updateValue.PropertyPath);
                 writer.WritePropertyName(PropValue);
-                baseCallback(state, value2.Value);
+                baseCallback(state, updateValue.Value);
                 writer.WriteEndObject();
             }
             writer.WriteEndArray();

@@ -564,10 +564,10 @@ public abstract class JsonSerializerBase : IJsonSerializer
                 // Reference propertyName
                 case "$Ref":
                     {
-                        int id2 = reader.GetInt32();
+                        int refId = reader.GetInt32();
                         // "$Ref" resolves an object recorded earlier in this state by its "$Id".
                         // The referenced object must appear earlier in the stream.
-                        object? obj = state.GetReference(id2);
+                        object? obj = state.GetReference(refId);
 
                         // This consumes the closing token of the reference object, so the caller
                         // continues after it.
