@@ -70,8 +70,8 @@ public sealed class AsyncMappedQueryable<T> : MappedQueryable<T>, IAsyncEnumerab
 
 		// Otherwise the wrapped provider's query already produces T and elements pass through
 		// unchanged.
-		var typelessEnumerable = (IAsyncEnumerable<T>) ((AsyncMappedQueryProvider) Provider).Queryable.Provider.CreateQuery(redirectedExpression);
-		var enumerator2 = typelessEnumerable.GetAsyncEnumerator();
+		var asyncEnumerable = (IAsyncEnumerable<T>) ((AsyncMappedQueryProvider) Provider).Queryable.Provider.CreateQuery(redirectedExpression);
+		var enumerator2 = asyncEnumerable.GetAsyncEnumerator();
 		await using ConfiguredAsyncDisposable _2 = enumerator2.ConfigureAwait(false);
 		while (await enumerator2.MoveNextAsync().ConfigureAwait(false))
 			yield return enumerator2.Current;
@@ -94,8 +94,8 @@ internal sealed class AsyncMappedQueryProvider : MappedQueryProvider, IAsyncQuer
 	/// <summary>
 	/// Initializes a new instance of the <see cref="AsyncMappedQueryProvider"/> class.
 	/// </summary>
-	public AsyncMappedQueryProvider(IQueryable queryable, ExpressionRedirector expressionRedirector, Func<Type, IQueryable> dataContext, Func<Expression, string> expressionToString, Func<object?, object?> converter)
-		: base(queryable, expressionRedirector, dataContext, expressionToString, converter)
+	public AsyncMappedQueryProvider(IQueryable queryable, ExpressionRedirector expressionRedirector, Func<Type, IQueryable> getRootQuery, Func<Expression, string> expressionToString, Func<object?, object?> converter)
+		: base(queryable, expressionRedirector, getRootQuery, expressionToString, converter)
 	{
 	}
 

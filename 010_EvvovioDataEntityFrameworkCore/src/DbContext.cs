@@ -440,12 +440,12 @@ namespace Evvovio.Data.EntityFrameworkCore
             var set = GetSet(queryType);
 
             // Return queryable for proper type.
-            var queryable = typeof(AsyncMappedQueryable<>).MakeGenericType(queryType);
+            var queryableType = typeof(AsyncMappedQueryable<>).MakeGenericType(queryType);
 
             // The argument order must match an AsyncMappedQueryable constructor: source set,
             // redirector, set resolver for other types, and an expression formatter.
             var queryableInstance = (IQueryable)Activator.CreateInstance(
-                queryable,
+                queryableType,
                 set,
                 expressionRedirector,
                 new Func<Type, IQueryable>(GetSet),
