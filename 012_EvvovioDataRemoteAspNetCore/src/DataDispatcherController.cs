@@ -14,9 +14,9 @@ namespace Evvovio.Data.Remote.AspNetCore
         private readonly SignalRDataDispatcherServerProcessor signalRProcessor;
         private static readonly Serilog.ILogger Log = Serilog.Log.Logger.ForCurrentClass();
 
-        public DataDispatcherController(SignalRDataDispatcherServerProcessor dataDispatcherServer)
+        public DataDispatcherController(SignalRDataDispatcherServerProcessor signalRProcessor)
         {
-            signalRProcessor = dataDispatcherServer;
+            this.signalRProcessor = signalRProcessor;
         }
 
         [HttpGet]

@@ -188,8 +188,8 @@ public class QueryController : ControllerBase
 
         if (this.expressionModifier!.NeedsSecurityFilter(interfaceType, this.User))
         {
-            expression = this.expressionModifier.ApplySecurityFilter(expression, this.User, out var falseStatement);
-            if (falseStatement)
+            expression = this.expressionModifier.ApplySecurityFilter(expression, this.User, out var allDenied);
+            if (allDenied)
             {
                 object? result = null;
                 if (isSingle)
@@ -221,8 +221,8 @@ public class QueryController : ControllerBase
         var finalExpression = filteredQuery.Expression;
         if (needsSecurity)
         {
-            finalExpression = this.expressionModifier!.ApplySecurityFilter(finalExpression, this.User, out var falseExpression);
-            if (falseExpression)
+            finalExpression = this.expressionModifier!.ApplySecurityFilter(finalExpression, this.User, out var allDenied);
+            if (allDenied)
             {
                 return null;
             }
