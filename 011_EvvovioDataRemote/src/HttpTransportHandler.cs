@@ -176,9 +176,7 @@ namespace Evvovio.Data.Remote
             response.EnsureSuccessStatusCodeAndReadError();
 
             await using var stream = await response.Content.ReadAsStreamAsync().ConfigureAwait(false);
-            var type = typeof(T);
-
-            return (T)this.jsonSerializer.Deserialize(stream, type)!;
+            return (T)this.jsonSerializer.Deserialize(stream, typeof(T))!;
         }
     }
 }

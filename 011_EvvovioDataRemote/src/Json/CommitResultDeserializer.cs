@@ -98,8 +98,7 @@ internal class CommitResultDeserializer : JsonDeserializationConverter
                     reader.EnsureRead(state);
                 }
 
-                var result = new ValidationMessage(level, message, member);
-                messages.Add(result);
+                messages.Add(new ValidationMessage(level, message, member));
             }
         } while (reader.TokenType != JsonTokenType.EndArray);
 

@@ -423,8 +423,7 @@ public abstract class JsonSerializerBase : IJsonSerializer
 
                 // Grouping<,> is built through its (key, items) constructor. A missing "Key" or
                 // "Items" property passes null.
-                T item = (T)Activator.CreateInstance(groupingType, new object?[] { key, items })!;
-                result.Add(item);
+                result.Add((T)Activator.CreateInstance(groupingType, new object?[] { key, items })!);
             }
         }
         while (reader.TokenType != JsonTokenType.EndArray);
