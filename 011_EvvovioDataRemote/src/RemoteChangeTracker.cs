@@ -54,9 +54,9 @@ public sealed class RemoteChangeTracker : IChangeTracker
 
     internal void Dispose()
     {
-        foreach (var entityEntry in entities.Keys.OfType<INotifyPropertyChanged>())
+        foreach (var notifyPropertyChanged in entities.Keys.OfType<INotifyPropertyChanged>())
         {
-            entityEntry.PropertyChanged -= Entity_PropertyChanged;
+            notifyPropertyChanged.PropertyChanged -= Entity_PropertyChanged;
         }
 
         foreach (var collection in trackedCollections.Keys)
@@ -212,9 +212,9 @@ public sealed class RemoteChangeTracker : IChangeTracker
         entities.Remove(entityInfo.Entity);
         entityInfo.ModifiedProperties.Clear();
 
-        if (entityInfo.Entity is INotifyPropertyChanged entry)
+        if (entityInfo.Entity is INotifyPropertyChanged notifyPropertyChanged)
         {
-            entry.PropertyChanged -= Entity_PropertyChanged;
+            notifyPropertyChanged.PropertyChanged -= Entity_PropertyChanged;
         }
 
         // Only the fields declared on the runtime type are scanned here, not those of base
@@ -296,7 +296,7 @@ public sealed class RemoteChangeTracker : IChangeTracker
         ArgumentGuard.ThrowIfNull(sender, nameof(sender));
         // Every collection raising this event was registered through TrackList, so the lookup is
         // expected to succeed; an unregistered sender throws KeyNotFoundException.
-        var (owningEntity, owningEntryProperty) = trackedCollections[(INotifyCollectionChanged)sender];
+        var (owningEntity, collectionPropertyName) = trackedCollections[(INotifyCollectionChanged)sender];
         var owningEntityType = owningEntity.GetType();
         var owningEntityInfo = Entity(owningEntity);
         // Collection edits on an added owner are not recorded, because the whole owner and its
@@ -311,8 +311,8 @@ public sealed class RemoteChangeTracker : IChangeTracker
             owningEntityInfo.SetState(EntityState.Modified);
         }
 
-        var backReferenceProperty = ModelDescription.GetBackReferenceProperty(owningEntityType, owningEntryProperty);
-        var collectionUpdate = owningEntityInfo.ModifiedCollections.GetOrAddValue(owningEntryProperty, () => new CommitCollectionUpdate { PropertyPath = owningEntryProperty });
+        var backReferenceProperty = ModelDescription.GetBackReferenceProperty(owningEntityType, collectionPropertyName);
+        var collectionUpdate = owningEntityInfo.ModifiedCollections.GetOrAddValue(collectionPropertyName, () => new CommitCollectionUpdate { PropertyPath = collectionPropertyName });
         // True when no back reference is known or the back reference is itself a collection
         // (many-to-many); a single-valued back reference is left untouched.
         var hasBackReference = backReferenceProperty == null || backReferenceProperty.PropertyType.IsGenericCollection();
@@ -378,8 +378,8 @@ public sealed class RemoteChangeTracker : IChangeTracker
             {
                 foreach (var changeTrackerEntity in entities.Keys.Where(x => x.GetType().IsAssignableTo(backReferenceProperty.DeclaringType)))
                 {
-                    var backReferenceField = backReferenceProperty.GetValue(changeTrackerEntity) as IEditableCollection;
-                    backReferenceField?.Remove(owningEntity);
+                    var backReferenceCollection = backReferenceProperty.GetValue(changeTrackerEntity) as IEditableCollection;
+                    backReferenceCollection?.Remove(owningEntity);
                 }
             }
 
