@@ -25,10 +25,10 @@ namespace Evvovio.Data.EntityFrameworkCore
             {
                 // SingleOrDefault throws if two ORM overloads match the same signature; methods
                 // with no match are skipped.
-                var adoMethod = entityFrameworkDataQueryableExtensionsMethods.SingleOrDefault(x => AreMethodsEqual(method, x));
-                if (adoMethod != null)
+                var entityFrameworkMethod = entityFrameworkDataQueryableExtensionsMethods.SingleOrDefault(x => AreMethodsEqual(method, x));
+                if (entityFrameworkMethod != null)
                 {
-                    expressionRedirector.RegisterMethodMapping(method, adoMethod);
+                    expressionRedirector.RegisterMethodMapping(method, entityFrameworkMethod);
                 }
             }
 
@@ -36,10 +36,10 @@ namespace Evvovio.Data.EntityFrameworkCore
             var methods = typeof(Microsoft.EntityFrameworkCore.RelationalQueryableExtensions).GetMethods();
             foreach (var method in typeof(Evvovio.Data.Extensions.RelationalQueryableExtensions).GetMethods(BindingFlags.Public | BindingFlags.Static))
             {
-                var adoMethod = methods.SingleOrDefault(x => AreMethodsEqual(method, x));
-                if (adoMethod != null)
+                var entityFrameworkMethod = methods.SingleOrDefault(x => AreMethodsEqual(method, x));
+                if (entityFrameworkMethod != null)
                 {
-                    expressionRedirector.RegisterMethodMapping(method, adoMethod);
+                    expressionRedirector.RegisterMethodMapping(method, entityFrameworkMethod);
                 }
             }
 
@@ -70,8 +70,8 @@ namespace Evvovio.Data.EntityFrameworkCore
             {
                 // Single requires every application function to have exactly one ORM counterpart,
                 // otherwise setup fails.
-                var adoMethod = entityFrameworkDbFunctionsMethods.Single(x => AreMethodsEqual(method, x));
-                expressionRedirector.RegisterMethodMapping(method, adoMethod);
+                var entityFrameworkMethod = entityFrameworkDbFunctionsMethods.Single(x => AreMethodsEqual(method, x));
+                expressionRedirector.RegisterMethodMapping(method, entityFrameworkMethod);
             }
 
             // Make queryables map to its counterparts.
