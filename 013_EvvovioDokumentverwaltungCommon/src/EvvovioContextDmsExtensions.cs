@@ -614,36 +614,36 @@ public static class EvvovioContextDmsExtensions
         dmsElement.Type == DmsElementType.FilenetCM3 ||
         dmsElement.Type == DmsElementType.Unknown);
 
-    private static IDmsElement GetRootDmsElementForPath(this IEvvovioContext context, string path)
+    private static IDmsElement GetRootDmsElementForPath(this IEvvovioContext evvovioContext, string path)
     {
        // Roots are loaded into memory because the branches below call LoadFullDMSElementPath and
        // do string prefix checks on the loaded elements.
-       var factualroots = context.GetAllRoots().ToList();
+       var roots = evvovioContext.GetAllRoots().ToList();
 
-       bool isFilenetConfigured = factualroots.Any(dmsElement => dmsElement.Type == DmsElementType.FilenetCM3);
-       bool isExpertenMasterConfigured = factualroots.Any(dmsElement => dmsElement.Type == DmsElementType.Expertenmaster);
+       bool isFilenetConfigured = roots.Any(dmsElement => dmsElement.Type == DmsElementType.FilenetCM3);
+       bool isExpertenMasterConfigured = roots.Any(dmsElement => dmsElement.Type == DmsElementType.Expertenmaster);
        // A "::HDM" path goes to the FilenetCM3 root only when FilenetCM3 is configured and
        // Expertenmaster is not. This check has to stay ahead of the plain "::HDM" branch, which
        // otherwise requires an Expertenmaster root.
-       bool isExperteMasterInUse = path is not null && path.StartsWith("::HDM", StringComparison.OrdinalIgnoreCase) && isFilenetConfigured && !isExpertenMasterConfigured;
+       bool isHdmPathForFilenet = path is not null && path.StartsWith("::HDM", StringComparison.OrdinalIgnoreCase) && isFilenetConfigured && !isExpertenMasterConfigured;
 
         // The branch order decides routing. "::AUT" and the redirected "::HDM" case both resolve
         // to FilenetCM3, and First throws when that root does not exist.
         if (path is not null && path.StartsWith("::AUT", StringComparison.OrdinalIgnoreCase))
         {
-            return factualroots.First(dmsElement => dmsElement.Type == DmsElementType.FilenetCM3);
+            return roots.First(dmsElement => dmsElement.Type == DmsElementType.FilenetCM3);
         }
-        else if (isExperteMasterInUse)
+        else if (isHdmPathForFilenet)
         {
-            return factualroots.First(dmsElement => dmsElement.Type == DmsElementType.FilenetCM3);
+            return roots.First(dmsElement => dmsElement.Type == DmsElementType.FilenetCM3);
         }
         else if (path is not null && path.StartsWith("::DOMEA:", StringComparison.OrdinalIgnoreCase))
         {
-            return factualroots.First(dmsElement => dmsElement.Type == DmsElementType.DomeaRoot);
+            return roots.First(dmsElement => dmsElement.Type == DmsElementType.DomeaRoot);
         }
         else if (path is not null && path.StartsWith("::HDM", StringComparison.OrdinalIgnoreCase))
         {
-            return factualroots.First(dmsElement => dmsElement.Type == DmsElementType.Expertenmaster);
+            return roots.First(dmsElement => dmsElement.Type == DmsElementType.Expertenmaster);
         }
         else
         {
@@ -651,7 +651,7 @@ public static class EvvovioContextDmsExtensions
            // skipping roots with an empty PartialPath. Without such a match it falls back to the
            // Unknown root, and First throws if none is configured. If two roots share a prefix,
            // the first one in list order wins.
-           return factualroots.FirstOrDefault(dmsElement => !string.IsNullOrEmpty(dmsElement.PartialPath) && path!.StartsWith(dmsElement.LoadFullDMSElementPath()!, StringComparison.OrdinalIgnoreCase)) ?? factualroots.First(dmsElement => dmsElement.Type == DmsElementType.Unknown);
+           return roots.FirstOrDefault(dmsElement => !string.IsNullOrEmpty(dmsElement.PartialPath) && path!.StartsWith(dmsElement.LoadFullDMSElementPath()!, StringComparison.OrdinalIgnoreCase)) ?? roots.First(dmsElement => dmsElement.Type == DmsElementType.Unknown);
         }
     }
 
