@@ -60,33 +60,33 @@ namespace Evvovio.Legacy.File
         /// <summary>
         /// Überprüfen, ob das File in Benutzung ist
         /// </summary>
-        /// <param name="pFQPN">FullQualifiedPath+Name des Files.</param>
+        /// <param name="path">FullQualifiedPath+Name des Files.</param>
         /// <returns>true, wenn File in Benutzung, false wenn File nicht in Benutzung.</returns>
-        public bool IsFileInUse(string pFQPN)
+        public bool IsFileInUse(string path)
         {
-            Boolean lResult = false;
+            Boolean isInUse = false;
             // Asks for write access with share mode 0, so the open fails while any other handle is
             // open on the file.
-            IntPtr lvReturn = NativeMethods.CreateFileW(driveMapper.MapPath(pFQPN), 
+            IntPtr handle = NativeMethods.CreateFileW(driveMapper.MapPath(path), 
                 NativeMethods.GENERIC_WRITE, 
                 0, IntPtr.Zero, 
                 NativeMethods.OPEN_EXISTING, 
                 (int)(NativeMethods.FILE_ATTRIBUTE.Normal | NativeMethods.FILE_ATTRIBUTE.PosixSemantics | NativeMethods.FILE_ATTRIBUTE.OpenReparsePoint), 
                 IntPtr.Zero);
 
-            if (lvReturn == new IntPtr(-1)) // Eigentlich -1, aber in IntPtr verpackt.
+            if (handle == new IntPtr(-1)) // Eigentlich -1, aber in IntPtr verpackt.
             {
                 // Only a sharing violation counts as "in use"; any other failure, such as a
                 // missing file or denied access, returns false.
-                lResult = (Marshal.GetLastWin32Error() == NativeMethods.ERROR_SHARING_VIOLATION);
+                isInUse = (Marshal.GetLastWin32Error() == NativeMethods.ERROR_SHARING_VIOLATION);
             }
             else
             {
                 // The probe handle is closed at once so the check itself leaves nothing held open.
-                NativeMethods.CloseHandle(lvReturn);
+                NativeMethods.CloseHandle(handle);
             }
 
-            return lResult;
+            return isInUse;
         }
 
         /// <summary>

@@ -35,9 +35,9 @@ namespace Evvovio.Legacy.File
         /// <summary>
         /// Überprüfen, ob das File in Benutzung ist
         /// </summary>
-        /// <param name="pFQPN">FullQualifiedPath+Name des Files.</param>
+        /// <param name="path">FullQualifiedPath+Name des Files.</param>
         /// <returns>true, wenn File in Benutzung, false wenn File nicht in Benutzung.</returns>
-        bool IsFileInUse(string pFQPN);
+        bool IsFileInUse(string path);
 
         /// <summary>
         /// Try a File Operation, source and target can contain wildcards for multiple selections.
