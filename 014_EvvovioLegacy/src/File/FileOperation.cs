@@ -311,9 +311,9 @@ namespace Evvovio.Legacy.File
             System.IO.File.SetCreationTime(driveMapper.MapPath(path), creationTime);
         }
 
-        public void SetFileCreationTimeUtc(string path, DateTime creationTime)
+        public void SetFileCreationTimeUtc(string path, DateTime creationTimeUtc)
         {
-            System.IO.File.SetCreationTimeUtc(driveMapper.MapPath(path), creationTime);
+            System.IO.File.SetCreationTimeUtc(driveMapper.MapPath(path), creationTimeUtc);
         }
 
         public void SetFileLastAccessTime(string path, DateTime lastAccessTime)
@@ -376,9 +376,9 @@ namespace Evvovio.Legacy.File
             Directory.SetCreationTime(driveMapper.MapPath(path), creationTime);
         }
 
-        public void SetDirectoryCreationTimeUtc(string path, DateTime creationTime)
+        public void SetDirectoryCreationTimeUtc(string path, DateTime creationTimeUtc)
         {
-            Directory.SetCreationTimeUtc(driveMapper.MapPath(path), creationTime);
+            Directory.SetCreationTimeUtc(driveMapper.MapPath(path), creationTimeUtc);
         }
 
         public void SetDirectoryLastAccessTime(string path, DateTime lastAccessTime)
@@ -386,19 +386,19 @@ namespace Evvovio.Legacy.File
             Directory.SetLastAccessTime(driveMapper.MapPath(path), lastAccessTime);
         }
 
-        public void SetDirectoryLastAccessTimeUtc(string path, DateTime lastAccessTime)
+        public void SetDirectoryLastAccessTimeUtc(string path, DateTime lastAccessTimeUtc)
         {
-            Directory.SetLastAccessTimeUtc(driveMapper.MapPath(path), lastAccessTime);
+            Directory.SetLastAccessTimeUtc(driveMapper.MapPath(path), lastAccessTimeUtc);
         }
 
-        public void SetDirectoryLastWriteTime(string path, DateTime lastAccessTime)
+        public void SetDirectoryLastWriteTime(string path, DateTime lastWriteTime)
         {
-            Directory.SetLastWriteTime(driveMapper.MapPath(path), lastAccessTime);
+            Directory.SetLastWriteTime(driveMapper.MapPath(path), lastWriteTime);
         }
 
-        public void SetDirectoryLastWriteTimeUtc(string path, DateTime lastAccessTime)
+        public void SetDirectoryLastWriteTimeUtc(string path, DateTime lastWriteTimeUtc)
         {
-            Directory.SetLastWriteTimeUtc(driveMapper.MapPath(path), lastAccessTime);
+            Directory.SetLastWriteTimeUtc(driveMapper.MapPath(path), lastWriteTimeUtc);
         }
 
         public DirectoryInfo CreateDirectory(string path)

@@ -176,7 +176,7 @@ namespace Evvovio.Legacy.File
         System.DateTime GetFileLastWriteTimeUtc(string path);
         
         void SetFileCreationTime(string path, System.DateTime creationTime);
-        void SetFileCreationTimeUtc(string path, System.DateTime creationTime);
+        void SetFileCreationTimeUtc(string path, System.DateTime creationTimeUtc);
         
         void SetFileLastAccessTime(string path, System.DateTime lastAccessTime);
         void SetFileLastAccessTimeUtc(string path, System.DateTime lastAccessTimeUtc);
@@ -196,13 +196,13 @@ namespace Evvovio.Legacy.File
         System.DateTime GetDirectoryLastWriteTimeUtc(string path);
 
         void SetDirectoryCreationTime(string path, System.DateTime creationTime);
-        void SetDirectoryCreationTimeUtc(string path, System.DateTime creationTime);
+        void SetDirectoryCreationTimeUtc(string path, System.DateTime creationTimeUtc);
 
         void SetDirectoryLastAccessTime(string path, System.DateTime lastAccessTime);
-        void SetDirectoryLastAccessTimeUtc(string path, System.DateTime lastAccessTime);
+        void SetDirectoryLastAccessTimeUtc(string path, System.DateTime lastAccessTimeUtc);
 
-        void SetDirectoryLastWriteTime(string path, System.DateTime lastAccessTime);
-        void SetDirectoryLastWriteTimeUtc(string path, System.DateTime lastAccessTime);
+        void SetDirectoryLastWriteTime(string path, System.DateTime lastWriteTime);
+        void SetDirectoryLastWriteTimeUtc(string path, System.DateTime lastWriteTimeUtc);
 
         System.IO.DirectoryInfo CreateDirectory(string path);
         
