@@ -398,9 +398,9 @@ namespace Evvovio.Metadata
         /// </summary>
         private void AddMembersOfInterfaces()
         {
-            foreach (var typeMetadata in typeCache)
+            foreach (var cacheEntry in typeCache)
             {
-                var interfaces = typeMetadata.Key.GetInterfaces();
+                var interfaces = cacheEntry.Key.GetInterfaces();
                 foreach (var interfaceType in interfaces)
                 {
                     if (this.typeCache.TryGetValue(interfaceType, out var interfaceMetadata))
@@ -409,7 +409,7 @@ namespace Evvovio.Metadata
                         {
                             // The indexer overwrites existing entries, so the interface's member
                             // metadata object is shared with every type implementing it.
-                            typeMetadata.Value.MembersByMemberInfo[interfaceTypeMember.Key] = interfaceTypeMember.Value;
+                            cacheEntry.Value.MembersByMemberInfo[interfaceTypeMember.Key] = interfaceTypeMember.Value;
                         }
                     }
                 }

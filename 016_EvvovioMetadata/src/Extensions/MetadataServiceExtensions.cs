@@ -55,11 +55,11 @@ namespace Evvovio.Metadata.Extensions
 
             // Enumeration is lazy and walks the live cache, so adding types while iterating may
             // throw.
-            foreach (var typemetaData in metadataService.TypeMetadata)
+            foreach (var typeMetadata in metadataService.TypeMetadata)
             {
-                yield return typemetaData;
+                yield return typeMetadata;
 
-                foreach (var memberMetadata in typemetaData.Members)
+                foreach (var memberMetadata in typeMetadata.Members)
                 {
                     yield return memberMetadata;
                 }
