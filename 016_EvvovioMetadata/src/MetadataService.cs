@@ -67,8 +67,7 @@ namespace Evvovio.Metadata
         {
             ArgumentGuard.ThrowIfNull(assembly, nameof(assembly));
 
-            var types = GetTypes(assembly);
-            this.AddTypes(types);
+            this.AddTypes(GetTypes(assembly));
         }
 
         /// <inheritdoc/>
@@ -111,8 +110,7 @@ namespace Evvovio.Metadata
             {
                 // Types without the attribute get fresh metadata without members on every call and
                 // are never cached.
-                var hasTypeMetadataAttribute = type.HasAttribute<TypeMetadataAttribute>();
-                if (!hasTypeMetadataAttribute)
+                if (!type.HasAttribute<TypeMetadataAttribute>())
                 {
                     return CreateMetadata(type);
                 }
@@ -445,8 +443,7 @@ namespace Evvovio.Metadata
                         referencedType = referencedType.GetGenericArguments()[0];
                     }
 
-                    var hasTypeMetadataAttribute = referencedType.HasAttribute<TypeMetadataAttribute>();
-                    if (hasTypeMetadataAttribute && !typeCache.TryGetValue(referencedType, out referencedMetadata))
+                    if (referencedType.HasAttribute<TypeMetadataAttribute>() && !typeCache.TryGetValue(referencedType, out referencedMetadata))
                     {
                         // This recurses through SetReferenceMetadata, and each type is cached
                         // before its references are resolved, so reference cycles end.
