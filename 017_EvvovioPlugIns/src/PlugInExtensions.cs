@@ -12,9 +12,9 @@ public static class PlugInExtensions
         ArgumentGuard.ThrowIfNull(plugin);
 
         var type = plugin.GetType();
-        var assembly = type.Assembly.GetName();
+        var assemblyName = type.Assembly.GetName();
 
-        return $"name \"{plugin.Name}\", class \"{type.Name}\", assembly \"{assembly.Name}\", version \"{assembly.Version}\"";
+        return $"name \"{plugin.Name}\", class \"{type.Name}\", assembly \"{assemblyName.Name}\", version \"{assemblyName.Version}\"";
     }
 
     #endregion
