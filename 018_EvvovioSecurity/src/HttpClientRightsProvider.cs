@@ -33,11 +33,11 @@ public class HttpClientRightsProvider : IRightsProvider
     /// </summary>
     public RightsSet? GetRights(object userId)
         => Task.Run(async () => {
-               var rs = await httpClient.GetAsync(new Uri("security/userrights", UriKind.Relative))
+               var response = await httpClient.GetAsync(new Uri("security/userrights", UriKind.Relative))
                    .ConfigureAwait(false);
-               rs.EnsureSuccessStatusCodeAndReadError();
+               response.EnsureSuccessStatusCodeAndReadError();
                // A non-success response throws before the body is read.
-               var stream = await rs.Content.ReadAsStreamAsync().ConfigureAwait(false);
+               var stream = await response.Content.ReadAsStreamAsync().ConfigureAwait(false);
                var serializerOptions = GetSerializerOptions();
                return JsonSerializer.Deserialize<RightsSet>(stream, serializerOptions);
            })
