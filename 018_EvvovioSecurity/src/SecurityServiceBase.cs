@@ -131,22 +131,22 @@ public abstract class SecurityServiceBase
         Assignee? deniedPriority = null;
         Assignee? allowedPriority = null;
 
-        foreach (var b in rightCollection)
+        foreach (var right in rightCollection)
         {
             // A right with an empty value list applies to every value; otherwise only to the
             // values listed.
-            if (b.Values.Count != 0 && !b.Values.Contains(value))
+            if (right.Values.Count != 0 && !right.Values.Contains(value))
             {
                 continue;
             }
 
-            switch (b.State)
+            switch (right.State)
             {
                 case RightState.Allow:
-                    SetHighestPriority(ref allowedPriority, b.AssignedTo);
+                    SetHighestPriority(ref allowedPriority, right.AssignedTo);
                     break;
                 case RightState.Deny:
-                    SetHighestPriority(ref deniedPriority, b.AssignedTo);
+                    SetHighestPriority(ref deniedPriority, right.AssignedTo);
                     break;
             }
         }
@@ -362,11 +362,11 @@ public abstract class SecurityServiceBase
             // Rights without a unit use the null key; the global pair is only known once that
             // group has been seen, so units checked before it compare against a null global
             // allowed and never land in the denied list.
-            foreach (var rights2 in grouping.GroupBy(x => (object?)x.OrganizationalUnitId).OrderBy(x => x.Key))
+            foreach (var unitRights in grouping.GroupBy(x => (object?)x.OrganizationalUnitId).OrderBy(x => x.Key))
             {
                 Assignee? assignedToAllowed = null;
                 Assignee? assignedToDenied = null;
-                foreach (var right in rights2)
+                foreach (var right in unitRights)
                 {
                     switch (right.State)
                     {
@@ -379,7 +379,7 @@ public abstract class SecurityServiceBase
                     }
                 }
 
-                if (rights2.Key == null)
+                if (unitRights.Key == null)
                 {
                     assignedToGlobalAllowed = assignedToAllowed;
                     assignedToGlobalDenied = assignedToDenied;
@@ -388,11 +388,11 @@ public abstract class SecurityServiceBase
 
                 if (IsAllowed(assignedToAllowed, assignedToDenied))
                 {
-                    orgaRights.AllowedOrganizationalUnits.Add(rights2.Key);
+                    orgaRights.AllowedOrganizationalUnits.Add(unitRights.Key);
                 }
                 else if (assignedToGlobalAllowed >= assignedToDenied)
                 {
-                    orgaRights.DeniedOrganizationalUnits.Add(rights2.Key);
+                    orgaRights.DeniedOrganizationalUnits.Add(unitRights.Key);
                 }
             }
 
