@@ -362,7 +362,7 @@ public abstract class SecurityServiceBase
             // Rights without a unit use the null key; the global pair is only known once that
             // group has been seen, so units checked before it compare against a null global
             // allowed and never land in the denied list.
-            foreach (var unitRights in grouping.GroupBy(x => (object?)x.OrganizationalUnitId).OrderBy(x => x.Key))
+            foreach (var unitRights in grouping.GroupBy(x => x.OrganizationalUnitId).OrderBy(x => x.Key))
             {
                 Assignee? assignedToAllowed = null;
                 Assignee? assignedToDenied = null;
