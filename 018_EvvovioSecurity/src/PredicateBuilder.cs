@@ -35,9 +35,9 @@ internal class PredicateBuilder : IPredicateBuilder
     }
 
     public async Task<Func<object, bool>> CreatePredicateAsync<T>(string code) {
-        var obj = await CreateGenericPredicateAsync<T>(code).ConfigureAwait(false);
+        var predicate = await CreateGenericPredicateAsync<T>(code).ConfigureAwait(false);
         // The cast throws InvalidCastException if the object passed is not a T.
-        return (x) => obj((T)x);
+        return (x) => predicate((T)x);
     }
 
     /// <summary>
@@ -48,8 +48,8 @@ internal class PredicateBuilder : IPredicateBuilder
         .Single(x => x.IsGenericMethod && x.Name == nameof(CreatePredicateAsync));
 
     public Task<Func<object, bool>> CreatePredicateAsync(string code, Type type) {
-        var meth = CreatePredicateAsyncMethod.MakeGenericMethod(type);
-        return (Task<Func<object, bool>>)meth.Invoke(this, new[] { code })!;
+        var method = CreatePredicateAsyncMethod.MakeGenericMethod(type);
+        return (Task<Func<object, bool>>)method.Invoke(this, new[] { code })!;
     }
 
 }
