@@ -187,8 +187,8 @@ public sealed class EvvovioRightsProvider : IRightsProvider, IDisposable
             var evvovioRecht = (Evvovio3Rechte)recht.Recht.NotNull();
             // These hold full enum member paths inside condition text, so the Termin cases below
             // compare ITermin.Art against TerminArt.Frist or TerminArt.Wiedervorlage.
-            var wohnsitzRecht = $"{typeof(TerminArt).FullName}.Frist";
-            var schluessigkeitsRecht = $"{typeof(TerminArt).FullName}.Wiedervorlage";
+            var fristArt = $"{typeof(TerminArt).FullName}.Frist";
+            var wiedervorlageArt = $"{typeof(TerminArt).FullName}.Wiedervorlage";
 
             switch (evvovioRecht)
             {
@@ -321,42 +321,42 @@ public sealed class EvvovioRightsProvider : IRightsProvider, IDisposable
                     break;
 
                 case Evvovio3Rechte.FristÄndern:
-                    CreateDataRight<ITermin>(rights, recht, DataAction.Write, $"x => x.{nameof(ITermin.Art)} == {wohnsitzRecht}");
+                    CreateDataRight<ITermin>(rights, recht, DataAction.Write, $"x => x.{nameof(ITermin.Art)} == {fristArt}");
                     break;
 
                 case Evvovio3Rechte.FristAktzuordnungÄndern:
-                    CreateFieldRight<ITermin>(rights, recht, nameof(ITermin.Akt), FieldAction.Write, $"x => x.{nameof(ITermin.Art)} == {wohnsitzRecht}");
+                    CreateFieldRight<ITermin>(rights, recht, nameof(ITermin.Akt), FieldAction.Write, $"x => x.{nameof(ITermin.Art)} == {fristArt}");
                     break;
 
                 case Evvovio3Rechte.FristLöschen:
-                    CreateDataRight<ITermin>(rights, recht, DataAction.Delete, $"x => x.{nameof(ITermin.Art)} == {wohnsitzRecht}");
+                    CreateDataRight<ITermin>(rights, recht, DataAction.Delete, $"x => x.{nameof(ITermin.Art)} == {fristArt}");
                     break;
 
                 case Evvovio3Rechte.WiedervorlageAktzuordnungÄndern:
-                    CreateFieldRight<ITermin>(rights, recht, nameof(ITermin.Akt), FieldAction.Write, $"x => x.{nameof(ITermin.Art)} == {schluessigkeitsRecht}");
+                    CreateFieldRight<ITermin>(rights, recht, nameof(ITermin.Akt), FieldAction.Write, $"x => x.{nameof(ITermin.Art)} == {wiedervorlageArt}");
                     break;
 
                 case Evvovio3Rechte.WiedervorlageLöschen:
-                    CreateDataRight<ITermin>(rights, recht, DataAction.Delete, $"x => x.{nameof(ITermin.Art)} == {schluessigkeitsRecht}");
+                    CreateDataRight<ITermin>(rights, recht, DataAction.Delete, $"x => x.{nameof(ITermin.Art)} == {wiedervorlageArt}");
                     break;
 
                 case Evvovio3Rechte.WiedervorlageÄndern:
-                    CreateDataRight<ITermin>(rights, recht, DataAction.Write, $"x => x.{nameof(ITermin.Art)} == {schluessigkeitsRecht}");
+                    CreateDataRight<ITermin>(rights, recht, DataAction.Write, $"x => x.{nameof(ITermin.Art)} == {wiedervorlageArt}");
                     break;
 
                 case Evvovio3Rechte.TerminAktzuordnungÄndern:
                     CreateFieldRight<ITermin>(rights, recht, nameof(ITermin.Akt), FieldAction.Write,
-                        $"x => x.{nameof(ITermin.Art)} != {schluessigkeitsRecht} && x.{nameof(ITermin.Art)} != {wohnsitzRecht}");
+                        $"x => x.{nameof(ITermin.Art)} != {wiedervorlageArt} && x.{nameof(ITermin.Art)} != {fristArt}");
                     break;
 
                 case Evvovio3Rechte.TerminÄndern:
                     // Ordinary appointments are every Art that is neither Wiedervorlage nor Frist.
                     // This keeps the three groups of Termin rights disjoint.
-                    CreateDataRight<ITermin>(rights, recht, DataAction.Write, $"x => x.{nameof(ITermin.Art)} != {schluessigkeitsRecht} && x.{nameof(ITermin.Art)} != {wohnsitzRecht}");
+                    CreateDataRight<ITermin>(rights, recht, DataAction.Write, $"x => x.{nameof(ITermin.Art)} != {wiedervorlageArt} && x.{nameof(ITermin.Art)} != {fristArt}");
                     break;
 
                 case Evvovio3Rechte.TerminLöschen:
-                    CreateDataRight<ITermin>(rights, recht, DataAction.Delete, $"x => x.{nameof(ITermin.Art)} != {schluessigkeitsRecht} && x.{nameof(ITermin.Art)} != {wohnsitzRecht}");
+                    CreateDataRight<ITermin>(rights, recht, DataAction.Delete, $"x => x.{nameof(ITermin.Art)} != {wiedervorlageArt} && x.{nameof(ITermin.Art)} != {fristArt}");
                     break;
 
                 case Evvovio3Rechte.TerminDrucken:
