@@ -34,7 +34,7 @@ namespace Evvovio.Security.Legacy
                     x.Recht == 7500 &&
                     x.SecurityBereichId == EvvovioRightsProvider.AlleAktenGuid &&
                     (x.Sachbearbeiter == benutzerKürzel ||
-                     x.GruppeId == 3 ||
+                     x.GruppeId == EvvovioRightsProvider.GruppeJederId ||
                      x.Gruppe.Mitglieder.Any(m => m.Sachbearbeiter == benutzerKürzel)));
 
             // Materialized once so the precedence rules run in memory over the user's own, group 3
@@ -76,7 +76,7 @@ namespace Evvovio.Security.Legacy
                     x.Recht == 7500 &&
                     x.Verweigern == true &&
                     (x.Sachbearbeiter == benutzerKürzel ||
-                     x.GruppeId == 3 ||
+                     x.GruppeId == EvvovioRightsProvider.GruppeJederId ||
                      x.Gruppe.Mitglieder.Any(m => m.Sachbearbeiter == benutzerKürzel)));
             }
             else
@@ -118,7 +118,7 @@ namespace Evvovio.Security.Legacy
                     return !query.Any(x =>
                         x.Verweigern == true &&
                         (x.Sachbearbeiter == benutzerKürzel ||
-                         x.GruppeId == 3 ||
+                         x.GruppeId == EvvovioRightsProvider.GruppeJederId ||
                          x.Gruppe.Mitglieder.Any(m => m.Sachbearbeiter == benutzerKürzel)));
                 // gruppenrecht verweigert - zulassen auf einzelfallrecht
                 case AlleAktenStatus.VerweigertGruppe:
@@ -142,7 +142,7 @@ namespace Evvovio.Security.Legacy
             var interest = query
                 .Where(x =>
                     x.Sachbearbeiter == benutzerKürzel ||
-                    x.GruppeId == 3 ||
+                    x.GruppeId == EvvovioRightsProvider.GruppeJederId ||
                     x.Gruppe.Mitglieder.Any(m => m.Sachbearbeiter == benutzerKürzel))
                 .ToList();
 
