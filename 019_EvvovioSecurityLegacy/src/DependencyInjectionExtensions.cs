@@ -76,10 +76,10 @@ namespace Evvovio.Security.Legacy
             var rightsProvider = serviceProvider.GetRequiredService<IRightsProvider>();
             var recurringTaskService = serviceProvider.GetRequiredService<IRecurringTaskService>();
 
-            var interV = new IntervalRecurrence(interval);
+            var recurrence = new IntervalRecurrence(interval);
             // The task drops cached rights on every interval, so changed entries show up at the
             // latest one interval later.
-            var recurringTask = new RecurringTask(() => rightsProvider.Invalidate(), interV)
+            var recurringTask = new RecurringTask(() => rightsProvider.Invalidate(), recurrence)
             {
                 Tag = "SecurityRightsInvalidation"
             };
