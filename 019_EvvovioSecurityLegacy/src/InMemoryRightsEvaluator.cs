@@ -25,18 +25,18 @@ namespace Evvovio.Security.Legacy
 
         public AlleAktenStatus GetAlleAktenStatus(string benutzerKürzel)
         {
-            var rollenWegen = securityServerService.GetEffectiveRights(benutzerKürzel);
+            var userRights = securityServerService.GetEffectiveRights(benutzerKürzel);
 
-            if (rollenWegen.RightsPerType.TryGetValue(typeof(IAkt), out var aktRights))
+            if (userRights.RightsPerType.TryGetValue(typeof(IAkt), out var aktRights))
             {
                 bool? sachbearbeiter = null;
                 bool? gruppe = null;
 
-                var rollenWegenFiltered = aktRights.DataRights
+                var readRights = aktRights.DataRights
                     .Where(x =>
                     x.Action.HasFlag(DataAction.Read));
 
-                foreach (var item in rollenWegenFiltered)
+                foreach (var item in readRights)
                 {
                     // Only entries without an organizational unit apply to all case files;
                     // unit-bound entries are skipped.
@@ -92,9 +92,9 @@ namespace Evvovio.Security.Legacy
 
         public bool IsAnyDenied(string benutzerKürzel, bool checkGruppen)
         {
-            var rollenWegen = securityServerService.GetEffectiveRights(benutzerKürzel);
+            var userRights = securityServerService.GetEffectiveRights(benutzerKürzel);
 
-            if (rollenWegen.RightsPerType.TryGetValue(typeof(IAkt), out var aktRights))
+            if (userRights.RightsPerType.TryGetValue(typeof(IAkt), out var aktRights))
             {
                 var denys = aktRights.DataRights
                     .Where(x =>
@@ -118,11 +118,11 @@ namespace Evvovio.Security.Legacy
 
         public bool IsStandardAktenGruppeAllowed(string benutzerKürzel, AlleAktenStatus status)
         {
-            var rollenWegen = securityServerService.GetEffectiveRights(benutzerKürzel);
+            var userRights = securityServerService.GetEffectiveRights(benutzerKürzel);
 
-            if (rollenWegen.RightsPerType.TryGetValue(typeof(IAkt), out var aktRights))
+            if (userRights.RightsPerType.TryGetValue(typeof(IAkt), out var aktRights))
             {
-                var rollenWegenStandard = aktRights.DataRights
+                var standardAktenRights = aktRights.DataRights
                     .Where(x =>
                     x.Action.HasFlag(DataAction.Read) &&
                     object.Equals(x.OrganizationalUnitId, EvvovioRightsProvider.StandardAktenGuid));
@@ -130,15 +130,15 @@ namespace Evvovio.Security.Legacy
                 switch (status)
                 {
                     case AlleAktenStatus.ErlaubtBenutzer:
-                        return !rollenWegenStandard.Any(x => x.State == RightState.Deny && x.AssignedTo == Assignee.User);
+                        return !standardAktenRights.Any(x => x.State == RightState.Deny && x.AssignedTo == Assignee.User);
                     case AlleAktenStatus.ErlaubtGruppe:
                         // Unlike the personal case, any denial on standard files, personal or
                         // group, removes them here.
-                        return !rollenWegenStandard.Any(x => x.State == RightState.Deny);
+                        return !standardAktenRights.Any(x => x.State == RightState.Deny);
                     case AlleAktenStatus.VerweigertGruppe:
-                        return rollenWegenStandard.Any(x => x.State == RightState.Allow && x.AssignedTo == Assignee.User);
+                        return standardAktenRights.Any(x => x.State == RightState.Allow && x.AssignedTo == Assignee.User);
                     case AlleAktenStatus.NichtGesetzt:
-                        return rollenWegenStandard.EvaluateState() == RightsCollectionState.Allowed;
+                        return standardAktenRights.EvaluateState() == RightsCollectionState.Allowed;
                     default:
                         return false;
                 }
