@@ -155,17 +155,17 @@ public class SecurityExpressionModifier : ISecurityExpressionModifier
     /// <returns>Filter, der zu den Rechten des Benutzers passt</returns>
     private AktenFilter GetFilter(object? userId)
     {
-        var useId = this.userResolver.GetUserId(userId);
+        var resolvedUserId = this.userResolver.GetUserId(userId);
 
         // The lookup and the add are separate steps. Two concurrent callers may both build a
         // filter, and TryAdd keeps whichever arrives first.
-        if (!filterCache.TryGetValue(useId, out var retval))
+        if (!filterCache.TryGetValue(resolvedUserId, out var retval))
         {
             var version = Interlocked.Read(ref cacheVersion);
-            retval = CreateFilter(useId);
-            filterCache.TryAdd(useId, retval);
+            retval = CreateFilter(resolvedUserId);
+            filterCache.TryAdd(resolvedUserId, retval);
             if (version != Interlocked.Read(ref cacheVersion))
-                filterCache.TryRemove(new KeyValuePair<object, AktenFilter>(useId, retval));
+                filterCache.TryRemove(new KeyValuePair<object, AktenFilter>(resolvedUserId, retval));
         }
 
         return retval;
@@ -284,17 +284,17 @@ GROUP BY a.ACLID HAVING MAX(IIF(a.KraftZulassen IS NULL, 0, a.KraftZulassen)) > 
         Assignee? allAllowed = null;
 
         // 1. zulässige Rechte einfügen, dabei nur das stärkste pro AktId wählen
-        var allowList = aktRights.DataRights.Where(x => x.Action.HasFlag(DataAction.Read));
+        var readRights = aktRights.DataRights.Where(x => x.Action.HasFlag(DataAction.Read));
         // Per file ID, the smallest AssignedTo among the allow entries is kept as the strongest.
         // Entries with a null file ID apply globally instead.
-        foreach (var f in allowList.Where(x => x.State == RightState.Allow).GroupBy(x => x.OrganizationalUnitId))
+        foreach (var f in readRights.Where(x => x.State == RightState.Allow).GroupBy(x => x.OrganizationalUnitId))
             if (f.Key != null)
                 aclIdsDictionary.Add(f.Key, f.Min(x => x.AssignedTo));
             else allAllowed = f.Min(x => x.AssignedTo);
 
         // 2. verweigerte Rechte löschen, jedoch nur, wenn die Rechte höher/gleich stark sind wie die Zulässigen
         var denySet = new HashSet<object>();
-        foreach (var f in allowList.Where(x => x.State == RightState.Deny).GroupBy(x => x.OrganizationalUnitId))
+        foreach (var f in readRights.Where(x => x.State == RightState.Deny).GroupBy(x => x.OrganizationalUnitId))
         {
             var maxAssignee = f.Min(x => x.AssignedTo);
             if (f.Key != null)
