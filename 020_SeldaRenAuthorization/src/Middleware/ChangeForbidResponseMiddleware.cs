@@ -33,7 +33,7 @@ namespace SeldaRen.Authorization.Middleware
                 // Einzelne Failures werden mit | getrennt
                 Log.Debug("Change forbid response of server");
                 var responseString = string.Join("|", authorizeResult.AuthorizationFailure.FailureReasons.Select(failure => failure.Message));
-                context.Response.StatusCode = 403;
+                context.Response.StatusCode = StatusCodes.Status403Forbidden;
                 await context.Response.WriteAsJsonAsync(responseString).ConfigureAwait(false);
                 return;
             }
