@@ -68,24 +68,24 @@ namespace SeldaRen.Authorization.Services
         /// <seealso cref="ITokenService.GenerateRefreshTokenAsync" />
         public override async Task<string> GenerateRefreshTokenAsync(string clientId, IEnumerable<Claim>? claims = null)
         {
-            IDataContext db = this.dataContextFactory.CreateContext();
+            IDataContext dataContext = this.dataContextFactory.CreateContext();
 
             string token = GenerateTokenInternal(TokenKind.RefreshToken, claims);
-            string idToken = ComputeSha256Hash(token);
+            string tokenHash = ComputeSha256Hash(token);
 
             JwtSecurityToken jwtTokenData = (JwtSecurityToken)new JwtSecurityTokenHandler().ReadToken(token);
             string claimsPayload = jwtTokenData.EncodedPayload;
             var expiration = jwtTokenData.ValidTo;
 
-            IRefreshToken rtoken = db.Create<IRefreshToken>();
-            rtoken.Hash = idToken;
-            rtoken.Expires = expiration;
-            rtoken.Client = clientId;
-            rtoken.Claims = claimsPayload;
+            IRefreshToken refreshToken = dataContext.Create<IRefreshToken>();
+            refreshToken.Hash = tokenHash;
+            refreshToken.Expires = expiration;
+            refreshToken.Client = clientId;
+            refreshToken.Claims = claimsPayload;
 
-            await db.SaveChangesAsync().ConfigureAwait(false);
+            await dataContext.SaveChangesAsync().ConfigureAwait(false);
 
-            return idToken;
+            return tokenHash;
         }
 
         /// <seealso cref="ITokenService.RevokeRefreshTokenAsync" />
