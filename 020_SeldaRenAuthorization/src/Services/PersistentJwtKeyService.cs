@@ -27,8 +27,7 @@ namespace SeldaRen.Authorization.Services
                 using (RandomNumberGenerator random = RandomNumberGenerator.Create())
                 {
                     random.GetBytes(value);
-                    string base64 = Convert.ToBase64String(value);
-                    key = base64;
+                    key = Convert.ToBase64String(value);
 
                     // save to the database
                     var jwtKey = tabellenContext.Create<IVorgabe>();
