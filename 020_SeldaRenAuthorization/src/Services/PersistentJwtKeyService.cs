@@ -19,15 +19,15 @@ namespace SeldaRen.Authorization.Services
 
             this.Issuer = issuer;
 
-            var jwtKeyTemp = tabellenContext.Vorgaben.Where(v => v.Art == JwtKey).SingleOrDefault();
-            if (jwtKeyTemp == null)
+            var storedJwtKey = tabellenContext.Vorgaben.Where(v => v.Art == JwtKey).SingleOrDefault();
+            if (storedJwtKey == null)
             {
                 // Default JWT-Key creation
-                byte[] value = new byte[32];
+                byte[] keyBytes = new byte[32];
                 using (RandomNumberGenerator random = RandomNumberGenerator.Create())
                 {
-                    random.GetBytes(value);
-                    key = Convert.ToBase64String(value);
+                    random.GetBytes(keyBytes);
+                    key = Convert.ToBase64String(keyBytes);
 
                     // save to the database
                     var jwtKey = tabellenContext.Create<IVorgabe>();
@@ -39,7 +39,7 @@ namespace SeldaRen.Authorization.Services
             }
             else
             {
-                key = jwtKeyTemp.Wert;
+                key = storedJwtKey.Wert;
             }
 
             ValidationParameters = new TokenValidationParameters
