@@ -8,8 +8,7 @@ internal sealed class Localizer
 {
     private static readonly Lazy<ILocalizationService> LazyLocalizer = new(() =>
         {
-            var result = LocalizationService.ForAssemblyOf<Localizer>();
-            return result;
+            return LocalizationService.ForAssemblyOf<Localizer>();
         },
         isThreadSafe: true);
 
