@@ -108,10 +108,10 @@ internal abstract class BootstrapBase
                 token.ThrowIfCancellationRequested();
                 try
                 {
-                    var msg = await httpClient.GetAsync(new Uri(baseUrl + "/health"), token).ConfigureAwait(false);
+                    var response = await httpClient.GetAsync(new Uri(baseUrl + "/health"), token).ConfigureAwait(false);
                     // Any HTTP response, including error status codes, ends the wait; its body is
                     // returned.
-                    return await msg.Content.ReadAsStringAsync().ConfigureAwait(false);
+                    return await response.Content.ReadAsStringAsync().ConfigureAwait(false);
                 }
                 catch (HttpRequestException x) when (!x.StatusCode.HasValue)
                 {
