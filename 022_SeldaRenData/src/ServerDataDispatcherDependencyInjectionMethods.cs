@@ -34,7 +34,7 @@ public static class ServerDataDispatcherDependencyInjectionMethods
     ArgumentGuard.ThrowIfNull(app);
     var configuration = app.ApplicationServices.GetRequiredService<IConfiguration>();
     var signalrEnabled = configuration.GetValue<bool>(DataDispatcherConfiguration.SignalRDataDispatcherEnabled);
-    var useDataDispatcher = configuration.GetValue<bool>(DataDispatcherConfiguration.DatabaseDataDispatcherEnabled);
+    var databaseEnabled = configuration.GetValue<bool>(DataDispatcherConfiguration.DatabaseDataDispatcherEnabled);
     var serverBuilder = DataDispatcherServerDepedencyInjectionExtensions.UseDataDispatcher(app);
     // One id is shared by the database processor and the poller, which identifies this instance as
     // the sender of its own entries.
@@ -44,12 +44,12 @@ public static class ServerDataDispatcherDependencyInjectionMethods
       serverBuilder.EnableSignalR(true);
     }
 
-    if (useDataDispatcher)
+    if (databaseEnabled)
     {
       serverBuilder.AddProcessor(new DataDispatcherServerDatabaseProcessor(app.ApplicationServices) { InstanceId = instanceId } );
     }
 
-    if(signalrEnabled || useDataDispatcher)
+    if(signalrEnabled || databaseEnabled)
     {
       // Dispatchable types are registered only when at least one transport is enabled.
       serverBuilder.ConfigureDispatcher(x => x.AddTypes(typeof(IAkt).Assembly));
