@@ -56,12 +56,12 @@ public class FeatureService : IFeatureService
     // threads call this.
     lock (lockObject)
     {
-      var noteModDate = GetModDate();
-      if (features == null || lastModified != noteModDate)
+      var currentModDate = GetModDate();
+      if (features == null || lastModified != currentModDate)
       {
         features = ReadFeaturesFromFile(GetFeaturesPath());
         Log.Debug($"GetFeatures: {features.Count()} features loaded.");
-        lastModified = noteModDate;
+        lastModified = currentModDate;
       }
       return features;
     }
