@@ -144,7 +144,7 @@ public class ServerContextBuilder : ContextBuilder
     var mergedMapping = InterfaceClassMapper.Merge((InterfaceClassMapper)datenFactory.TypeMapping, (InterfaceClassMapper)tabellenFactory.TypeMapping, (InterfaceClassMapper)mailFactory.TypeMapping);
 
     var serializer = CreateInstanceByName<IJsonSerializer>(entityAssembly, "SeldaRen.BusinessModel.GeneratedJsonSerializer");
-    var dataContexts = new DataContexts
+    return new DataContexts
     {
       EvvovioTypeMapping = mergedMapping,
       EvvovioContextFactory = mainFactory,
@@ -153,7 +153,6 @@ public class ServerContextBuilder : ContextBuilder
       MailContextFactory = (IDataContextFactory<IMailContext>)mailFactory,
       Serializer = serializer
     };
-    return dataContexts;
 
   }
 

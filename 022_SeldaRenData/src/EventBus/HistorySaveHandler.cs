@@ -146,8 +146,7 @@ namespace SeldaRen.Data.EventBus
             }
             catch (Exception e)
             {
-                var msg = $"Error saving history data for {entity}.";
-                Log.Warning(e, msg);
+                Log.Warning(e, $"Error saving history data for {entity}.");
                 // Rethrown so that a failed history write does not pass unnoticed.
                 throw;
             }
