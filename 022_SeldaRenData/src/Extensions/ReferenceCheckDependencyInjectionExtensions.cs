@@ -61,25 +61,25 @@ namespace SeldaRen.Data.Extensions
             {
                 // Builds x => x.FreieFelder for IAkt, so custom fields on case files can refer to
                 // other records.
-                var getFelder = Expression.Parameter(typeof(IAkt), "x");
+                var owner = Expression.Parameter(typeof(IAkt), "x");
                 AddFreieFelderPredicatesOf(
                     Expression.Lambda<Func<IAkt, IEnumerable<IFreiesFeld>>>(
                         Expression.Property(
-                            getFelder,
+                            owner,
                             typeof(IAkt).GetMethod("get_FreieFelder")!),
-                        getFelder),
+                        owner),
                     referenceCheck,
                     freieFelderVorlagenProvider);
             }
             {
                 // Same as above, for the custom fields on persons.
-                var getFelder = Expression.Parameter(typeof(IPerson), "x");
+                var owner = Expression.Parameter(typeof(IPerson), "x");
                 AddFreieFelderPredicatesOf(
                     Expression.Lambda<Func<IPerson, IEnumerable<IFreiesFeld>>>(
                         Expression.Property(
-                            getFelder,
+                            owner,
                             typeof(IPerson).GetMethod("get_FreieFelder")!),
-                        getFelder),
+                        owner),
                     referenceCheck,
                     freieFelderVorlagenProvider);
             }
@@ -98,26 +98,26 @@ namespace SeldaRen.Data.Extensions
         {
             var relPfadePerType = CollectRelPfadePerType<T>(felderVorlagenProvider);
 
-            var paramObj = getter.Parameters[0];
+            var owner = getter.Parameters[0];
             var body = getter.Body;
 
             foreach (var (type, relPfade) in relPfadePerType)
             {
-                var relPfadExpression = Expression.Parameter(typeof(IFreiesFeld));
+                var freiesFeld = Expression.Parameter(typeof(IFreiesFeld));
 
-                var parameter = Expression.Parameter(type);
+                var target = Expression.Parameter(type);
                 // Field values are stored as text, so the id is compared in its ToString form; for
                 // example, id 42 matches a Wert of "42".
-                var idText = Expression.Call(Expression.Property(parameter, "Id"), ToStringMethod);
-                var idEqualsWert = Expression.Equal(Expression.Property(relPfadExpression, nameof(IFreiesFeld.Wert)), idText);
+                var idText = Expression.Call(Expression.Property(target, "Id"), ToStringMethod);
+                var idEqualsWert = Expression.Equal(Expression.Property(freiesFeld, nameof(IFreiesFeld.Wert)), idText);
 
                 // The path list is embedded as a constant, so templates added after startup are
                 // not seen until this runs again.
                 var relPfadRight = Expression.Constant(relPfade);
-                var right = Expression.Call(relPfadRight, ContainsMethod, Expression.Property(relPfadExpression, nameof(IFreiesFeld.RelName)));
+                var right = Expression.Call(relPfadRight, ContainsMethod, Expression.Property(freiesFeld, nameof(IFreiesFeld.RelName)));
 
-                var innerLambda = Expression.Lambda(Expression.AndAlso(idEqualsWert, right), relPfadExpression);
-                var outerLambda = Expression.Lambda(Expression.Call(null, AnyMethodInfo, body, innerLambda), paramObj, parameter);
+                var innerLambda = Expression.Lambda(Expression.AndAlso(idEqualsWert, right), freiesFeld);
+                var outerLambda = Expression.Lambda(Expression.Call(null, AnyMethodInfo, body, innerLambda), owner, target);
 
                 // Registers a predicate only for types that have at least one template; types
                 // without templates get none.
