@@ -104,10 +104,10 @@ public class WindowBase : Window
         }
     }
 
-    private static void DataContextChangedCallback(DependencyObject dependecyObject,
+    private static void DataContextChangedCallback(DependencyObject dependencyObject,
         DependencyPropertyChangedEventArgs e)
     {
-        ((WindowBase)dependecyObject).OnDataContextChanged(e);
+        ((WindowBase)dependencyObject).OnDataContextChanged(e);
     }
 
     private void ExecuteShowClassInfo(object obj)

@@ -42,13 +42,13 @@ namespace Evvovio.UI.Wpf.Commands
 		{
 			// Each execution gets a fresh token source, so a cancellation never carries over to
 			// the next run.
-			using (var cancellationTokensource = new CancellationTokenSource())
+			using (var cancellationTokenSource = new CancellationTokenSource())
 			{
 				try
 				{
-					this.cancelCommand.SetAction(_ => cancellationTokensource.Cancel(), _ => !cancellationTokensource.IsCancellationRequested);
+					this.cancelCommand.SetAction(_ => cancellationTokenSource.Cancel(), _ => !cancellationTokenSource.IsCancellationRequested);
 
-					await this.executeAction(parameter, cancellationTokensource.Token).ConfigureAwait(true);
+					await this.executeAction(parameter, cancellationTokenSource.Token).ConfigureAwait(true);
 				}
 				finally
 				{

@@ -74,11 +74,11 @@ namespace Evvovio.UI.Wpf.ControlBuilder
 			// explicit nullable registration survives later registration of the plain type.
 			if (memberType.IsValueType && !memberType.IsGenericType)
 			{
-				Type nullabelType = typeof(Nullable<>).MakeGenericType(memberType);
-				if (!controlBuildersByType.ContainsKey(nullabelType))
+				Type nullableType = typeof(Nullable<>).MakeGenericType(memberType);
+				if (!controlBuildersByType.ContainsKey(nullableType))
 				{
 					// Register the same builder for the nullable type
-					controlBuildersByType[nullabelType] = controlBuilder;
+					controlBuildersByType[nullableType] = controlBuilder;
 				}
 			}
 		}
