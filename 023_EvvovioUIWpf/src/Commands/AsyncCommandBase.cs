@@ -63,8 +63,7 @@ namespace Evvovio.UI.Wpf.Commands
 				// Set before the task starts so that a synchronous re-entry already sees the
 				// command as busy.
 				isExecutingCondition.State = true;
-				Task task = this.ExecuteAsyncInternal(parameter);
-				TaskInfo = new TaskInfo(task);
+				TaskInfo = new TaskInfo(this.ExecuteAsyncInternal(parameter));
 				PropertyChanged?.Invoke(this, new PropertyChangedEventArgs(nameof(TaskInfo)));
 
 				await this.TaskInfo.RunAndWatchTaskAsync().ConfigureAwait(true);

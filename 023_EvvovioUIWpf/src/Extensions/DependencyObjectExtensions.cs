@@ -153,10 +153,7 @@ public static class DependencyObjectExtensions
 
                 if (child != null)
                 {
-                    var depObj   = child as DependencyObject;
-                    var children = depObj.FindLogicalDescendants(type);
-
-                    foreach (var descendant in children)
+                    foreach (var descendant in child.FindLogicalDescendants(type))
                     {
                         yield return descendant;
                     }

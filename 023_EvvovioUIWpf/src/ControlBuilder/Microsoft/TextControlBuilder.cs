@@ -17,7 +17,7 @@ namespace Evvovio.UI.Wpf.ControlBuilder.Microsoft
 			ArgumentGuard.ThrowIfNull(bindings, nameof(bindings));
 
 			// SingleOrDefault throws when a member carries more than one StringFormatAttribute.
-			StringFormat? stringFormat = (StringFormat?)memberMetadata.Attributes.OfType<StringFormatAttribute>().SingleOrDefault()?.Format;
+			StringFormat? stringFormat = memberMetadata.Attributes.OfType<StringFormatAttribute>().SingleOrDefault()?.Format;
 			// Only error-level length rules with a positive maximum cap the input. Warning-level
 			// rules still allow longer text.
 			int? maximumLength = memberMetadata.Attributes.OfType<StringLengthAttribute>().FirstOrDefault(x => x.MaximumLength > 0 && x.ValidationLevel == ValidationLevel.Error)?.MaximumLength;
