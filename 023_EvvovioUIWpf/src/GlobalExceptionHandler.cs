@@ -106,11 +106,11 @@ public static class GlobalExceptionHandler
         {
             uiHandler?.Invoke(exception);
         }
-        catch (Exception ue)
+        catch (Exception uiException)
         {
             // A failure in the UI handler is only logged, so an error dialog that throws does not
             // escalate into a second unhandled exception.
-            loggingHandler?.Invoke(ue);
+            loggingHandler?.Invoke(uiException);
         }
 
         if (ShutdownCode != null)

@@ -46,11 +46,11 @@ public class UiPreloader
         var panel = new StackPanel();
 
         //create controls
-        foreach (var type in uiElements)
+        foreach (var entry in uiElements)
         {
             // Types need a public parameterless constructor, which the new() constraint on
             // AddControl guarantees.
-            var instance = (UIElement)Activator.CreateInstance(type.Key);
+            var instance = (UIElement)Activator.CreateInstance(entry.Key);
 
             //fake controls size to avoid window resizing
             if (instance is FrameworkElement element)
@@ -62,7 +62,7 @@ public class UiPreloader
             panel.Children.Add(instance);
 
             //all panel contrlos been loaded: call delegate for dummy DataContext
-            if (type.Value != null) panel.Loaded += (s, e) => { type.Value.DynamicInvoke(instance); };
+            if (entry.Value != null) panel.Loaded += (s, e) => { entry.Value.DynamicInvoke(instance); };
         }
 
         //create dummy window with controls

@@ -27,18 +27,18 @@ public static class BindingExtensions
         // When the source binding already has a converter, the new one runs after it. For example,
         // existing A plus new B gives value → A → B on the way to the target, and B then A on the
         // way back.
-        var value = valueConverter;
+        var converter = valueConverter;
 
         if (binding.Converter is not null)
         {
             // When valueConverter is null, the chain still contains a null entry.
-            value = new ChainedValueConverter(binding.Converter, value);
+            converter = new ChainedValueConverter(binding.Converter, converter);
         }
 
         var result = new Binding
                      {
                          Path                        = binding.Path,
-                         Converter                   = value,
+                         Converter                   = converter,
                          IsAsync                     = binding.IsAsync,
                          AsyncState                  = binding.AsyncState,
                          ConverterCulture            = binding.ConverterCulture,
