@@ -14,8 +14,7 @@ namespace SeldaRen
         /// </summary>
         public static void UseLegacySerializer(this IApplicationBuilder builder)
         {
-            var legacySerializer = builder.ApplicationServices.GetRequiredService<ILegacySerializer>();
-            legacySerializer.MapEvvovioTypes();
+            builder.ApplicationServices.GetRequiredService<ILegacySerializer>().MapEvvovioTypes();
         }
     }
 }

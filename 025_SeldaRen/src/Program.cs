@@ -177,12 +177,11 @@ namespace SeldaRen
         defaultLogLevel = LogEventLevel.Information;
       }
 
-      var logger = new ReloadableLoggerConfiguration()
+      return new ReloadableLoggerConfiguration()
         .UseFallbackPath(SerilogPath)
         .UseFallbackLogLevel(defaultLogLevel)
         .UseConfiguration(configuration)
         .CreateLogger();
-      return logger;
     }
 
   }
