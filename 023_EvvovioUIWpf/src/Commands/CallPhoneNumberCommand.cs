@@ -33,8 +33,7 @@ namespace Evvovio.UI.Wpf.Commands
 		{
 			try
 			{
-				string phonestring = "tel:" + parameter;
-				Process.Start(new ProcessStartInfo(phonestring) { UseShellExecute = true });
+				Process.Start(new ProcessStartInfo("tel:" + parameter) { UseShellExecute = true });
 			}
 			catch (Win32Exception exc)
 			{

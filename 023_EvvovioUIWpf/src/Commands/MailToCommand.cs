@@ -35,8 +35,7 @@ namespace Evvovio.UI.Wpf.Commands
 		{
 			try
 			{
-				string mailstring = "mailto:" + parameter;
-				Process.Start(new ProcessStartInfo(mailstring) { UseShellExecute = true });
+				Process.Start(new ProcessStartInfo("mailto:" + parameter) { UseShellExecute = true });
 			}
 			catch (Win32Exception exc)
 			{
