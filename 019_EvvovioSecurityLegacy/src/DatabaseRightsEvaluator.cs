@@ -31,7 +31,7 @@ namespace Evvovio.Security.Legacy
             // Alle interessanten Rechte laden
             var query = context.Query<ISecurityRechtEntry>()
                 .Where(x =>
-                    x.Recht == 7500 &&
+                    x.Recht == (int)DefaultAcr.AlleAkten &&
                     x.SecurityBereichId == EvvovioRightsProvider.AlleAktenGuid &&
                     (x.Sachbearbeiter == benutzerKürzel ||
                      x.GruppeId == EvvovioRightsProvider.GruppeJederId ||
@@ -73,7 +73,7 @@ namespace Evvovio.Security.Legacy
                 // With groups, a denial on group 3 or on any group the user belongs to counts as
                 // well as a personal one.
                 return context.Query<ISecurityRechtEntry>().Any(x =>
-                    x.Recht == 7500 &&
+                    x.Recht == (int)DefaultAcr.AlleAkten &&
                     x.Verweigern == true &&
                     (x.Sachbearbeiter == benutzerKürzel ||
                      x.GruppeId == EvvovioRightsProvider.GruppeJederId ||
@@ -82,7 +82,7 @@ namespace Evvovio.Security.Legacy
             else
             {
                 return context.Query<ISecurityRechtEntry>().Any(x =>
-                    x.Recht == 7500 &&
+                    x.Recht == (int)DefaultAcr.AlleAkten &&
                     x.Sachbearbeiter == benutzerKürzel &&
                     x.Verweigern == true);
             }
@@ -99,7 +99,7 @@ namespace Evvovio.Security.Legacy
             // Alle interessanten Rechte laden
             var query = context.Query<ISecurityRechtEntry>()
                 .Where(x =>
-                    x.Recht == 7500 &&
+                    x.Recht == (int)DefaultAcr.AlleAkten &&
                     x.SecurityBereichId == EvvovioRightsProvider.StandardAktenGuid);
 
             // The all-files status decides which entries can still change the standard-files

@@ -40,7 +40,7 @@ public sealed class EvvovioRightsProvider : IRightsProvider, IDisposable
 
         using var context = dataContextFactory.CreateContext();
         context.ChangeTracker.TrackEntities = false;
-        var countLeserechte = context.Query<ISecurityRechtEntry>().Count(x => x.Recht == 7500);
+        var countLeserechte = context.Query<ISecurityRechtEntry>().Count(x => x.Recht == (int)DefaultAcr.AlleAkten);
         // Entries with right id 7500 are only loaded while there are fewer than 1,000,000 of them;
         // at or above that count they are filtered out of every query in GetRights.
         ProvidesReadRights = countLeserechte < 1000000;
@@ -120,7 +120,7 @@ public sealed class EvvovioRightsProvider : IRightsProvider, IDisposable
                     IQueryable<ISecurityRechtEntry> query = context.Query<ISecurityRechtEntry>();
                     if (!ProvidesReadRights)
                     {
-                        query = query.Where(x => x.Recht != 7500);
+                        query = query.Where(x => x.Recht != (int)DefaultAcr.AlleAkten);
                     }
                     // The cache is materialized with ToList, so later filters run in memory. This
                     // lets the cached rights outlive the data context that loaded them, which is
@@ -150,7 +150,7 @@ public sealed class EvvovioRightsProvider : IRightsProvider, IDisposable
                 x.Gruppe!.Mitglieder.Any(m => m.Sachbearbeiter == userKürzel)); // kürzel=userid or alle
             if (!ProvidesReadRights)
             {
-                rechteVonZugriffEntries = rechteVonZugriffEntries.Where(x => x.Recht != 7500);
+                rechteVonZugriffEntries = rechteVonZugriffEntries.Where(x => x.Recht != (int)DefaultAcr.AlleAkten);
             }
         }
 
