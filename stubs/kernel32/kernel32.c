@@ -1,6 +1,6 @@
 /*
  * kernel32 stand-in: what the Evvovio parts call of the Windows kernel32.dll, for machines
- * without Windows. Built with gcc into libkernel32.so (see 014_EvvovioLegacy/Evvovio.Legacy.csproj)
+ * without Windows. Built with gcc into libkernel32.so (see Evvovio.Legacy/Evvovio.Legacy.csproj)
  * and copied next to the program, where .NET's DllImport probing finds "kernel32".
  *
  * GetPrivateProfileStringW reads a value of an ini file as Windows does: sections and keys are
