@@ -92,21 +92,7 @@ public sealed class DeserializationState : IDisposable
     }
 
     private int FillFromStream(Span<byte> target)
-    {
-        var total = 0;
-        while (total < target.Length)
-        {
-            var read = stream.Read(target.Slice(total));
-            if (read == 0)
-            {
-                break;
-            }
-
-            total += read;
-        }
-
-        return total;
-    }
+        => stream.ReadAtLeast(target, target.Length, throwOnEndOfStream: false);
 
     public Utf8JsonReader CreateReader()
     {
