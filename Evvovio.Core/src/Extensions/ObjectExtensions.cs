@@ -66,7 +66,7 @@ namespace Evvovio.Core.Extensions
 
                     await asTask.ConfigureAwait(false);
 
-                    var resultProperty = typeof(Task<>).MakeGenericType(toAwaitType.GetGenericArguments()[0]).GetProperty(nameof(Task<object>.Result), BindingFlags.Instance | BindingFlags.Public);
+                    var resultProperty = asTask.GetType().GetProperty(nameof(Task<object>.Result), BindingFlags.Instance | BindingFlags.Public);
                     return resultProperty!.GetValue(asTask);
                 }
             }
