@@ -68,6 +68,17 @@ public class RemoteRoundTripTests
     }
 
     [Fact]
+    public async Task The_server_refuses_methods_and_query_roots_outside_the_model_and_plain_values()
+    {
+        var query = context.Query<ITestItem>().Where(x => Environment.GetEnvironmentVariable(x.Name) != null);
+        using var content = await new TestJsonSerializer().CreateExpressionHttpContentAsync(query.Expression, server.TypeMapping);
+        var root = """{"$Type":"RootQuery","Type":{"$Id":1,"Name":"String","Namespace":"System","Assembly":"System.Private.CoreLib"}}""";
+
+        Assert.Throws<NotSupportedException>(() => server.ReadQuery(content.ReadAsStream()));
+        Assert.Throws<NotSupportedException>(() => server.ReadQuery(new MemoryStream(System.Text.Encoding.UTF8.GetBytes(root))));
+    }
+
+    [Fact]
     public void Entities_come_back_with_their_references()
     {
         var items = context.Query<ITestItem>().Where(x => x.Parent != null).ToList();

@@ -3,14 +3,26 @@ using System.Collections.Generic;
 using System.Linq;
 using System.Linq.Expressions;
 using System.Reflection;
+using System.Runtime.CompilerServices;
 using System.Text.Json;
 using Evvovio.Core;
+using Evvovio.Core.ComponentModel;
+using Evvovio.Data.Extensions;
 using Evvovio.Data.TypeMapping;
 
 namespace Evvovio.Data.Remote.Json
 {
     public class ExpressionDeserializer : JsonDeserializationConverter
     {
+        // Constants, called methods and constructors may name only these types, the mapped model
+        // types, plain values and collections of them; constructors also anonymous types.
+        private static readonly HashSet<Type> AllowedTypes = new()
+        {
+            typeof(object), typeof(string), typeof(decimal), typeof(DateTime), typeof(DateTimeOffset), typeof(TimeSpan), typeof(Guid), typeof(Enum),
+            typeof(Nullable<>), typeof(IEnumerable<>), typeof(ICollection<>), typeof(IList<>), typeof(List<>), typeof(HashSet<>),
+            typeof(Math), typeof(Queryable), typeof(Enumerable), typeof(DataQueryableExtensions), typeof(RelationalQueryableExtensions),
+        };
+
         private readonly ITypeMapping typeMapping;
         private readonly IDataContext dataContext;
         private DeserializationCallback baseCallback;
@@ -139,7 +151,7 @@ namespace Evvovio.Data.Remote.Json
             return type;
         }
 
-        private static MethodInfo DeserializeMethodInfo(ref Utf8JsonReader reader, DeserializationState state)
+        private MethodInfo DeserializeMethodInfo(ref Utf8JsonReader reader, DeserializationState state)
         {
             if (reader.TokenType == JsonTokenType.Null)
                 return null;
@@ -177,6 +189,7 @@ namespace Evvovio.Data.Remote.Json
                 reader.EnsureRead(state);
             }
 
+            EnsureAllowedType(declaringType);
             var available = declaringType.GetMethods(BindingFlags.Public | BindingFlags.Static | BindingFlags.Instance)
                 .Where(x => x.Name == name && x.GetParameters().Length == parameters.Length).ToList();
 
@@ -189,7 +202,7 @@ namespace Evvovio.Data.Remote.Json
             return available.First(x => x.GetParameters().Select(e => e.ParameterType).SequenceEqual(parameters));
         }
 
-        private static ConstructorInfo DeserializeConstructorInfo(ref Utf8JsonReader reader, DeserializationState state)
+        private ConstructorInfo DeserializeConstructorInfo(ref Utf8JsonReader reader, DeserializationState state)
         {
             if (reader.TokenType == JsonTokenType.Null)
                 return null;
@@ -216,6 +229,9 @@ namespace Evvovio.Data.Remote.Json
 
                 reader.EnsureRead(state);
             }
+
+            if (!(declaringType.IsDefined(typeof(CompilerGeneratedAttribute), false) && declaringType.Name.Contains("AnonymousType", StringComparison.Ordinal)))
+                EnsureAllowedType(declaringType);
 
             return declaringType.GetConstructors().First(x => x.GetParameters().Select(e => e.ParameterType).SequenceEqual(argumentTypes));
         }
@@ -328,6 +344,9 @@ namespace Evvovio.Data.Remote.Json
             reader.EnsureRead(state);
             var entityType = DeserializeType(ref reader, state);
             reader.EnsureRead(state);
+
+            if (!typeMapping.IsMappedType(entityType))
+                throw new NotSupportedException($"Type '{entityType}' can not be queried.");
 
             return dataContext.Query(entityType).Expression;
         }
@@ -483,7 +502,7 @@ namespace Evvovio.Data.Remote.Json
                 switch (parameterName)
                 {
                     case "Type":
-                        expressionType = DeserializeType(ref reader, state);
+                        expressionType = EnsureAllowedType(DeserializeType(ref reader, state));
                         break;
 
                     case "Value":
@@ -600,6 +619,25 @@ namespace Evvovio.Data.Remote.Json
             }
 
             return Expression.NewArrayInit(elementType, arguments);
+        }
+
+        private Type EnsureAllowedType(Type type)
+        {
+            if (!IsAllowedType(type))
+                throw new NotSupportedException($"Type '{type}' is not allowed in a remote expression.");
+
+            return type;
+        }
+
+        private bool IsAllowedType(Type type)
+        {
+            if (type.IsArray)
+                return IsAllowedType(type.GetElementType());
+
+            if (type.IsConstructedGenericType)
+                return IsAllowedType(type.GetGenericTypeDefinition()) && type.GetGenericArguments().All(IsAllowedType);
+
+            return type.IsPrimitive || type.IsEnum || AllowedTypes.Contains(type) || typeMapping.IsMappedType(type) || BasedOnAttribute.HasBaseType(type, out _);
         }
 
         private Expression[] DeserializeExpressions(ref Utf8JsonReader reader, DeserializationState state)
