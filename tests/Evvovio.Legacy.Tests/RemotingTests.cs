@@ -1,5 +1,6 @@
 using Evvovio.Legacy.Ipc;
 using Evvovio.Legacy.Ipc.Remoting;
+using Newtonsoft.Json;
 using Xunit;
 
 namespace Evvovio.Tests.Legacy;
@@ -24,5 +25,20 @@ public class RemotingTests
         Assert.NotEqual($"Hallo Welt aus Prozess {Environment.ProcessId}", greeting);
         remote.Proxy.Merke("Termin");
         Assert.Equal("Termin", await remote.AsyncProxy.ExecuteAsync(r => r.Notiz()));
+    }
+
+    [Fact]
+    public void ACallResultOfATypeOutsideEvvovioAndPlainValuesIsRefused()
+    {
+        using var server = new AnonymousPipeServer();
+        var settings = new Sender(server).Settings;
+
+        Assert.Throws<JsonSerializationException>(() => JsonConvert.DeserializeObject<RemoteCallResult>(
+            """{"Result":{"$type":"System.Text.StringBuilder, mscorlib"}}""", settings));
+    }
+
+    private sealed class Sender(ITwoWayIpc ipc) : RemoteSender<IRechner>(ipc)
+    {
+        public JsonSerializerSettings Settings => JsonSettings;
     }
 }

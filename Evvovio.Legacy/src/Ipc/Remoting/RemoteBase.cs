@@ -1,6 +1,8 @@
 namespace Evvovio.Legacy.Ipc.Remoting;
 
 using System;
+using System.Collections.Generic;
+using System.Linq;
 using System.Runtime.InteropServices;
 using System.Runtime.Serialization;
 using Evvovio.Legacy.Arguments;
@@ -74,10 +76,17 @@ public abstract class RemoteBase
 
     /// <summary>
     /// Binder to bind namespaces to new namespaces after adaptions in Evvovio (.NET 4.8) to
-    /// new Evvovio(new platform) version.
+    /// new Evvovio(new platform) version. Only Evvovio types, plain values and collections of
+    /// them are bound.
     /// </summary>
     private class NetClassicAndCoreBinder : DefaultSerializationBinder
     {
+        private static readonly HashSet<Type> PlainTypes = new()
+        {
+            typeof(object), typeof(string), typeof(decimal), typeof(DateTime), typeof(DateTimeOffset), typeof(TimeSpan), typeof(Guid),
+            typeof(Nullable<>), typeof(List<>), typeof(Dictionary<,>),
+        };
+
         /// <inheritdoc />
         public override Type BindToType(string assemblyName, string typeName)
         {
@@ -93,7 +102,28 @@ public abstract class RemoteBase
             }
 
             typeName = typeName.Replace("mscorlib", "System.Private.CoreLib", System.StringComparison.Ordinal);
-            return base.BindToType(assemblyName, typeName);
+            var type = base.BindToType(assemblyName, typeName);
+            if (!IsAllowed(type))
+            {
+                throw new JsonSerializationException($"Type '{type}' is not allowed in a remote call.");
+            }
+
+            return type;
+        }
+
+        private static bool IsAllowed(Type type)
+        {
+            if (type.IsArray)
+            {
+                return IsAllowed(type.GetElementType());
+            }
+
+            if (type.IsConstructedGenericType)
+            {
+                return IsAllowed(type.GetGenericTypeDefinition()) && type.GetGenericArguments().All(IsAllowed);
+            }
+
+            return type.IsPrimitive || type.IsEnum || PlainTypes.Contains(type) || type.Assembly.GetName().Name.StartsWith("Evvovio.", StringComparison.Ordinal);
         }
 
         private static string ReplaceStart(string original, string searched, string replacement)
