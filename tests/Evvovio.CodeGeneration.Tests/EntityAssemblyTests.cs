@@ -1,5 +1,6 @@
 using System.Buffers;
 using Evvovio.BusinessModel;
+using Evvovio.BusinessModel.Extensions;
 using Evvovio.Data.Extensions;
 using Xunit;
 
@@ -74,6 +75,28 @@ public class EntityAssemblyTests
         var leistung = readContext.LeistungenInklusiveVorlagen.FromSqlRaw("SELECT * FROM Leistung WHERE SB = 'XY'").Single();
 
         Assert.Equal("XY", ((ILeistungErweiterungSonderprogramme)leistung).Sachbearbeiter1);
+    }
+
+    [Fact]
+    public void LeistungenFilterLeavesOutTheServicesOfTemplateFiles()
+    {
+        using (var context = Model.EvvovioContextFactory.CreateContext())
+        {
+            foreach (var aKurz in new[] { "Vorlage Filter", "Filter" })
+            {
+                var leistung = context.Create<ILeistung>();
+                leistung.Akt = context.Create<IAkt>();
+                leistung.Akt.AKurz = aKurz;
+                ((ILeistungErweiterungSonderprogramme)leistung).Sachbearbeiter1 = "FV";
+            }
+
+            context.SaveChanges();
+        }
+
+        using var readContext = Model.EvvovioContextFactory.CreateContext();
+        var leistungen = readContext.GetLeistungenFromFilter("""<Filter WhereSql="Leistung.SB = 'FV'" />""", "XY").ToList();
+
+        Assert.Equal("Filter", Assert.Single(leistungen).Akt.AKurz);
     }
 
     [Fact]

@@ -303,7 +303,7 @@ namespace Evvovio.BusinessModel.Extensions
                 sql = SqlQueryAktenSbRegex.Replace(sql, $"${{1}}{EscapeSqlValue(currentSb)}${{3}}");
             }
 
-            return context.LeistungenInklusiveVorlagen.FromSqlRaw(resultString + " WHERE " + sql);
+            return context.LeistungenInklusiveVorlagen.FromSqlRaw(resultString + " WHERE " + sql).ExcludeVorlagen();
         }
 
         private static string? EscapeSqlValue(string? value)
