@@ -97,8 +97,8 @@ public class PollingDataDispatcher : DataDispatcherBase, IDisposable
 	}
 
 	/// <summary>
-	/// Runs from the recurring task as async void; database errors are logged and swallowed so
-	/// polling continues, while other exceptions are rethrown.
+	/// Runs from the recurring task as async void; errors are logged and swallowed so polling
+	/// continues.
 	/// </summary>
 	private async void Execute()
 	{
@@ -136,7 +136,6 @@ public class PollingDataDispatcher : DataDispatcherBase, IDisposable
 		catch (Exception ex)
 		{
 			Log.Error(ex, "Fehler beim Abfragen von DataDispatchereinträgen.");
-			throw;
 		}
 	}
 

@@ -105,4 +105,30 @@ public class PollingDataDispatcherTests
             new[] { ((object)2, typeof(IZahlung), DataEvent.ItemCreated), (3, typeof(IAkt), DataEvent.ItemModified), (6, typeof(IPerson), DataEvent.ItemDeleted) },
             events.Select(x => (x.ItemId, x.ItemType, x.DataEvent)));
     }
+
+    [Fact]
+    public async Task PollingGoesOnAfterAHandlerFailed()
+    {
+        using var factory = new DispatchFactory();
+        using var tasks = new RecurringTaskService();
+        using var dispatcher = new PollingDataDispatcher(factory, factory.TypeMapping, tasks) { PollingInterval = TimeSpan.FromMilliseconds(50) };
+        var failed = new TaskCompletionSource();
+        var raised = new TaskCompletionSource<object>();
+        dispatcher.DataChanged += (_, e) =>
+        {
+            if (failed.TrySetResult())
+            {
+                throw new InvalidOperationException("Handler fehlgeschlagen");
+            }
+
+            raised.TrySetResult(e.ItemId);
+        };
+
+        dispatcher.Start();
+        factory.Add(Entry(1, DataDispatcherReason.New, DataDispatcherItemArt.Akt));
+        await failed.Task.WaitAsync(TimeSpan.FromSeconds(10));
+        factory.Add(Entry(2, DataDispatcherReason.New, DataDispatcherItemArt.Akt));
+
+        Assert.Equal(2, await raised.Task.WaitAsync(TimeSpan.FromSeconds(10)));
+    }
 }
