@@ -78,13 +78,13 @@ public abstract class SecurityServiceBase
             return true;
         }
 
-        if (!this.HasDataRight(item, DataAction.Update, effectiveRights, out var rights))
+        if (!this.HasDataRight(item, action == FieldAction.Read ? DataAction.Read : DataAction.Update, effectiveRights, out var rights))
         {
             return false;
         }
 
-        // Update is the gate for every field action; with no field rights at all the data right
-        // decides alone.
+        // Read is the gate for reading a field and Update for every other field action; with no
+        // field rights at all the data right decides alone.
         if (rights == null || rights.FieldRights.Count == 0)
         {
             return true;

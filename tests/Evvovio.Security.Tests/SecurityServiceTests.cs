@@ -80,6 +80,8 @@ public class SecurityServiceTests
 
         Assert.False(service.HasFieldRight(offen, FieldAction.Update, "Betrag", "SB"));
         Assert.True(service.HasFieldRight(offen, FieldAction.Update, "Status", "SB"));
+        // A done order may still be read, and so may its fields.
+        Assert.True(service.HasFieldRight(erledigt, FieldAction.Read, "Betrag", "SB"));
         Assert.False(service.IsFieldValueAllowed(offen, "Status", "storniert", "SB"));
         Assert.True(service.IsFieldValueAllowed(offen, "Status", "erledigt", "SB"));
     }
