@@ -20,6 +20,13 @@ public class MultiDataContextFactory<T> : IDataContextFactory<T> where T : IData
         ArgumentGuard.ThrowIfNullOrEmpty(factories);
 
         this.factories = factories;
+
+        foreach (var factory in factories)
+        {
+            // Events are forwarded with this factory as sender.
+            factory.Saved += (s, e) => this.Saved?.Invoke(this, e);
+            factory.Saving += (s, e) => this.Saving?.Invoke(this, e);
+        }
     }
 
     /// <summary>
@@ -29,14 +36,6 @@ public class MultiDataContextFactory<T> : IDataContextFactory<T> where T : IData
         : this(factories)
     {
         this.contextClassType = contextClassType;
-
-        foreach (var factory in factories)
-        {
-            // Events are forwarded with this factory as sender; only this constructor subscribes,
-            // so the other one never raises them.
-            factory.Saved += (s, e) => this.Saved?.Invoke(this, e);
-            factory.Saving += (s, e) => this.Saving?.Invoke(this, e);
-        }
     }
 
     public event EventHandler<BeforeSaveEventArgs> Saving;

@@ -28,6 +28,23 @@ public class DataTests
     }
 
     [Fact]
+    public void MultiDataContextFactory_ForwardsTheSavesOfItsFactories()
+    {
+        using var factory = new TestFactory();
+        var multi = new MultiDataContextFactory<MultiDataContext>(factory);
+        var saved = 0;
+        multi.Saved += (_, _) => saved++;
+
+        using (var context = multi.CreateContext())
+        {
+            context.Create<IAuftrag>().Kundenname = "A";
+            context.SaveChanges();
+        }
+
+        Assert.Equal(1, saved);
+    }
+
+    [Fact]
     public async Task Query_MapsIncludeFromSqlRawAndTheAsyncMethodsOntoEfCore()
     {
         using var factory = new TestFactory();
