@@ -15,11 +15,11 @@ public class EntityIdDeserializer : JsonDeserializationConverter
     {
         var entityId = new EntityId();
 
-        reader.Read();
+        reader.EnsureRead(state);
         while (reader.TokenType != JsonTokenType.EndObject)
         {
             var propName = reader.GetString();
-            reader.Read();
+            reader.EnsureRead(state);
 
             switch (propName)
             {
@@ -32,7 +32,7 @@ public class EntityIdDeserializer : JsonDeserializationConverter
                     break;
             }
 
-            reader.Read();
+            reader.EnsureRead(state);
         }
 
         return entityId;
