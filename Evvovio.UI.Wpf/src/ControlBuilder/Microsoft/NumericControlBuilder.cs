@@ -19,6 +19,12 @@ namespace Evvovio.UI.Wpf.ControlBuilder.Microsoft
 
 			FrameworkElement control = new TextBox();
 			control.SetBinding(TextBox.TextProperty, bindings.DataBinding);
+
+			if (bindings.IsReadonlyBinding != null)
+			{
+				control.SetBinding(TextBoxBase.IsReadOnlyProperty, bindings.IsReadonlyBinding);
+			}
+
 			return control;
 		}
 	}
