@@ -144,7 +144,14 @@ public class EditableViewModel<T> : WindowViewModelBase, INotifySelectedObjectCh
     /// </summary>
     protected virtual async void OnSaveItem(object parameter)
     {
-        await SaveChanges().ConfigureAwait(true);
+        try
+        {
+            await SaveChanges().ConfigureAwait(true);
+        }
+        catch (Exception ex)
+        {
+            ShowException(ex);
+        }
     }
 
     /// <summary>
@@ -155,7 +162,14 @@ public class EditableViewModel<T> : WindowViewModelBase, INotifySelectedObjectCh
         // The delete only becomes final when SaveChanges succeeds; until then the entity stays
         // marked as deleted in the context.
         Context.Delete(DataObject);
-        await SaveChanges().ConfigureAwait(true);
+        try
+        {
+            await SaveChanges().ConfigureAwait(true);
+        }
+        catch (Exception ex)
+        {
+            ShowException(ex);
+        }
     }
 
     /// <summary>
