@@ -91,7 +91,13 @@ public class KerberosServerProcess : ServerProcess, IAsyncLifetime
         {
             RedirectStandardInput = true, RedirectStandardOutput = true, RedirectStandardError = true,
         })!;
-        process.StandardInput.Write(input + "\n");
+        // Only kinit reads its input; the other tools may have ended already, and writing to them
+        // would fail with a broken pipe.
+        if (input.Length > 0)
+        {
+            process.StandardInput.Write(input + "\n");
+        }
+
         process.StandardInput.Close();
         var output = process.StandardOutput.ReadToEndAsync();
         var error = process.StandardError.ReadToEnd();
