@@ -2,7 +2,6 @@ namespace Evvovio.Common;
 
 using System;
 using System.Collections.Generic;
-using System.Data.Common;
 using System.Linq;
 using System.Threading.Tasks;
 using Evvovio.BusinessModel;
@@ -128,10 +127,6 @@ public class PollingDataDispatcher : DataDispatcherBase, IDisposable
 			{
 				await ProcessEventArgsAsync(eventArgsList).ConfigureAwait(false);
 			}
-		}
-		catch (DbException ex)
-		{
-			Log.Error(ex, "Fehler beim Abfragen von DataDispatchereinträgen.");
 		}
 		catch (Exception ex)
 		{
